@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EPPlus.Data
+{
+    /// <summary>
+    /// Members have implicit values by position, so inserting one shifts later numbers.
+    /// </summary>
+    public enum SendeeTextAlignment
+    {
+        Left,
+        Right,
+        Top,
+        Bottom,
+        Justify
+    }
+
+    public enum SendeeTextDirection
+    {
+        Horizontal,
+        Vertical
+    }
+}
