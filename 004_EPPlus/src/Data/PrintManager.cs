@@ -17,7 +17,6 @@ using EPPlus.UI;
 using System.Linq;
 using System.Threading.Tasks;
 using MessageBoxUtil = EPPlus.Util.MessageBoxUtil;
-using WaterTrans.TypeLoader;
 using System.Xml;
 using System.Xml.Serialization;
 using System.IO;

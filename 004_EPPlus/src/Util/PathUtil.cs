@@ -28,6 +28,9 @@ namespace EPPlus.Util
 
         public static string CategoryGroupInfoJson { get { return CATEGORYGROUPINFO_JSON; } }
 
+        private static readonly string PRINTLOG_DIR = "PrintLog";
+        private static readonly string PRINTLOG_DAILY_DIR = "PrintDailyLog";
+        private static readonly string PRINTLOG_MONTHLY_DIR = "PrintMonthlyLog";
         #endregion
 
         //------------------------------------
@@ -50,6 +53,36 @@ namespace EPPlus.Util
         {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), USER_DATA_MIVOLIX_DIR, PHOTOPLUS_DIR);
         }
+        //---------------------------------------------------------------------
+        // PrintLog
+        //---------------------------------------------------------------------
+        /// <summary>
+        /// 印刷ログ(日次)フォルダのパスの取得
+        /// </summary>
+        /// <returns>印刷ログ(日次)フォルダのパス</returns>
+        public static string GetPrintDailyLogDirPath()
+        {
+            return Path.Combine(GetPrintLogDirPath(), PRINTLOG_DAILY_DIR);
+        }
+
+        /// <summary>
+        /// 印刷ログ(月次)フォルダのパスの取得
+        /// </summary>
+        /// <returns>印刷ログ(月次)フォルダのパス</returns>
+        public static string GetPrintMonthlyLogDirPath()
+        {
+            return Path.Combine(GetPrintLogDirPath(), PRINTLOG_MONTHLY_DIR);
+        }
+
+        /// <summary>
+        /// 印刷ログフォルダのパスの取得
+        /// </summary>
+        /// <returns>印刷ログフォルダのパス</returns>
+        public static string GetPrintLogDirPath()
+        {
+            return Path.Combine(GetUserDataDirPath(), PRINTLOG_DIR);
+        }
+
         /// <summary>
         /// デフォルトテンプレートパスの取得
         /// </summary>

@@ -2,7 +2,6 @@ using epc;
 using EPPlus.Util;
 using EPPlusTool.Util;
 using Ionic.Zip;
-using Microsoft.Runtime.CompilerServices;
 using Microsoft.Win32;
 using Microsoft.Windows.Shell;
 using Newtonsoft.Json;

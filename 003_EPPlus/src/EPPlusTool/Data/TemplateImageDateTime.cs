@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Preps.Graphic;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Preps.Graphic;
 using System;
 using System.Collections.Generic;
 

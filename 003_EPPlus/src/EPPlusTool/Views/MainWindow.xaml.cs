@@ -2,7 +2,6 @@ using EPPlusTool.Data;
 using EPPlusTool.Services;
 using EPPlusTool.Properties;
 using EPPlusTool.Util;
-using EPPlus.Forms;
 using EPPlus.Port;
 using EPPlus.Util;
 using System;

@@ -1,4 +1,4 @@
-namespace EPPlusTool.Data
+namespace EPPlus.Data
 {
     using Newtonsoft.Json;
     using System;

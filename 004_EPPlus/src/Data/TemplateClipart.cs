@@ -1,10 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Preps.Graphic;
 using System;
 using System.Collections.Generic;
 
-namespace EPPlusTool.Data
+namespace EPPlus.Data
 {
     /// <summary>
     /// 飾り社判　属性
