@@ -1934,7 +1934,7 @@ namespace EPPlus.Data
 
         private bool IncludePhotoFiles()
         {
-            if (AppConfig.GetInstance().SavePhotoFormat == SaveFormat.PHOTOINCLUDED)
+            if (AppConfig.GetInstance().SavePhotoFormat == SaveFormat.PhotoInclude)
             {
                 return true;
             }
@@ -1950,7 +1950,7 @@ namespace EPPlus.Data
         /// <returns></returns>
         public bool isIncludePhotoProject()
         {
-            if (ProjectInfo != null && ProjectInfo.formatInfo != null && ProjectInfo.formatInfo.saveFormat == SaveFormat.PHOTOINCLUDED)
+            if (ProjectInfo != null && ProjectInfo.formatInfo != null && ProjectInfo.formatInfo.saveFormat == SaveFormat.PhotoInclude)
             {
                 return true;
             }

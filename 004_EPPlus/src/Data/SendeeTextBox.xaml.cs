@@ -20,4 +20,19 @@ namespace EPPlus.Data
         Horizontal,
         Vertical
     }
+
+    public enum SenderTextAlignment
+    {
+        Left,
+        Right,
+        Top,
+        Bottom,
+        Justify
+    }
+
+    public enum SenderTextDirection
+    {
+        Horizontal,
+        Vertical
+    }
 }

@@ -185,6 +185,12 @@ namespace EPPlus.Data
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Include)]
         public float maxScale { get; set; }
 
+        /// <summary>
+        /// 配置先のワークスペース
+        /// </summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Include)]
+        public int workSpaceNumber { get; set; } = 1;
+
         public TemplateClipart()
         {
 
@@ -209,14 +215,15 @@ namespace EPPlus.Data
         /// Deep copy. Arrays get new instances, so editing the copy's center or size never touches
         /// this item. A null destination is ignored.
         /// </summary>
-        public void CopyTo(TemplateClipart dst)
+        public override void CopyTo(TemplateItemBase item)
         {
-            if (dst == null)
+            if (item == null)
             {
                 return;
             }
 
             TemplateClipart s = this;
+            TemplateClipart dst = item as TemplateClipart;
 
             dst.type = s.type;
             dst.clipartName = s.clipartName;
@@ -246,11 +253,11 @@ namespace EPPlus.Data
             dst.angle = s.angle;
             dst.scale = s.scale;
             dst.maxScale = s.maxScale;
+            dst.workSpaceNumber = s.workSpaceNumber;
 
             // zindex and itemId come from the base class and are copied too, so the copy keeps the
             // same identity and stacking order.
-            dst.zindex = s.zindex;
-            dst.itemId = s.itemId;
+            base.CopyTo(dst);
         }
     }
 }

@@ -36,6 +36,17 @@ namespace EPPlus.Data
         {
             itemId = Guid.NewGuid().ToString();
         }
+
+        /// <summary>
+        /// Derived classes copy their own fields and then call this for zindex and itemId.
+        /// </summary>
+        public virtual void CopyTo(TemplateItemBase item)
+        {
+            if (item == null) return;
+
+            item.zindex = this.zindex;
+            item.itemId = this.itemId;
+        }
     }
 
     /// <summary>
@@ -84,6 +95,15 @@ namespace EPPlus.Data
         [JsonProperty(DefaultValueHandling= DefaultValueHandling.Ignore)]
         public List<TemplateData> paperSizeList { get; set; }
 
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public RestrictionInfo restrictionInfo { get; set; }
+
+        /// <summary>
+        /// 用紙種類の指定
+        /// </summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string[] mediaTypeIdList { get; set; }
+
         public TemplateDataRoot() { }
         public TemplateDataRoot(TemplateDataRoot c) : this()
         {
@@ -119,6 +139,17 @@ namespace EPPlus.Data
                     dst.paperSizeList.Add(new TemplateData(item));
                 }
             }
+            dst.restrictionInfo = (src.restrictionInfo != null) ? new RestrictionInfo(src.restrictionInfo) : null;
+            dst.mediaTypeIdList = (string[])src.mediaTypeIdList?.Clone();
+        }
+
+        /// <summary>
+        /// 保存前にデータを整える。保存データは現在の形式で書かれるので、版を現在の版にする
+        /// (版が違うファイルは旧形式として読まれる)。
+        /// </summary>
+        public void AdjustSaveData()
+        {
+            version = CurrentVersion;
         }
     }
 
@@ -167,8 +198,34 @@ namespace EPPlus.Data
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public TemplateSender sender { get; set; }
 
+        /// <summary>
+        /// 宛名
+        /// </summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public TemplateSendee address { get; set; }
+
+        /// <summary>
+        /// 宛名の自動レイアウトで作ったメッセージ。messagesと比べて、ユーザーが変えたかを見る
+        /// </summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public List<TemplateMessage> sendeeAutoLayoutMessages { get; set; }
+
         //---
+        public static Color DEFAULT_BACKGROUND_COLOR => Colors.White;
+
         public bool IsVerticalLayout => orientation != 1;
+        public bool IsDiskLabel => paperSizeId == "DL";
+        public bool IsDiskJacket => paperSizeId == "JK";
+        /// <summary>
+        /// The one-panel jacket is square; the two-panel one is twice as wide as high.
+        /// </summary>
+        public bool IsDiskJacket1P => IsDiskJacket && Width <= Height;
+        public bool IsDiskJacket2P => IsDiskJacket && Width > Height;
+        /// <summary>
+        /// Index templates show the date in their photo details, so only templates without them
+        /// put a date on the photos.
+        /// </summary>
+        public bool IsImageDateTimeSupported => photoDetails == null;
         public bool CanSpecifyBackgroundColor => true;
 
         /// <summary>
@@ -201,7 +258,7 @@ namespace EPPlus.Data
                 {
                     // White is returned when there is no background data, no pattern, or the
                     // colour array does not hold exactly four entries.
-                    return Colors.White;
+                    return DEFAULT_BACKGROUND_COLOR;
                 }
             }
             set {
@@ -313,7 +370,6 @@ namespace EPPlus.Data
             }
             dst.defaultAddTextFontSize = src.defaultAddTextFontSize;
             dst.backgroundData = (src.backgroundData != null) ? new TemplateBackgndData(src.backgroundData) : null;
-            // photoDetails is not copied, so dst keeps whatever list it had before.
             dst.imageFrames = null;
             if (src.imageFrames != null)
             {
@@ -330,6 +386,15 @@ namespace EPPlus.Data
                 foreach (var item in src.photos)
                 {
                     dst.photos.Add(new TemplatePhoto(item));
+                }
+            }
+            dst.photoDetails = null;
+            if (src.photoDetails != null)
+            {
+                dst.photoDetails = new List<TemplatePhotoDetails>();
+                foreach (var item in src.photoDetails)
+                {
+                    dst.photoDetails.Add(new TemplatePhotoDetails(item));
                 }
             }
             dst.cliparts = null;
@@ -361,6 +426,16 @@ namespace EPPlus.Data
             }
 
             dst.sender = (src.sender != null) ? new TemplateSender(src.sender) : null;
+            dst.address = (src.address != null) ? new TemplateSendee(src.address) : null;
+            dst.sendeeAutoLayoutMessages = null;
+            if (src.sendeeAutoLayoutMessages != null)
+            {
+                dst.sendeeAutoLayoutMessages = new List<TemplateMessage>();
+                foreach (var item in src.sendeeAutoLayoutMessages)
+                {
+                    dst.sendeeAutoLayoutMessages.Add(new TemplateMessage(item));
+                }
+            }
         }
     }
 
@@ -392,10 +467,11 @@ namespace EPPlus.Data
             c.CopyTo(this);
         }
 
-        public void CopyTo(TemplateBackgndData dst)
+        public override void CopyTo(TemplateItemBase item)
         {
-            if (dst == null) return;
+            if (item == null) return;
             TemplateBackgndData src = this;
+            TemplateBackgndData dst = (item as TemplateBackgndData);
 
             dst.backgroundImage = src.backgroundImage;
             dst.backgroundPattern = null;
@@ -403,8 +479,7 @@ namespace EPPlus.Data
             {
                 dst.backgroundPattern = new TemplateBackgndPattern(src.backgroundPattern);
             }
-            dst.zindex = src.zindex;
-            dst.itemId = src.itemId;
+            base.CopyTo(dst);
         }
     }
 
@@ -437,6 +512,12 @@ namespace EPPlus.Data
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public TemplatePhoto customImage { get; set; }
+
+        /// <summary>
+        /// Full path of the pattern or original image. It is not saved: the JSON keeps only the
+        /// file name (patternName or customImage.imageName).
+        /// </summary>
+        public string originalImagePath { get; set; }
 
         public TemplateBackgndPattern() { }
 
@@ -471,6 +552,7 @@ namespace EPPlus.Data
             dst.density = src.density;
 
             dst.customImage = (src.customImage != null) ? new TemplatePhoto(src.customImage) : null;
+            dst.originalImagePath = src.originalImagePath;
         }
     }
 
@@ -505,6 +587,9 @@ namespace EPPlus.Data
         [JsonProperty(DefaultValueHandling= DefaultValueHandling.Ignore)]
         public int index { get; set; }
 
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int workSpaceNumber { get; set; } = 1;
+
         /// <summary>
         /// Frame order is not taken from zindex, so it is not saved.
         /// </summary>
@@ -530,10 +615,11 @@ namespace EPPlus.Data
             c.CopyTo(this);
         }
 
-        public void CopyTo(TemplateImageFrame dst)
+        public override void CopyTo(TemplateItemBase item)
         {
-            if (dst == null) return;
+            if (item == null) return;
             TemplateImageFrame src = this;
+            TemplateImageFrame dst = (item as TemplateImageFrame);
 
             dst.topleft = null;
             if (src.topleft != null) {
@@ -559,8 +645,8 @@ namespace EPPlus.Data
                 dst.DateInfo = new TemplateImageDateTime(src.DateInfo);
             }
             dst.index = src.index;
-            dst.zindex = src.zindex;
-            dst.itemId = src.itemId;
+            dst.workSpaceNumber = src.workSpaceNumber;
+            base.CopyTo(dst);
         }
     }
 
@@ -596,6 +682,12 @@ namespace EPPlus.Data
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public int frameIndex { get; set; }
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public TemplateEffectInfo effectInfo { get; set; }
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int workSpaceNumber { get; set; } = 1;
 
         //---
         public float CenterX {
@@ -659,14 +751,13 @@ namespace EPPlus.Data
             c.CopyTo(this);
         }
 
-        /// <summary>
-        /// imageName is not copied, so dst keeps its previous imageName.
-        /// </summary>
-        public void CopyTo(TemplatePhoto dst)
+        public override void CopyTo(TemplateItemBase item)
         {
-            if (dst == null) return;
+            if (item == null) return;
             TemplatePhoto src = this;
+            TemplatePhoto dst = (item as TemplatePhoto);
 
+            dst.imageName = src.imageName;
             dst.imagepath = src.imagepath;
             // CachePath is copied even though it is never saved, so an edited copy still points at
             // the same cache file.
@@ -693,9 +784,10 @@ namespace EPPlus.Data
                 }
             }
             dst.apfInfo = (src.apfInfo != null) ? new TemplateApfInfo(src.apfInfo) : null;
-            
-            dst.zindex = src.zindex;
-            dst.itemId = src.itemId;
+            dst.effectInfo = (src.effectInfo != null) ? new TemplateEffectInfo(src.effectInfo) : null;
+            dst.workSpaceNumber = src.workSpaceNumber;
+
+            base.CopyTo(dst);
         }
     }
 
@@ -841,10 +933,11 @@ namespace EPPlus.Data
             c.CopyTo(this);
         }
 
-        public void CopyTo(TemplatePhotoDetails dst)
+        public override void CopyTo(TemplateItemBase item)
         {
-            if (dst == null) return;
+            if (item == null) return;
             TemplatePhotoDetails src = this;
+            TemplatePhotoDetails dst = (item as TemplatePhotoDetails);
 
             // topleft and size are shared with the source rather than cloned, so changing an
             // element in the copy also changes the original.
@@ -854,8 +947,7 @@ namespace EPPlus.Data
             dst.fontInfo = (src.fontInfo != null) ? new TemplateFontInfo(src.fontInfo) : null;
             dst.details = (src.details != null) ? new TemplateDetails(src.details) : null;
             dst.frameIndex = src.frameIndex;
-            dst.zindex = src.zindex;
-            dst.itemId = src.itemId;
+            base.CopyTo(dst);
         }
     }
     

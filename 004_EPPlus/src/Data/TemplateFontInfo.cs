@@ -38,10 +38,6 @@ namespace EPPlus.Data
         public int characterSpacing { get; set; }
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public int lineSpacing { get; set; }
-        /// <summary>
-        /// minSize is serialized but not copied by CopyTo, so a copy keeps whatever the new
-        /// instance had, which is 0.
-        /// </summary>
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public double minSize { get; set; }
 
@@ -104,6 +100,7 @@ namespace EPPlus.Data
             dst.shadowInfo = src.shadowInfo != null ? new TemplateShadowInfo(src.shadowInfo) : null;
             dst.characterSpacing = src.characterSpacing;
             dst.lineSpacing = src.lineSpacing;
+            dst.minSize = src.minSize;
         }
     }
 

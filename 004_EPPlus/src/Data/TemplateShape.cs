@@ -1,10 +1,8 @@
-using EPPlus.Display;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
-using static EPPlus.Data.Template;
 
 namespace EPPlus.Data
 {

@@ -1,4 +1,3 @@
-using EPPlus.TemplateDesigner;
 using EPPlus.Util;
 using Newtonsoft.Json;
 using System;

@@ -1554,7 +1554,7 @@ namespace EPPlus.UI
 
             // Layout is set first, because the alignment mapping and the rebuilds triggered by
             // later setters depend on it.
-            Layout = (templateMessage.layout == TemplateMessage.Layout.TypeH ? TextLayout.Horizontal : TextLayout.Vertical);
+            Layout = (templateMessage.layout == TemplateMessage.Layout.horizontal ? TextLayout.Horizontal : TextLayout.Vertical);
             Text = templateMessage.content;
 
             IsWordart = (templateMessage.type == TemplateMessage.Type.wordart);
@@ -1644,10 +1644,10 @@ namespace EPPlus.UI
                 _templateMessage.angle = 0.0f;
             }
 
-            _templateMessage.layout = (Layout == TextLayout.Horizontal) ? TemplateMessage.Layout.TypeH : TemplateMessage.Layout.TypeV;
+            _templateMessage.layout = (Layout == TextLayout.Horizontal) ? TemplateMessage.Layout.horizontal : TemplateMessage.Layout.vertical;
             _templateMessage.content = Text;
 
-            _templateMessage.type = (IsWordart ? TemplateMessage.Type.wordart : TemplateMessage.Type.memo);
+            _templateMessage.type = (IsWordart ? TemplateMessage.Type.wordart : TemplateMessage.Type.textframe);
 
             if (_templateMessage.fontInfo == null)
             {

@@ -1,0 +1,9 @@
+namespace EPPlus.Data
+{
+    /// <summary>
+    /// テンプレートの要素
+    /// </summary>
+    public interface TemplateItemInterface
+    {
+    }
+}
