@@ -1030,7 +1030,7 @@ namespace EPPlus.Data
                 }
             }
 
-            canvas.OutputCanvasPNGImage(10, editTemplateThumbnailSaveDir, savedFileName);
+            CanvasExtensions.OutputCanvasPNGImage(canvas, 10, editTemplateThumbnailSaveDir, savedFileName);
 
             _logUtil.I("E");
 
