@@ -195,18 +195,22 @@ namespace EPPlus.Data
         public TemplateDataManager Clone(bool isCopy)
         {
             var clone = new TemplateDataManager(null);
+            var layout = isCopy ? null : DataRoot.paperSizeList?.FirstOrDefault(o => o.paperSizeId == Data.paperSizeId);
             // 未編集のレイアウトには、このページの写真ファイルは要らない
-            var photoFileNames = isCopy ? new List<string>() : (Data.photos ?? new List<TemplatePhoto>()).Select(o => o.CachePath).ToList();
+            var photoFileNames = layout == null ? new List<string>() : (Data.photos ?? new List<TemplatePhoto>()).Select(o => o.CachePath).ToList();
             Directory.CreateDirectory(clone.WorkingBaseDirPath);
             foreach (var filePath in Directory.GetFiles(WorkingBaseDirPath).Where(o => !photoFileNames.Contains(Path.GetFileName(o))))
             {
                 File.Copy(filePath, Path.Combine(clone.WorkingBaseDirPath, Path.GetFileName(filePath)));
             }
             clone.DataRoot = new TemplateDataRoot(DataRoot);
-            var layout = isCopy ? null : DataRoot.paperSizeList?.FirstOrDefault(o => o.paperSizeId == Data.paperSizeId);
             clone.Data = new TemplateData(layout ?? Data);
             clone.Data.orientation = Data.orientation;
             clone.DataRoot.editedPaperSize = clone.Data;
+            if (layout != null)
+            {
+                clone.RestorePhotos();
+            }
             clone.EnableWorkSpaces = new List<int>(EnableWorkSpaces);
             clone.IsLoaded = IsLoaded;
             return clone;
@@ -218,10 +222,11 @@ namespace EPPlus.Data
         /// </summary>
         /// <param name="paperSizeID">用紙ID、null か空ならプリンタで選んだ用紙（なければ先頭）</param>
         /// <param name="savedFilePath">ページを読み込んだ保存ファイル（テンプレートなら null か空）</param>
-        /// <param name="isRestorePhotos">写真を作業フォルダに取り込む</param>
+        /// <param name="isThumbnail">サムネイル用の読み込み</param>
+        /// <param name="isRestorePhotos">写真を作業フォルダに取り込む（テンプレートだけを読む時は false）</param>
         public void LoadUserTemplateCore(string workingBaseDirPath, Encoding encoding, bool isThumbnail, string paperSizeID, string savedFilePath, bool isRestorePhotos)
         {
-            _logUtil.I("S");
+            _logUtil.I("S savedFilePath=" + savedFilePath);
 
             WorkingBaseDirPath = workingBaseDirPath;
 
@@ -256,24 +261,32 @@ namespace EPPlus.Data
             Data = data;
             DataRoot.editedPaperSize = Data;
 
-            if (isRestorePhotos && Data.photos != null)
+            if (isRestorePhotos)
             {
-                // 写真のパスは保存先からの相対パス（写真を含めて保存）か元ファイルのパス
-                foreach (var photo in Data.photos.Where(o => !string.IsNullOrEmpty(o.imagepath)))
-                {
-                    string filePath = Path.Combine(WorkingBaseDirPath, photo.imagepath);
-                    if (File.Exists(filePath))
-                    {
-                        photo.imagepath = filePath;
-                        photo.CachePath = Path.GetFileName(FileCopyToLocal(filePath, true));
-                    }
-                }
+                RestorePhotos();
             }
 
             IsCreateThumbnailFlag = isThumbnail;
             IsLoaded = true;
 
             _logUtil.I("E");
+        }
+
+        /// <summary>
+        /// 写真を作業フォルダにコピーする。写真のパスは保存先からの相対パス（写真を含めて保存）か元ファイルのパス。
+        /// ファイルがなければ CachePath は null のまま。
+        /// </summary>
+        private void RestorePhotos()
+        {
+            foreach (var photo in (Data.photos ?? new List<TemplatePhoto>()).Where(o => !string.IsNullOrEmpty(o.imagepath)))
+            {
+                string filePath = Path.Combine(WorkingBaseDirPath, photo.imagepath);
+                if (File.Exists(filePath))
+                {
+                    photo.imagepath = filePath;
+                    photo.CachePath = Path.GetFileName(FileCopyToLocal(filePath, true));
+                }
+            }
         }
 
         /// <summary>
@@ -320,6 +333,9 @@ namespace EPPlus.Data
             _dataJsonForUpdateCheck = JsonConvert.SerializeObject(Data);
         }
 
+        /// <summary>
+        /// ページ一覧用のサムネイル画像を作る
+        /// </summary>
         public async Task CreateCurrentPageThumbnail()
         {
             IsCreateThumbnailFlag = true;
