@@ -8,7 +8,7 @@ namespace EPPlus.Util
     /// <summary>
     /// ファイル取得用クラス。引数でタイムアウトを指定できるようにしたWebClientの派生クラスを使用する
     /// </summary>
-    public class FileDownloader
+    public class FileDownloader : IDisposable
     {
         private WebClientWithTimeout _webClient;
 
