@@ -870,11 +870,11 @@ namespace EPPlus
         }
       }
       // Any argument ending in the template extension becomes edit mode, including one that began
-      // with /set:.
+      // with /set:. After /dat: the path is the part that follows the switch.
       if (Path.GetExtension(arg) == "." + AppConfig.TemplateFileNameExtension)
       {
         param = EditModeParameter;
-        path = arg;
+        path = arg.StartsWith(EditModeParameter, StringComparison.OrdinalIgnoreCase) ? arg.Substring(EditModeParameter.Length) : arg;
       }
       return param;
     }

@@ -766,6 +766,21 @@ internal sealed class Settings : ApplicationSettingsBase
     [UserScopedSetting]
     [DebuggerNonUserCode]
     [DefaultSettingValue("")]
+    public string DownloadedDate
+    {
+        get
+        {
+            return (string)this["DownloadedDate"];
+        }
+        set
+        {
+            this["DownloadedDate"] = (object)value;
+        }
+    }
+
+    [UserScopedSetting]
+    [DebuggerNonUserCode]
+    [DefaultSettingValue("")]
     public string StoredUserColors
     {
         get

@@ -1,4 +1,5 @@
 using EPPlus.Util;
+using EPPlus.Views;
 using Microsoft.Web.WebView2.Core;
 using System;
 using System.Diagnostics;

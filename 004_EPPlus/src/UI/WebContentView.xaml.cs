@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using Microsoft.Web.WebView2.Core;
 using EPPlus.Util;
+using EPPlus.Views;
 
 namespace EPPlus.UI
 {

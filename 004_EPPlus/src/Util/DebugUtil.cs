@@ -95,11 +95,11 @@ namespace EPPlus.Util
         [XmlRoot("debugItem")]
         public class DebugItem
         {
-            [XmlElement("goEpsonRegionName")]
-            public string goEpsonRegionName;
+            [XmlElement("goMivolixRegionName")]
+            public string goMivolixRegionName;
 
-            [XmlElement("stgEpsonHelpUriFlag")]
-            public bool stgEpsonHelpUriFlag = false;
+            [XmlElement("stgMivolixHelpUriFlag")]
+            public bool stgMivolixHelpUriFlag = false;
 
             [XmlElement("createPlusURL")]
             public string createPlusURL;

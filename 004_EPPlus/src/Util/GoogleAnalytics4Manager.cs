@@ -85,6 +85,28 @@ namespace EPPlus.Util
         }
 
         /// <summary>
+        /// 日ごとの利用情報を送信
+        /// </summary>
+        public void SendDailyUsage(AnalyticsDailyUsageInfo analyticsDailyUsageInfo, bool isAsync = true)
+        {
+            if (AppConfig.GetInstance().IsUseSurveyValid == false)
+                return;
+            var eventData = this.CreateEventData(CustomEvent_DailyUsage, analyticsDailyUsageInfo.sendParams());
+            this.SendAnalytics(eventData, isAsync);
+        }
+
+        /// <summary>
+        /// 月ごとの利用情報を送信
+        /// </summary>
+        public void SendMonthlyUsage(AnalyticsMonthlyUsageInfo analyticsMonthlyUsageInfo, bool isAsync = true)
+        {
+            if (AppConfig.GetInstance().IsUseSurveyValid == false)
+                return;
+            var eventData = this.CreateEventData(CustomEvent_MonthlyUsage, analyticsMonthlyUsageInfo.sendParams());
+            this.SendAnalytics(eventData, isAsync);
+        }
+
+        /// <summary>
         /// 送信未了データを送信
         /// </summary>
         public void SendUnsentData(Action didEnd, bool isAsync = true)
@@ -472,6 +494,8 @@ namespace EPPlus.Util
 
         private static string CustomEvent_AppStart                          = "app_start";                  // アプリ起動
         private static string CustomEvent_Print                             = "print";                      // 印刷
+        private static string CustomEvent_DailyUsage                        = "daily_usage";                // 日ごとの利用状況
+        private static string CustomEvent_MonthlyUsage                      = "monthly_usage";              // 月ごとの利用状況
         private static string CustomParamKey_LaunchType                     = "launch_type";                // 起動タイプ
 
         private static string LaunchType_Nomal                              = "Nomal";

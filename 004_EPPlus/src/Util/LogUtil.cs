@@ -15,7 +15,8 @@ namespace EPPlus.Util
         {
             I = 1,
             W = 2,
-            E = 4
+            E = 4,
+            T = 8
         }
 
         // logファイルを保存しているフォルダ
@@ -127,6 +128,15 @@ namespace EPPlus.Util
                 return;
             }
             WriteLineText(msg, Level.E);
+        }
+
+        public void Trace(string msg)
+        {
+            if (!IsEnabled)
+            {
+                return;
+            }
+            WriteLineText(msg, Level.T);
         }
 
         /// <summary>

@@ -236,7 +236,7 @@ namespace EPPlus.Views
             if (!PrintManager.IsPrintDriverEnabled(selectedComputerName))
             {
                 // アラートを表示する
-                MessageBoxUtil.ShowAlert(Resources.IDS_A12);
+                MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A12);
 
                 Mouse.OverrideCursor = null;
                 return;
@@ -249,7 +249,7 @@ namespace EPPlus.Views
                 if (PrintManager.IsSimpleDriver(selectedComputerName))
                 {
                     // メッセージを表示する
-                    MessageBoxUtil.ShowError(Resources.IDS_E07);
+                    MessageBoxUtil.ShowError(Properties.Resources.IDS_E07);
 
                     // 選択値を戻す
                     if (PrintManager.PrinterTypeValue != null)
@@ -264,7 +264,7 @@ namespace EPPlus.Views
                 else if (!PrintManager.IsPicSupportedDriver(selectedComputerName))
                 {
                     // メッセージを表示する
-                    MessageBoxUtil.ShowError(Resources.IDS_E08);
+                    MessageBoxUtil.ShowError(Properties.Resources.IDS_E08);
 
                     // 選択値を戻す
                     if (PrintManager.PrinterTypeValue != null)
@@ -516,7 +516,7 @@ namespace EPPlus.Views
             menuDatas.Add(new MenuData2
             {
                 Function = "LA",
-                Text = Resources.IDS_PHOTO,
+                Text = Properties.Resources.IDS_PHOTO,
                 Command = MainWindow.NavigationSelectLayoutPageCommand,
                 CommandParameter = "LA_SP",
                 CategoryId = "LA_SP",
@@ -529,7 +529,7 @@ namespace EPPlus.Views
             menuDatas.Add(new MenuData2
             {
                 Function = "LA",
-                Text = Resources.IDS_FREE_LAYOUT,
+                Text = Properties.Resources.IDS_FREE_LAYOUT,
                 Command = MainWindow.NavigationSelectLayoutPageCommand,
                 CommandParameter = "LA_FL",
                 CategoryId = "LA_FL",
@@ -662,7 +662,7 @@ namespace EPPlus.Views
                     data.IsEnabled = false;
                     // ToolTipService.ShowOnDisabled in the template lets this tooltip appear on
                     // the disabled button.
-                    data.ToolTip = new ToolTip { Content = Resources.IDS_CANNOT_PRINT };
+                    data.ToolTip = new ToolTip { Content = Properties.Resources.IDS_CANNOT_PRINT };
                 }
             }
         }
@@ -1015,7 +1015,7 @@ namespace EPPlus.Views
                 // UnselectAll re-enters WebContentListBox_SelectionChanged with no selection,
                 // which returns before this method's result is used.
                 WebContentListBox.UnselectAll();
-                MessageBoxUtil.ShowAlert(Resources.IDS_CANNOT_CONNECT_INTERNET);
+                MessageBoxUtil.ShowAlert(Properties.Resources.IDS_CANNOT_CONNECT_INTERNET);
                 return false;
             }
             if (WebContentManager.CheckWebView2Runtime())
@@ -1066,7 +1066,7 @@ namespace EPPlus.Views
 
             // テンプレートの更新有無
             long totalCategoryFileSize = uManager.GetUpdateCategoriesTotalSize();
-            dialog.Message1 = String.Format(Resources.IDS_CONFIRM_DOWNLOAD_LATEST_TEMPLATES, totalCategoryFileSize);
+            dialog.Message1 = String.Format(Properties.Resources.IDS_CONFIRM_DOWNLOAD_LATEST_TEMPLATES, totalCategoryFileSize);
             dialog.Message2 = uManager.GetUpdateCategoriesMessage();
             dialog.ShowDialog();
             if (dialog.DialogResult == true)
@@ -1074,7 +1074,7 @@ namespace EPPlus.Views
                 // テンプレートのダウンロードを行い、正常終了していたら、表示を更新する
                 var conDialog = new CommonProgressDialog(ExecDownloadAsync);
                 conDialog.Owner = GetOwnerWindow();
-                conDialog.Message = Resources.IDS_TEMPLATES_LIST_UPDATING;
+                conDialog.Message = Properties.Resources.IDS_TEMPLATES_LIST_UPDATING;
                 // The result becomes bRefresh in Page_FirstLoaded; true causes the page contents
                 // to be rebuilt.
                 return (bool)conDialog.ShowDialog();
@@ -1120,7 +1120,7 @@ namespace EPPlus.Views
             {
                 _logUtil.I(e.ToString());
                 // ダウンロードエラーアラートを表示する
-                MessageBoxUtil.ShowAlert(Resources.IDS_A25);
+                MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A25);
                 return false;
             }
             finally
@@ -1152,7 +1152,7 @@ namespace EPPlus.Views
                 // 「アプリケーションを更新しますか」スイッチダイアログの表示
                 var dialog = new ApplicationDLConfirmationDialog();
                 dialog.Owner = GetOwnerWindow();
-                dialog.Message1 = Resources.IDS_CONFIRM_UPDATE_APPLICATION;
+                dialog.Message1 = Properties.Resources.IDS_CONFIRM_UPDATE_APPLICATION;
                 dialog.ShowDialog();
                 if (dialog.DialogResult == true)
                 {

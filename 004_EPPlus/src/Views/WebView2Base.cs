@@ -1,3 +1,4 @@
+using EPPlus.Util;
 using EPPlus.Views;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
