@@ -14,7 +14,7 @@ namespace EPPlus.Util
     static class CommandLineArgsNotifier
     {
         // ハンドラ名
-        private static readonly string ApplicationId = "74D7C099-FDD2-4DD9-B5F5-584A6D881C1A";
+        internal static string ApplicationId { get; set; } = "74D7C099-FDD2-4DD9-B5F5-584A6D881C1A";
         private static readonly string HandlerName = "EPPlusHandler";
 
         public delegate void CommandLineNotificationHandler(object sender, CommandLineEventArgs e);

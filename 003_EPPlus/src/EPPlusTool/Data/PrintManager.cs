@@ -1,9 +1,9 @@
 using epc;
+using EPPlus.Data;
 using EPPlus.Util;
 using EPPlusTool.Util;
 using Ionic.Zip;
 using Microsoft.Win32;
-using Microsoft.Windows.Shell;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
+using AppConfig = EPPlusTool.Util.AppConfig;
 
 namespace EPPlusTool.Data
 {

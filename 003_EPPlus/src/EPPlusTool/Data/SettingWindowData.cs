@@ -14,8 +14,8 @@ using EPPlusTool.Properties;
 using EPPlusTool.Util;
 
 using EPESCAPE_STRUCT_PAPERPATHINFO = EPPlus.Util.PrinterStatus.EPESCAPE_STRUCT_PAPERPATHINFO;
-using LogUtil = EPPlusTool.Util.LogUtil;
-using PrinterType = PrintManager.PrinterType;
+using LogUtil = EPPlus.Util.LogUtil;
+using PrinterType = EPPlusTool.Data.PrintManager.PrinterType;
 
 namespace EPPlusTool.Data
 {

@@ -14,6 +14,8 @@ using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using AppConfig = EPPlusTool.Util.AppConfig;
+using SystemCommands = EPPlus.Port.SystemCommands;
 
 namespace EPPlusTool.Views
 {
@@ -403,9 +405,9 @@ namespace EPPlusTool.Views
 
         private bool CheckPrinter(int checkMode = (int)CheckPrinterMode.Clip)
         {
-            // Here the printer settings may be shown to the user. A false result displays the
-            // error, and every caller then closes the window.
-            if (!SettingDataManager.GetInstance().CheckCurrentPrinter(showPrinterSettings: true, checkMode))
+            // Only whether the saved printers are installed is checked here. A false result
+            // displays the error, and every caller then closes the window.
+            if (!SettingDataManager.GetInstance().CheckCurrentPrinter(checkOnlyExist: true, checkMode))
             {
                 MessageBox.Show(Properties.Resources.IDS_ERR_NOSELECTEDPRINTER, Properties.Resources.IDS_APP_NAME, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
