@@ -2,7 +2,6 @@ using EPPlus.Dialog;
 using EPPlus.Properties;
 using EPPlus.Util;
 using Newtonsoft.Json;
-using SQLite.CodeFirst;
 using System;
 using System.IO;
 using System.Windows;
