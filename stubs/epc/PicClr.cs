@@ -1,7 +1,7 @@
 // Stand-in for epc.PicClr, the printer vendor's driver interface (PicClr.dll), which is not in this
 // repository. It binds to an installed print queue with an EPSON driver and answers from a small
 // fixed table of paper sources, page sizes, media types, qualities, margins and duplex modes; the
-// printing geometry comes from the chosen page and margin, in dots at the table's resolution.
+// printing geometry comes from the chosen page, margin and quality.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,12 +42,13 @@ namespace epc
         private const int SOURCE_DISC = 4;
         private const int PAGE_A4 = 9;
         private const int MEDIA_PLAIN = 1;
+        private const int POSTCARD_ADDRESS_MEDIA = 340;
         private const int QUALITY_DRAFT = 3;
+        private const int QUALITY_HIGH = 2;
         private const int DUPLEX_OFF = 1;
         private const int DUPLEX_AUTO = 2;
         private const int BINDING_TOP = 3;
         private const int MODEL_YEAR = 2020;
-        private const int DPI = 720;
         private const double MARGIN_MM = 3;
         private const double DISC_CENTER_TOP_MM = 63;
 
@@ -77,15 +78,15 @@ namespace epc
             new Item { Id = 264, Name = "Return Postcard 200 x 148 mm", Width = 200, Height = 148, Borderless = true },
         };
 
-        // Borderless marks the media a borderless page may use, Duplex the media duplex allows.
+        // Duplex marks the media that duplex allows.
         private static readonly Item[] Media =
         {
             new Item { Id = MEDIA_PLAIN, Name = "Plain Paper", Duplex = true },
-            new Item { Id = 325, Name = "Photo Paper Glossy", Borderless = true },
-            new Item { Id = 329, Name = "Photo Paper Semi-Gloss", Borderless = true },
-            new Item { Id = 340, Name = "Postcard (Address Side)", Borderless = true },
-            new Item { Id = 449, Name = "Double-Sided Photo Paper Glossy", Borderless = true, Duplex = true },
-            new Item { Id = 450, Name = "Double-Sided Photo Paper Semi-Gloss", Borderless = true, Duplex = true },
+            new Item { Id = 325, Name = "Photo Paper Glossy" },
+            new Item { Id = 329, Name = "Photo Paper Semi-Gloss" },
+            new Item { Id = POSTCARD_ADDRESS_MEDIA, Name = "Postcard (Address Side)" },
+            new Item { Id = 449, Name = "Double-Sided Photo Paper Glossy", Duplex = true },
+            new Item { Id = 450, Name = "Double-Sided Photo Paper Semi-Gloss", Duplex = true },
         };
 
         private static readonly Item[] DiscMedia =
@@ -100,7 +101,7 @@ namespace epc
         {
             new Item { Id = QUALITY_DRAFT, Name = "Draft" },
             new Item { Id = 1, Name = "Standard" },
-            new Item { Id = 2, Name = "High" },
+            new Item { Id = QUALITY_HIGH, Name = "High" },
         };
 
         private static readonly Item[] Duplexes =
@@ -111,7 +112,6 @@ namespace epc
         };
 
         private static readonly int[] PostcardPages = { 263, 264 };
-        private const int POSTCARD_ADDRESS_MEDIA = 340;
 
         private string _printerName;
         private string _error = "";
@@ -169,7 +169,8 @@ namespace epc
         public string GetSourceName(int id) => Name(Sources, id);
 
         /// <summary>
-        /// Page and media that the new source lacks fall back to its first ones.
+        /// Margin, page and media that the new source lacks fall back to its first ones, and duplex
+        /// turns off where it can't be had.
         /// </summary>
         public void SetSourceId(int id)
         {
@@ -182,6 +183,8 @@ namespace epc
                 _pageId = GetAllPageIds()[0];
             if (!GetAllMediaIds().Contains(_mediaId))
                 _mediaId = GetAllMediaIds()[0];
+            if (!GetEnableDuplexIds().Contains(_duplexId))
+                _duplexId = DUPLEX_OFF;
         }
 
         public int GetMargins() => _margins;
@@ -196,10 +199,16 @@ namespace epc
             return _sourceId == SOURCE_DISC ? new[] { 1 } : new[] { 0, 1 };
         }
 
+        /// <summary>
+        /// Borderless turns duplex off.
+        /// </summary>
         public void SetMargins(int margins)
         {
-            if (Accept(GetEnableMargins(), margins, "margin setting"))
-                _margins = margins;
+            if (!Accept(GetEnableMargins(), margins, "margin setting"))
+                return;
+            _margins = margins;
+            if (!GetEnableDuplexIds().Contains(_duplexId))
+                _duplexId = DUPLEX_OFF;
         }
 
         public int[] GetAllPageIds()
@@ -237,7 +246,7 @@ namespace epc
         }
 
         /// <summary>
-        /// The address side of a postcard only on postcards; borderless and duplex narrow the rest.
+        /// The address side of a postcard only on postcards; duplex narrows the rest.
         /// </summary>
         public int[] GetEnableMediaIds()
         {
@@ -245,7 +254,6 @@ namespace epc
                 return GetAllMediaIds();
             return Media.Where(media => GetAllMediaIds().Contains(media.Id)
                     && (media.Id != POSTCARD_ADDRESS_MEDIA || PostcardPages.Contains(_pageId))
-                    && (_margins == 1 || media.Borderless)
                     && (_duplexId == DUPLEX_OFF || media.Duplex))
                 .Select(media => media.Id).ToArray();
         }
@@ -334,24 +342,25 @@ namespace epc
         }
 
         /// <summary>
-        /// Sizes and offsets in dots. With margins the printable area is inset on every side by
-        /// the physical offset; borderless prints the whole sheet. The disc centre sits in the
-        /// middle of the page width.
+        /// Sizes and offsets in dots of the quality's resolution: 360 dpi draft, 720 standard, 1440
+        /// high. With margins the printable area is inset on every side by the physical offset;
+        /// borderless prints the whole sheet. The disc centre sits in the middle of the page width.
         /// </summary>
         public PrintingInfo GetPrintingInfo()
         {
             var page = Pages.FirstOrDefault(p => p.Id == _pageId);
             if (_printerName == null || page == null)
                 return null;
-            var paper = new Size(Dots(page.Width), Dots(page.Height));
-            int offset = _margins == 1 ? Dots(MARGIN_MM) : 0;
+            int dpi = _qualityId == QUALITY_DRAFT ? 360 : (_qualityId == QUALITY_HIGH ? 1440 : 720);
+            var paper = new Size(Dots(page.Width, dpi), Dots(page.Height, dpi));
+            int offset = _margins == 1 ? Dots(MARGIN_MM, dpi) : 0;
             return new PrintingInfo
             {
                 xyPaperSize = paper,
                 xyRealPaperSize = paper,
-                xyResolution = new Size(DPI, DPI),
-                xyRealResolution = new Size(DPI, DPI),
-                xyCenterForCDR = new Size(paper.Width / 2, Dots(DISC_CENTER_TOP_MM)),
+                xyResolution = new Size(dpi, dpi),
+                xyRealResolution = new Size(dpi, dpi),
+                xyCenterForCDR = new Size(paper.Width / 2, Dots(DISC_CENTER_TOP_MM, dpi)),
                 PhysicalOffsetX = offset,
                 PhysicalOffsetY = offset
             };
@@ -362,8 +371,12 @@ namespace epc
             _printerName = null;
         }
 
+        /// <summary>
+        /// Each setting call leaves the message of its own refusal, or none.
+        /// </summary>
         private bool Accept(int[] ids, int id, string what)
         {
+            _error = "";
             if (ids.Contains(id))
                 return true;
             Fail(3, "The " + what + " " + id + " is not available with the current settings.");
@@ -376,7 +389,7 @@ namespace epc
             return code;
         }
 
-        private static int Dots(double mm) => (int)Math.Round(mm / 25.4 * DPI);
+        private static int Dots(double mm, int dpi) => (int)Math.Round(mm / 25.4 * dpi);
 
         private static int[] Ids(Item[] items) => items.Select(item => item.Id).ToArray();
 
