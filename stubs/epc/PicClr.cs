@@ -1,5 +1,5 @@
 // Stand-in for epc.PicClr, the printer vendor's driver interface (PicClr.dll), which is not in this
-// repository. It binds to an installed print queue with an EPSON driver and answers from a small
+// repository. It binds to an installed print queue and answers from a small
 // fixed table of paper sources, page sizes, media types, qualities, margins and duplex modes; the
 // printing geometry comes from the chosen page, margin and quality.
 using System;
@@ -124,7 +124,7 @@ namespace epc
         private int _bindingPositionId;
 
         /// <summary>
-        /// 0 when the queue exists and has an EPSON driver; the settings then return to the driver
+        /// 0 when the queue exists; the settings then return to the driver
         /// defaults. Otherwise nonzero, and GetErrorString tells why.
         /// </summary>
         public int PrinterSpecifies(string printerName)
@@ -132,10 +132,8 @@ namespace epc
             try
             {
                 using (var server = new LocalPrintServer())
-                using (var queue = server.GetPrintQueue(printerName))
+                using (server.GetPrintQueue(printerName))
                 {
-                    if (queue.QueueDriver.Name.IndexOf("EPSON", StringComparison.OrdinalIgnoreCase) < 0)
-                        return Fail(2, "The driver of " + printerName + " is not supported.");
                 }
             }
             catch (Exception e) when (e is PrintQueueException || e is ArgumentException)
