@@ -9,7 +9,6 @@ using System.ComponentModel;
 using System.Windows.Xps;
 using System.Windows.Documents;
 using System.Windows.Xps.Serialization;
-using EPPlus.Print;
 using EPPlus.Util;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;

@@ -3,6 +3,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Printing;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -10,6 +12,7 @@ using System.Windows.Documents.Serialization;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Xps;
+using System.Windows.Xps.Packaging;
 using System.Windows.Xps.Serialization;
 using EPPlus.Data;
 using EPPlus.Util;
@@ -136,6 +139,72 @@ namespace EPPlus.Data
                 Directory.CreateDirectory(_prtDebugPrintDirPath);
             }
             _logUtil.I("E");
+        }
+
+        /// <summary>
+        /// Pushes the settings PreparePrint gave _pic to the driver, then writes the document to
+        /// the selected queue as one job of Pages copies. A cancel request is checked after each
+        /// written page; the result's Cancelled reports it. A writing error is thrown to the caller.
+        /// </summary>
+        internal Task<WritingCompletedEventArgs> PerformPrint(FixedDocument printDocument, bool isApfApplied, bool isVerticalLayout)
+        {
+            _logUtil.I("S (isApfApplied = " + isApfApplied + ", isVerticalLayout = " + isVerticalLayout + ")");
+
+            if (_printingInfo == null)
+            {
+                throw new InvalidOperationException();
+            }
+
+            _pic.SetToDriver();
+
+            // Debug output: each job is also written as an XPS file in the folder PreparePrint made.
+            if (_prtDebugPrintDirPath != null)
+            {
+                _prtDebugPrintJobCount++;
+                string xpsPath = Path.Combine(_prtDebugPrintDirPath, _prtDebugPrintJobCount + ".xps");
+                using (XpsDocument xpsDocument = new XpsDocument(xpsPath, FileAccess.ReadWrite))
+                {
+                    XpsDocument.CreateXpsDocumentWriter(xpsDocument).Write(printDocument);
+                }
+            }
+
+            // The queue is opened after SetToDriver, so its user ticket carries the driver settings.
+            PrintServer server = new PrintServer();
+            PrintQueue queue = server.GetPrintQueue(PrinterTypeValue);
+            queue.CurrentJobSettings.Description = JobName;
+
+            PrintTicket ticket = queue.UserPrintTicket;
+            ticket.CopyCount = Pages;
+            // Horizontal layouts are laid out with width and height swapped.
+            ticket.PageOrientation = isVerticalLayout ? PageOrientation.Portrait : PageOrientation.Landscape;
+
+            var completion = new TaskCompletionSource<WritingCompletedEventArgs>();
+            XpsDocumentWriter writer = PrintQueue.CreateXpsDocumentWriter(queue);
+            writer.WritingProgressChanged += (sender, e) =>
+            {
+                if (IsCanceled)
+                {
+                    writer.CancelAsync();
+                }
+            };
+            writer.WritingCompleted += (sender, e) =>
+            {
+                _logUtil.I("WritingCompleted (Cancelled = " + e.Cancelled + ")");
+                queue.Dispose();
+                server.Dispose();
+                if (e.Error != null)
+                {
+                    completion.SetException(e.Error);
+                }
+                else
+                {
+                    completion.SetResult(e);
+                }
+            };
+            writer.WriteAsync(printDocument, ticket);
+
+            _logUtil.I("E");
+            return completion.Task;
         }
 
         internal void FinishPrint(bool isColorManagementEnabled, bool isVerticalLayout)

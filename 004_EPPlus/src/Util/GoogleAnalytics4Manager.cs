@@ -13,8 +13,9 @@ using EPPlus.Properties;
 namespace EPPlus.Util
 {
     /// <summary>
-    /// Records app starts and print jobs for the analytics service. Every record is first saved in
-    /// user settings and only dropped once sent, so records survive failed sends and restarts.
+    /// Records app starts, print jobs and daily and monthly usage for the analytics service. Every
+    /// record is first saved in user settings and only dropped once sent, so records survive
+    /// failed sends and restarts.
     /// </summary>
     class GoogleAnalytics4Manager
     {
@@ -81,6 +82,29 @@ namespace EPPlus.Util
             // パラメーターから送信イベントデータを作成する
             var eventData = this.CreateEventData(CustomEvent_Print, eventParams);
             // アナリティクス送信
+            this.SendAnalytics(eventData, isAsync);
+        }
+
+        /// <summary>
+        /// 日ごとの利用情報を送信
+        /// </summary>
+        /// <param name="analyticsDailyUsageInfo"></param>
+        public void SendDailyUsage(AnalyticsDailyUsageInfo analyticsDailyUsageInfo, bool isAsync = true)
+        {
+            if (AppConfig.GetInstance().IsUseSurveyValid == false)
+                return;
+            var eventData = this.CreateEventData(CustomEvent_DailyUsage, analyticsDailyUsageInfo.sendParams());
+            this.SendAnalytics(eventData, isAsync);
+        }
+        /// <summary>
+        /// 月ごとの利用情報を送信
+        /// </summary>
+        /// <param name="analyticsMonthlyUsageInfo"></param>
+        public void SendMonthlyUsage(AnalyticsMonthlyUsageInfo analyticsMonthlyUsageInfo, bool isAsync = true)
+        {
+            if (AppConfig.GetInstance().IsUseSurveyValid == false)
+                return;
+            var eventData = this.CreateEventData(CustomEvent_MonthlyUsage, analyticsMonthlyUsageInfo.sendParams());
             this.SendAnalytics(eventData, isAsync);
         }
 
@@ -472,6 +496,8 @@ namespace EPPlus.Util
 
         private static string CustomEvent_AppStart                          = "app_start";                  // アプリ起動
         private static string CustomEvent_Print                             = "print";                      // 印刷
+        private static string CustomEvent_DailyUsage                        = "daily_usage";                // 日ごとの利用情報
+        private static string CustomEvent_MonthlyUsage                      = "monthly_usage";              // 月ごとの利用情報
         private static string CustomParamKey_LaunchType                     = "launch_type";                // 起動タイプ
 
         private static string LaunchType_Nomal                              = "Nomal";
