@@ -168,12 +168,13 @@ namespace EPPlus.Data
                 }
             }
 
-            // The queue is opened after SetToDriver, so its user ticket carries the driver settings.
+            // The queue is opened after SetToDriver, so its default tickets carry the driver
+            // settings. UserPrintTicket is null when the user has none of their own.
             PrintServer server = new PrintServer();
             PrintQueue queue = server.GetPrintQueue(PrinterTypeValue);
             queue.CurrentJobSettings.Description = JobName;
 
-            PrintTicket ticket = queue.UserPrintTicket;
+            PrintTicket ticket = queue.UserPrintTicket ?? queue.DefaultPrintTicket;
             ticket.CopyCount = Pages;
             // Horizontal layouts are laid out with width and height swapped.
             ticket.PageOrientation = isVerticalLayout ? PageOrientation.Portrait : PageOrientation.Landscape;
