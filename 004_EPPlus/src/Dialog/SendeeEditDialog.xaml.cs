@@ -45,7 +45,7 @@ namespace EPPlus.Dialog
         private ObservableCollection<string> _jointFirstNames = new() { "", "", "", "", "" };
         private ObservableCollection<int> _jointNameHonorificSelectedIndexs = new() { 1, 1, 1, 1, 1 };
         private ObservableCollection<string> _jointFamilyNames = new() { "", "", "", "", "" };
-        private PrintLog _printLog = null;
+        private PrintLog _printLog;
         private ObservableCollection<AddressData> _addressDatas = new();
 
         public event PropertyChangedEventHandler PropertyChanged = null;
