@@ -901,7 +901,7 @@ namespace EPPlus.UI
         private void UnselectAllItems()
         {
             _logUtil.I("S");
-            ItemSelectManager.GetInstance().UnselectAllItems();
+            ItemSelectManager.GetInstance().UnselectAllItems(null);
 
             if (SelectChanged != null)
             {

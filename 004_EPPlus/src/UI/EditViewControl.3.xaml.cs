@@ -9,7 +9,7 @@ namespace EPPlus.UI
     using System.Windows.Threading;
     using EPPlus.Data;
     using EPPlus.Util;
-    using EPPlus.Util.AppConfig;
+    using static EPPlus.Util.AppConfig;
     using System.IO;
 
     /// <summary>
@@ -250,7 +250,7 @@ namespace EPPlus.UI
             if (typeof(T) == typeof(TemplatePhoto) && dependItem is TemplateImageFrame)
             {
                 var imageFrame = dependItem as TemplateImageFrame;
-                if (this.IsMultiWorkspaseEdit())
+                if (IsMultiWorkspaseEdit())
                 {
                     workSpaceNum = imageFrame.workSpaceNumber;
                     workSpaceCanvas = GetSelectedWorkSpace(workSpaceNum);
@@ -333,7 +333,7 @@ namespace EPPlus.UI
                     var photo = item as TemplatePhoto;
                     if (photo.CachePath != null)
                     {
-                        if (this.IsMultiWorkspaseEdit())
+                        if (IsMultiWorkspaseEdit())
                         {
                             workSpaceNum = photo.workSpaceNumber;
                             workSpaceCanvas = GetSelectedWorkSpace(workSpaceNum);
@@ -368,7 +368,7 @@ namespace EPPlus.UI
                 else
                 {
                     var clipart = item as TemplateClipart;
-                    if (this.IsMultiWorkspaseEdit())
+                    if (IsMultiWorkspaseEdit())
                     {
                         workSpaceNum = clipart.workSpaceNumber;
                         workSpaceCanvas = GetSelectedWorkSpace(workSpaceNum);
@@ -386,7 +386,7 @@ namespace EPPlus.UI
                 if (item == null)
                 {
                     var pointCollection = new PointCollection();
-                    if (this.IsMultiWorkspaseEdit())
+                    if (IsMultiWorkspaseEdit())
                     {
                         // A new shape goes on the first work space that the selection rectangle
                         // touches. A result of 0 means none is touched, and nothing is created.
@@ -420,7 +420,7 @@ namespace EPPlus.UI
                 else
                 {
                     var shape = item as TemplateShape;
-                    if (this.IsMultiWorkspaseEdit())
+                    if (IsMultiWorkspaseEdit())
                     {
                         workSpaceNum = shape.workSpaceNumber;
                         workSpaceCanvas = GetSelectedWorkSpace(workSpaceNum);
@@ -444,7 +444,7 @@ namespace EPPlus.UI
                 if (item == null)
                 {
                     var pointCollection = new PointCollection();
-                    if (this.IsMultiWorkspaseEdit())
+                    if (IsMultiWorkspaseEdit())
                     {
                         workSpaceNum = this.GetSelectionRangeOverWorkSpaceNumber();
                         if (workSpaceNum > 0)
@@ -475,7 +475,7 @@ namespace EPPlus.UI
                 else
                 {
                     var message = item as TemplateMessage;
-                    if (this.IsMultiWorkspaseEdit())
+                    if (IsMultiWorkspaseEdit())
                     {
                         workSpaceNum = message.workSpaceNumber;
                         workSpaceCanvas = GetSelectedWorkSpace(workSpaceNum);
@@ -531,7 +531,7 @@ namespace EPPlus.UI
             // the caller.
             if (editViewItem != null && !editViewItem.IsOutOfMemory)
             {
-                if (this.IsMultiWorkspaseEdit())
+                if (IsMultiWorkspaseEdit())
                 {
                     // The work space is looked up again from workSpaceNum, because a branch may
                     // have changed that number.
@@ -640,7 +640,7 @@ namespace EPPlus.UI
                             newAutolayoutMessage.fontInfo.Color = newSavedMessage.fontInfo.Color;
                         }
                     }
-                    this.AddTextEditViewToCanvas(canvas, new TemplateMessage(newAutolayoutMessage));
+                    this.AddTextEditViewToCanvas<SendeeEditView>(canvas, new TemplateMessage(newAutolayoutMessage));
                 }
             }
             else
@@ -650,7 +650,7 @@ namespace EPPlus.UI
                     this._templateDataManager.Data.sendeeAutoLayoutMessages.Add(new TemplateMessage(autolayoutTemplateMessage));
 
                     var newAutolayoutMessage = new TemplateMessage(autolayoutTemplateMessage);
-                    this.AddTextEditViewToCanvas(canvas, newAutolayoutMessage);
+                    this.AddTextEditViewToCanvas<SendeeEditView>(canvas, newAutolayoutMessage);
                 }
             }
             // Saved messages are cleared, so they are applied only once.

@@ -306,7 +306,7 @@ namespace EPPlus.UI
                     }
                 case "D":
                     {
-                        BackgroundPattern patternBackground = new BackgroundPattern(templateData.backgroundData.backgroundPattern.originalImagePath);
+                        BackgroundPattern patternBackground = new BackgroundPattern(templateData.backgroundData.backgroundPattern.originalImagePath, GetBackgroundPatternCategoryId(templateData.backgroundData.backgroundPattern.originalImagePath));
                         ProjectManager.GetInstance().UndoManager.UndoRegistration<UndoRedoBackgroundChangeCommandArgs>(UndoBackgroundChangeCommand, new UndoRedoBackgroundChangeCommandArgs(patternBackground));
                         return;
                     }
@@ -317,6 +317,14 @@ namespace EPPlus.UI
                         return;
                     }
             }
+        }
+
+        /// <summary>
+        /// 絵柄のカテゴリ(絵柄ファイルのあるフォルダ名)
+        /// </summary>
+        private static string GetBackgroundPatternCategoryId(string bgPatternFilePath)
+        {
+            return System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(bgPatternFilePath));
         }
 
         /// <summary>
@@ -973,8 +981,8 @@ namespace EPPlus.UI
                 }
                 else
                 {
-                    // Only the add-item purposes can report "Completed". A multi-select always
-                    // reports "Failed", even when it selected items.
+                    // Only the add-item purposes can report an added item. A multi-select always
+                    // reports none, even when it selected items.
                     completed = this.AddItemForAfterRangeSelection();
                 }
 
@@ -989,7 +997,7 @@ namespace EPPlus.UI
 
                 if (this.RangeSelectionStatusChanged != null)
                 {
-                    RangeSelectionStatusChangedEventArgs.Statuses status = (completed) ? RangeSelectionStatusChangedEventArgs.Statuses.Completed : RangeSelectionStatusChangedEventArgs.Statuses.Failed;
+                    RangeSelectionStatusChangedEventArgs.Statuses status = (completed) ? RangeSelectionStatusChangedEventArgs.Statuses.AddedItemAndEnded : RangeSelectionStatusChangedEventArgs.Statuses.NoAddedItemAndEnded;
                     this.RangeSelectionStatusChanged.Invoke(this, new RangeSelectionStatusChangedEventArgs(this._rangeSelectionPurpose, status));
                 }
             }
@@ -1293,41 +1301,5 @@ namespace EPPlus.UI
 
         #endregion
 
-        #region EventArgs
-
-        public class ItemAddedEventArgs : EventArgs
-        {
-            public EditViewItemBase Item { get; private set; }
-            public ItemAddedEventArgs(EditViewItemBase item) : base()
-            {
-                this.Item = item;
-            }
-        }
-
-        /// <summary>
-        /// Status sent for each range selection. Started and Canceled come from starting and
-        /// aborting, and Completed or Failed comes from release.
-        /// </summary>
-        public class RangeSelectionStatusChangedEventArgs : EventArgs
-        {
-            public enum Statuses
-            {
-                Started,
-                Canceled,
-                Completed,
-                Failed,
-            }
-
-            public RangeSelectionPurposes Purpose { get; private set; }
-            public Statuses Status { get; private set; }
-
-            public RangeSelectionStatusChangedEventArgs(RangeSelectionPurposes purpose, Statuses status) : base()
-            {
-                this.Purpose = purpose;
-                this.Status = status;
-            }
-        }
-
-        #endregion
     }
 }

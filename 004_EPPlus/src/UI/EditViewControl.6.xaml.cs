@@ -109,6 +109,7 @@ namespace EPPlus.UI
             ShapeEllipse,
             ShapeLine,
             MultiSelect,
+            None,
         }
 
         /// <summary>
@@ -625,12 +626,12 @@ namespace EPPlus.UI
                     if (args.IsRedo)
                     {
                         ProjectManager.GetInstance().UndoManager.UndoRegistration(this.UndoBackgroundChangeCommand,
-                                new UndoRedoBackgroundChangeCommandArgs(new BackgroundPattern(tmpl.backgroundData.backgroundPattern.originalImagePath), false));
+                                new UndoRedoBackgroundChangeCommandArgs(new BackgroundPattern(tmpl.backgroundData.backgroundPattern.originalImagePath, GetBackgroundPatternCategoryId(tmpl.backgroundData.backgroundPattern.originalImagePath)), false));
                     }
                     else
                     {
                         ProjectManager.GetInstance().RedoManager.RedoRegistration(this.RedoBackgroundChangeCommand,
-                                new UndoRedoBackgroundChangeCommandArgs(new BackgroundPattern(tmpl.backgroundData.backgroundPattern.originalImagePath), true));
+                                new UndoRedoBackgroundChangeCommandArgs(new BackgroundPattern(tmpl.backgroundData.backgroundPattern.originalImagePath, GetBackgroundPatternCategoryId(tmpl.backgroundData.backgroundPattern.originalImagePath)), true));
                     }
 
                     tmpl.backgroundData.backgroundPattern.patternName = null;
@@ -788,12 +789,12 @@ namespace EPPlus.UI
             if (args.IsRedo == true)
             {
                 ProjectManager.GetInstance().UndoManager.SetLastCommand(
-                    this.UndoSelectChangeCommand, new UndoRedoSelectChangeCommandArgs(new List<string>(itemIds), isRedo: false), paths: null);
+                    this.UndoSelectChangeCommand, new UndoRedoSelectChangeCommandArgs(new List<string>(itemIds), isRedo: false), workFilePath: null);
             }
             else
             {
                 ProjectManager.GetInstance().RedoManager.SetLastCommand(
-                    this.RedoSelectChangeCommand, new UndoRedoSelectChangeCommandArgs(new List<string>(itemIds), isRedo: true), paths: null);
+                    this.RedoSelectChangeCommand, new UndoRedoSelectChangeCommandArgs(new List<string>(itemIds), isRedo: true), workFilePath: null);
             }
 
             // Ids whose item no longer exists are skipped silently. Every listed item is

@@ -10,16 +10,12 @@ using EPPlus.Dialog;
 using EPPlus.Data;
 using System.Windows.Documents;
 using static EPPlus.Data.TemplateDataManager;
-using EPPlus.Data.TemplateFile;
-using EPPlus.Data.TemplateFile.v2;
-using static EPPlus.Data.UndoRedoDataManager;
+using static EPPlus.Data.TemplateFile;
 using System.Windows.Shapes;
 using System.Windows.Controls;
 using Canvas = System.Windows.Controls.Canvas;
 using Control = System.Windows.Controls.Control;
 using Size = System.Windows.Size;
-using EPPlus.Data.TemplateFile.BackWardCompatibilityDataClass.v200;
-using EPPlus.Data.TemplateData.Old;
 
 namespace EPPlus.UI
 {

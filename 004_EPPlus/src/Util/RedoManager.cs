@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EPPlus.Data;
-using EPPlus.UI.EditViewControl;
+using static EPPlus.UI.EditViewControl;
 
 namespace EPPlus.Util
 {

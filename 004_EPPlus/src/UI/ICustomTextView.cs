@@ -1,0 +1,6 @@
+namespace EPPlus.UI
+{
+    public interface ICustomTextView
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace EPPlus.UI
+{
+    public enum TextLayout
+    {
+        Horizontal,
+        Vertical
+    }
+}

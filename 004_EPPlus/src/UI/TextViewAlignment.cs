@@ -1,0 +1,9 @@
+namespace EPPlus.UI
+{
+    public enum TextViewAlignment
+    {
+        Left,
+        Center,
+        Right
+    }
+}
