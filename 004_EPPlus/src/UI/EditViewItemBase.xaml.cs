@@ -328,6 +328,11 @@ namespace EPPlus.UI
         public bool IsLine { get; set; }
         public string DraggingThumb { get; set; }
 
+        /// <summary>
+        /// 直前のクリックの前から選択されていたか
+        /// </summary>
+        protected bool WasSelectedBeforeClick { get; private set; }
+
         public Size MinItemSize { get; set; } = new Size(1, 1);
         public Size MaxItemSize { get; set; } = new Size(double.MaxValue, double.MaxValue);
         public float ScaleMin { get; set; } = 1.0f;
@@ -697,7 +702,7 @@ namespace EPPlus.UI
         /// <summary>
         /// 回転後の外接矩形が、編集エリアにValidAreaInnerMargin以上かかっているか
         /// </summary>
-        public bool IsContainToMovableArea(Rect rect, double angle)
+        public virtual bool IsContainToMovableArea(Rect rect, double angle)
         {
             Rect visual = GetRotatedBounds(rect, angle);
             Rect area = new Rect(OutputCanvasSize);
@@ -957,6 +962,29 @@ namespace EPPlus.UI
         }
 
         /// <summary>
+        /// 元に戻す操作を登録する(保留中は保留中の操作に加える)。編集画面にないときは登録しない
+        /// </summary>
+        private protected void RegisterUndo(DelegateCommand<EditViewControl.UndoRedoCommonDelegateCommandArgs> command, TemplateItemBase template,
+            System.Collections.Generic.List<ItemZindex> zIndexList = null, string[] workFiles = null)
+        {
+            if (command == null)
+            {
+                return;
+            }
+            var undo = new UndoManager.UndoCommand<EditViewControl.UndoRedoCommonDelegateCommandArgs>(command,
+                new EditViewControl.UndoRedoCommonDelegateCommandArgs(ItemId, template, false, zIndexList), workFiles);
+            var undoManager = ProjectManager.GetInstance().UndoManager;
+            if (undoManager.IsReserving)
+            {
+                undoManager.ReservingCommand.Add(undo);
+            }
+            else
+            {
+                undoManager.Push(undo);
+            }
+        }
+
+        /// <summary>
         /// 選択中のアイテムのテンプレート更新を1回の「元に戻す」にまとめる
         /// </summary>
         private static void RunReserved(Action action)
@@ -977,6 +1005,7 @@ namespace EPPlus.UI
                 return;
             }
 
+            WasSelectedBeforeClick = IsSelected;
             if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
             {
                 if (IsSelected)

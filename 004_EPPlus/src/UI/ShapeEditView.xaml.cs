@@ -1,8 +1,6 @@
 using EPPlus.Data;
-using EPPlus.PopupControl;
 using EPPlus.Properties;
 using EPPlus.Util;
-using EPPlus.View;
 using System;
 using System.Linq;
 using System.Windows;
