@@ -108,13 +108,16 @@ namespace EPPlus.UI
         /// </summary>
         public override GeneralTransform GetDesiredTransform(GeneralTransform transform)
         {
-            var affine = transform?.AffineTransform;
-            if (affine == null)
+            if (transform == null)
             {
-                return transform;
+                return null;
             }
 
-            Matrix m = affine.Value;
+            // 3点の写像から変換行列を求める(アフィン変換)
+            Point origin = transform.Transform(new Point(0, 0));
+            Vector unitX = transform.Transform(new Point(1, 0)) - origin;
+            Vector unitY = transform.Transform(new Point(0, 1)) - origin;
+            var m = new Matrix(unitX.X, unitX.Y, unitY.X, unitY.Y, origin.X, origin.Y);
             double scaleX = Math.Sqrt(m.M11 * m.M11 + m.M12 * m.M12);
             double scaleY = Math.Sqrt(m.M21 * m.M21 + m.M22 * m.M22);
             if (scaleX <= 0 || scaleY <= 0)

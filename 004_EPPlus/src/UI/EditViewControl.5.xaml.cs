@@ -68,7 +68,7 @@ namespace EPPlus.UI
         /// </summary>
         private void OnUndoRedoAddEventViewItem(UndoRedoCommonDelegateCommandArgs args)
         {
-            _logUtil.Trace("S");
+            _logUtil.I("S");
 
             if (args == null)
             {
@@ -216,13 +216,13 @@ namespace EPPlus.UI
             }
             else
             {
-                _logUtil.Trace("throw new System.ArgumentException()");
+                _logUtil.I("throw new System.ArgumentException()");
                 // Any view type not handled above cannot be reversed here, so the call fails
                 // instead of leaving stored data and screen out of step.
                 throw new ArgumentException();
             }
 
-            _logUtil.Trace("E");
+            _logUtil.I("E");
         }
 
         /// <summary>
@@ -232,11 +232,11 @@ namespace EPPlus.UI
         /// </summary>
         private void OnUndoRedoRemoveEditViewItem(UndoRedoCommonDelegateCommandArgs args)
         {
-            _logUtil.Trace("S");
+            _logUtil.I("S");
 
             if (args == null)
             {
-                _logUtil.Trace("(args == null) throw new System.ArgumentNullException()");
+                _logUtil.I("(args == null) throw new System.ArgumentNullException()");
                 throw new ArgumentNullException();
             }
 
@@ -244,7 +244,7 @@ namespace EPPlus.UI
 
             if (tmpl is TemplatePhoto photo)
             {
-                _logUtil.Trace("photo.CachePath　= " + photo.CachePath);
+                _logUtil.I("photo.CachePath　= " + photo.CachePath);
 
                 // A positive frameIndex means the photo belongs to a frame that still exists on
                 // screen, so the existing view is reused instead of creating a new one.
@@ -273,7 +273,7 @@ namespace EPPlus.UI
                     editView.SetPhotoWithoutUndo(photo);
 
                     editView.SelectItem(true);
-                    _logUtil.Trace("(photo.image_index > 0) args.ItemId　= " + args.ItemId);
+                    _logUtil.I("(photo.image_index > 0) args.ItemId　= " + args.ItemId);
                 }
                 else
                 {
@@ -316,7 +316,7 @@ namespace EPPlus.UI
                         editView.SetDependencyProperty();
 
                         editView.SelectItem(true);
-                        _logUtil.Trace("else args.ItemId　= " + args.ItemId);
+                        _logUtil.I("else args.ItemId　= " + args.ItemId);
                     }
                 }
             }
@@ -352,7 +352,7 @@ namespace EPPlus.UI
                     editView.SetDependencyProperty();
 
                     editView.SelectItem(true);
-                    _logUtil.Trace(" else if (tmpl is TemplateClipart) args.ItemId　= " + args.ItemId);
+                    _logUtil.I(" else if (tmpl is TemplateClipart) args.ItemId　= " + args.ItemId);
                 }
             }
             else if (tmpl is TemplateShape shape)
@@ -387,7 +387,7 @@ namespace EPPlus.UI
                     editView.SetDependencyProperty();
 
                     editView.SelectItem(true);
-                    _logUtil.Trace(" else if (tmpl is TemplateShape) args.ItemId　= " + args.ItemId);
+                    _logUtil.I(" else if (tmpl is TemplateShape) args.ItemId　= " + args.ItemId);
                 }
             }
             else if (tmpl is TemplateMessage message)
@@ -427,11 +427,11 @@ namespace EPPlus.UI
             }
             else
             {
-                _logUtil.Trace("else throw new System.ArgumentException()");
+                _logUtil.I("else throw new System.ArgumentException()");
                 throw new ArgumentException();
             }
 
-            _logUtil.Trace("E");
+            _logUtil.I("E");
         }
 
         /// <summary>
@@ -442,11 +442,11 @@ namespace EPPlus.UI
         /// </summary>
         private void OnUndoRedoChangeEventViewItem(UndoRedoCommonDelegateCommandArgs args)
         {
-            _logUtil.Trace("S");
+            _logUtil.I("S");
 
             if (args == null)
             {
-                _logUtil.Trace("(args == null) throw new System.ArgumentException()");
+                _logUtil.I("(args == null) throw new System.ArgumentException()");
                 throw new ArgumentNullException();
             }
             var editViewItem = GetEditViewItem(args.ItemId);
@@ -596,7 +596,7 @@ namespace EPPlus.UI
             }
             else if (!(editViewItem is DateTimeEditView))
             {
-                _logUtil.Trace("else throw new System.ArgumentException()");
+                _logUtil.I("else throw new System.ArgumentException()");
                 return;
             }
             editViewItem.SelectItem(true);
@@ -605,7 +605,7 @@ namespace EPPlus.UI
             // they can refresh.
             UndoRedoItemChange?.Invoke(this, null);
 
-            _logUtil.Trace("E");
+            _logUtil.I("E");
         }
 
         /// <summary>
@@ -615,11 +615,11 @@ namespace EPPlus.UI
         /// </summary>
         private void OnUndoRedoReplaceImageEventViewItem(UndoRedoReplaceImageDelegateCommandArgs args)
         {
-            _logUtil.Trace("S");
+            _logUtil.I("S");
 
             if (args == null)
             {
-                _logUtil.Trace("(args == null) throw new System.ArgumentException()");
+                _logUtil.I("(args == null) throw new System.ArgumentException()");
                 throw new ArgumentNullException();
             }
 
@@ -658,11 +658,11 @@ namespace EPPlus.UI
             }
             else
             {
-                _logUtil.Trace("else throw new System.ArgumentException()");
+                _logUtil.I("else throw new System.ArgumentException()");
                 throw new ArgumentException();
             }
 
-            _logUtil.Trace("E");
+            _logUtil.I("E");
         }
 
         /// <summary>
@@ -671,11 +671,11 @@ namespace EPPlus.UI
         /// </summary>
         private void OnUndoRedoApfEventViewItem(UndoRedoCommonDelegateCommandArgs args)
         {
-            _logUtil.Trace("S");
+            _logUtil.I("S");
 
             if (args == null)
             {
-                _logUtil.Trace("(args == null) throw new System.ArgumentException()");
+                _logUtil.I("(args == null) throw new System.ArgumentException()");
                 throw new ArgumentNullException();
             }
 
@@ -705,7 +705,7 @@ namespace EPPlus.UI
                 editViewItem.SelectItem(true);
             }
 
-            _logUtil.Trace("E");
+            _logUtil.I("E");
         }
 
 
@@ -716,7 +716,7 @@ namespace EPPlus.UI
         /// </summary>
         private void OnUndoRedoDragAddEventViewItem(UndoRedoDragDelegateCommandArgs args)
         {
-            _logUtil.Trace("S");
+            _logUtil.I("S");
 
             if (args == null)
             {
@@ -754,7 +754,7 @@ namespace EPPlus.UI
                 // registered for them.
                 editViewItem.RemoveItem();
             }
-            _logUtil.Trace("E");
+            _logUtil.I("E");
         }
 
         #endregion

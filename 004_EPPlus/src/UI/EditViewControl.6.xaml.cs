@@ -289,13 +289,13 @@ namespace EPPlus.UI
             /// <param name="itemId">対象ID</param>
             /// <param name="tmpl">対象テンプレート</param>
             /// <param name="isRedo">是否是Redo</param>
-            /// <param name="itemsZindex">对象的Zindex信息</param>
-            public UndoRedoCommonDelegateCommandArgs(string itemId, TemplateItemBase tmpl, bool isRedo = false, List<ItemZindex> itemsZindex = null)
+            /// <param name="zIndexlst">对象的Zindex信息</param>
+            public UndoRedoCommonDelegateCommandArgs(string itemId, TemplateItemBase tmpl = null, bool isRedo = false, List<ItemZindex> zIndexlst = null)
             {
                 this.ItemId = itemId;
                 this.TemplateItem = tmpl;
                 this.IsRedo = isRedo;
-                this.itemsZindex = itemsZindex;
+                this.itemsZindex = zIndexlst;
             }
         }
 
@@ -712,7 +712,7 @@ namespace EPPlus.UI
             }
 
             // 画面を更新する
-            this.UpdateBackgroundPattern(OutputCanvas, this._templateDataManager);
+            UpdateBackgroundPattern(OutputCanvas, this._templateDataManager);
 
             // BackgroundChangeイベント発生
             if (this.BackgroundChange != null)

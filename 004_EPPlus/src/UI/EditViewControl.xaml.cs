@@ -673,7 +673,7 @@ namespace EPPlus.UI
 				return;
 			}
 
-			PhotoEditView view = AddEditViewItem<TemplatePhoto>(OutputCanvas) as PhotoEditView;
+			PhotoEditView view = AddEditViewItem<TemplatePhoto>(OutputCanvas, null) as PhotoEditView;
 			// Nothing is registered in the template data when the view is null or empty, so the
 			// data never holds an empty photo.
 			if (view != null && !view.IsEmpty)
@@ -702,7 +702,7 @@ namespace EPPlus.UI
 				return;
 			}
 
-			ClipartEditView view = AddEditViewItem<TemplateClipart>(OutputCanvas) as ClipartEditView;
+			ClipartEditView view = AddEditViewItem<TemplateClipart>(OutputCanvas, null) as ClipartEditView;
 			if (view != null && !view.IsEmpty)
 			{
 				_templateDataManager.AddClipart(view.TemplateItem as TemplateClipart);

@@ -716,7 +716,7 @@ namespace EPPlus.UI
             return Window.GetWindow(this) ?? Application.Current?.MainWindow;
         }
 
-        protected double GetDPIScaleX(Window window, double dpi)
+        public static double GetDPIScaleX(Window window, double dpi)
         {
             int dpiX, dpiY;
             if (window != null)
@@ -730,7 +730,7 @@ namespace EPPlus.UI
             return dpi / dpiX;
         }
 
-        protected double GetDPIScaleY(Window window, double dpi)
+        public static double GetDPIScaleY(Window window, double dpi)
         {
             int dpiX, dpiY;
             if (window != null)

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
 using EPPlus.Data;
 using EPPlus.Util;
 
@@ -143,7 +142,7 @@ namespace EPPlus.UI
             TemplatePhoto = null;
             ImageDockPanel.Children.Clear();
             IconDockPanel.Children.Clear();
-            IconDockPanel.Children.Add(new Rectangle
+            IconDockPanel.Children.Add(new System.Windows.Shapes.Rectangle
             {
                 Fill = new SolidColorBrush(Color.FromArgb(0x40, 0x80, 0x80, 0x80)),
                 Stroke = Brushes.Gray,

@@ -696,7 +696,7 @@ namespace EPPlus.UI {
             // A fixed byte budget split evenly across the additional photos. Example: 4 photos
             // give 6,250,000 bytes each; with none listed the whole budget goes to this photo.
             int byteCount = (int)Math.Floor((double)(25000000 / listCount));
-            return ImageUtil.GetMaxDecodeSize((int)imageSize.Width, (int)imageSize.Height, byteCount);
+            return ImageUtil.GetMaxDecodeSize((int)imageSize.Width, (int)imageSize.Height, byteCount, 1);
         }
 
         /// <summary>

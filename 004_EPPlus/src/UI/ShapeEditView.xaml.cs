@@ -1,5 +1,4 @@
 using EPPlus.Data;
-using EPPlus.Properties;
 using EPPlus.Util;
 using System;
 using System.Linq;
@@ -207,7 +206,7 @@ namespace EPPlus.UI
             // points or an unknown shape type; the caller then gets null.
             if (item.IsEmpty)
             {
-                MessageBoxUtil.ShowAlert(Resources.IDS_A14);
+                MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
             }
             return (!item.IsEmpty) ? item : null;
         }
@@ -216,7 +215,7 @@ namespace EPPlus.UI
             var item = new ShapeEditView(templateDataManager, parentCanvas, itemLocationPoints, workSpaceNumber, shapeType);
             if (item.IsEmpty)
             {
-                MessageBoxUtil.ShowAlert(Resources.IDS_A14);
+                MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
             }
             return (!item.IsEmpty) ? item : null;
         }
@@ -238,7 +237,7 @@ namespace EPPlus.UI
                 var item = new ShapeEditView(templateDataManager, tmplShape, parentCanvas, templateType);
                 if (item.IsEmpty)
                 {
-                    MessageBoxUtil.ShowAlert(Resources.IDS_A14);
+                    MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
                 }
                 return (!item.IsEmpty) ? item : null;
             }

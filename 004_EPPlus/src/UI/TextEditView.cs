@@ -1,0 +1,451 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using EPPlus.Data;
+using EPPlus.Util;
+
+namespace EPPlus.UI
+{
+    /// <summary>
+    /// 文字(テキスト枠、ワードアート、宛名の文字) Viewクラス。表示はCustomTextViewに任せる
+    /// </summary>
+    internal class TextEditView : EditViewItemBase
+    {
+        public enum TemplateType
+        {
+            Load = 1,
+            Copy = 2,
+        }
+
+        /// <summary>
+        /// 文字の枠の最小の辺の長さ(px)
+        /// </summary>
+        public static int ItemMinSize
+        {
+            get { return (int)Math.Round(ScreenUtil.MM2PX(3)); }
+        }
+
+        private TemplateMessage _templateMessage;
+        private readonly double _radius;
+        private readonly double _centerRadius;
+        private TextBox _editTextBox;
+
+        /// <summary>
+        /// ダブルクリックされた(宛名の文字で宛先の編集を開く)
+        /// </summary>
+        public event EventHandler DoubleClicked;
+
+        /// <summary>
+        /// 編集中のメッセージ(保存済みのものはTemplateItem)
+        /// </summary>
+        public TemplateMessage TemplateMessage { get { return _templateMessage; } }
+
+        public CustomTextView InnerCustomTextView { get; private set; }
+
+        public bool IsArcText { get { return InnerCustomTextView.IsArcText; } }
+        public bool IsInvert { get { return InnerCustomTextView.IsInvert; } }
+        public double StartAngle { get { return InnerCustomTextView.StartAngle; } }
+        public double EndAngle { get { return InnerCustomTextView.EndAngle; } }
+
+        /// <summary>
+        /// アーク状の文字の帯の太さ(アイテムの座標)
+        /// </summary>
+        public double TextBlockHeight
+        {
+            get
+            {
+                double viewWidth = InnerCustomTextView.OutputCanvas.ActualWidth;
+                double rate = viewWidth > 0 ? Width / viewWidth : 1;
+                return InnerCustomTextView.GetArcThickness(InnerCustomTextView.TextSize) * rate;
+            }
+        }
+
+        public override bool IsEmpty
+        {
+            get { return InnerCustomTextView == null; }
+        }
+
+        /// <summary>
+        /// 範囲選択した矩形に新しい文字を置く
+        /// </summary>
+        public static TextEditView CreateEditView(double pixelRate, double rectPixelRate, TemplateDataManager templateDataManager, double radius, double centerRadius,
+            Canvas parentCanvas, PointCollection itemLocationPoints, int workSpaceNumber)
+        {
+            var message = new TemplateMessage();
+            message.type = TemplateMessage.Type.textframe;
+            message.content = string.Empty;
+            message.scale = 1f;
+            message.workSpaceNumber = workSpaceNumber;
+            message.fontInfo = new TemplateFontInfo
+            {
+                fontName = FontUtil.DefaultFontFamilyNameForEditItem,
+                size = FontUtil.DefaultFontSizeValue,
+                Color = Colors.Black,
+            };
+
+            // 小さすぎる範囲は既定の大きさ(50mm×15mm)にする
+            Rect rect = new Rect(itemLocationPoints[0], itemLocationPoints[1]);
+            if (rect.Width < ItemMinSize || rect.Height < ItemMinSize)
+            {
+                rect = new Rect(rect.X, rect.Y, ScreenUtil.MM2PX(50), ScreenUtil.MM2PX(15));
+            }
+            message.Width = (int)rect.Width;
+            message.Height = (int)rect.Height;
+            message.CenterX = (float)templateDataManager.ConvertCordinateX(rect.X + rect.Width / 2, false);
+            message.CenterY = (float)templateDataManager.ConvertCordinateY(rect.Y + rect.Height / 2, false);
+
+            var view = new TextEditView(templateDataManager, null, message, radius, centerRadius, parentCanvas);
+            if (view.IsEmpty)
+            {
+                return null;
+            }
+            view.UpdateTemplateItem(new TemplateMessage(view._templateMessage));
+            view.RegisterUndo(view.ParentEditViewControl?.UndoAddDelegateCommand, null);
+            return view;
+        }
+
+        public static TextEditView CreateEditView(double pixelRate, double rectPixelRate, TemplateDataManager templateDataManager, TemplateMessage message,
+            double radius, double centerRadius, Canvas parentCanvas, TemplateType templateType)
+        {
+            var view = new TextEditView(templateDataManager, message, message, radius, centerRadius, parentCanvas);
+            if (view.IsEmpty)
+            {
+                if (templateType == TemplateType.Copy)
+                {
+                    MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
+                }
+                return null;
+            }
+            // 読み込みは追加の取り消し対象にしない
+            if (templateType == TemplateType.Copy)
+            {
+                view.RegisterUndo(view.ParentEditViewControl?.UndoAddDelegateCommand, null);
+            }
+            return view;
+        }
+
+        private TextEditView(TemplateDataManager templateDataManager, TemplateItemBase templateItem, TemplateMessage message, double radius, double centerRadius, Canvas parentCanvas)
+            : base(templateDataManager, templateItem, parentCanvas)
+        {
+            InitializeComponent();
+            _radius = radius;
+            _centerRadius = centerRadius;
+            _templateMessage = new TemplateMessage(message);
+
+            try
+            {
+                InnerCustomTextView = new CustomTextView();
+                InnerCustomTextView.Stretch = Stretch.Fill;
+                InnerCustomTextView.TemplateMessage = _templateMessage;
+            }
+            catch
+            {
+                InnerCustomTextView = null;
+                return;
+            }
+            ImageDockPanel.Children.Add(InnerCustomTextView);
+            InitializeEditView();
+
+            // 新しい空の文字はすぐに入力できるようにする
+            Loaded += (sender, e) =>
+            {
+                if (string.IsNullOrEmpty(_templateMessage.content) && ParentEditViewControl != null && _templateMessage.type == TemplateMessage.Type.textframe)
+                {
+                    BeginEditText();
+                }
+            };
+        }
+
+        private void InitializeEditView()
+        {
+            double scale = _templateMessage.scale > 0 ? _templateMessage.scale : 1;
+            SetPositionByCenter(this, _templateMessage.CenterX, _templateMessage.CenterY, Math.Max(1, _templateMessage.Width * scale), Math.Max(1, _templateMessage.Height * scale));
+            MinItemSize = new Size(ItemMinSize, ItemMinSize);
+            MaxItemSize = new Size(Math.Round(ScreenUtil.MM2PX(999.9)), Math.Round(ScreenUtil.MM2PX(999.9)));
+            ScaleMin = 1f;
+            ScaleMax = 1f;
+            RotateAngle = _templateMessage.angle;
+            ZOrderIndex = _templateMessage.zindex;
+            ItemId = _templateMessage.itemId;
+            WorkSpaceNumber = _templateMessage.workSpaceNumber;
+            SetDependencyProperty();
+        }
+
+        public void SetDependencyProperty()
+        {
+            bool isSendee = _templateMessage.type == TemplateMessage.Type.sendee;
+            IsSelectable = true;
+            IsRemovable = !isSendee;
+            CanMove = false;
+            CanChangeMovableState = true;
+            CanDetileSetting = true;
+            CanAlign = true;
+            CanScaleUp = false;
+            CanScaleDown = false;
+            CanRotate = !IsArcText;
+            CanMoveWorkSpace = !isSendee;
+            CanZIndexUp = TemplateDataManager.CanMoveToUpper(TemplateItem);
+            CanZIndexDown = TemplateDataManager.CanMoveToLower(TemplateItem);
+        }
+
+        #region 文字の入力
+        public override void SingleClickEditView(Window ownerWindow)
+        {
+            // 選択済みの文字をもう一度クリックしたら入力する
+            if (WasSelectedBeforeClick && _templateMessage.type == TemplateMessage.Type.textframe)
+            {
+                BeginEditText();
+            }
+        }
+
+        public override void DoubleClickEditView(Window ownerWindow)
+        {
+            DoubleClicked?.Invoke(this, new EventArgs());
+        }
+
+        private void BeginEditText()
+        {
+            if (_editTextBox != null || InnerCustomTextView == null)
+            {
+                return;
+            }
+            _editTextBox = new TextBox
+            {
+                Text = _templateMessage.content ?? string.Empty,
+                AcceptsReturn = true,
+                TextWrapping = TextWrapping.Wrap,
+                FontSize = Math.Max(12, Height / 3),
+            };
+            _editTextBox.LostKeyboardFocus += (sender, e) => EndEditText();
+            _editTextBox.KeyDown += (sender, e) =>
+            {
+                if (e.Key == Key.Escape)
+                {
+                    EndEditText();
+                }
+            };
+            IconDockPanel.IsHitTestVisible = true;
+            IconDockPanel.Children.Add(_editTextBox);
+            _editTextBox.Focus();
+            _editTextBox.SelectAll();
+        }
+
+        private void EndEditText()
+        {
+            if (_editTextBox == null)
+            {
+                return;
+            }
+            string text = _editTextBox.Text;
+            IconDockPanel.Children.Remove(_editTextBox);
+            IconDockPanel.IsHitTestVisible = false;
+            _editTextBox = null;
+
+            if (text == (_templateMessage.content ?? string.Empty))
+            {
+                return;
+            }
+            RegisterUndoChange();
+            InnerCustomTextView.Text = text;
+            UpdateTemplate(false);
+            SettingPropertyChanged?.Invoke(this, new EventArgs());
+        }
+        #endregion
+
+        #region アーク状の文字
+        /// <summary>
+        /// アーク状の文字にする(円形ラベルの外周に沿わせる)
+        /// </summary>
+        public void UpdateArcTemplateMessage(bool isUndo)
+        {
+            if (isUndo)
+            {
+                RegisterUndoChange();
+            }
+            double diameter = _radius * 2;
+            if (diameter > 0)
+            {
+                Width = diameter;
+                Height = diameter;
+                Canvas.SetLeft(this, _radius - diameter / 2);
+                Canvas.SetTop(this, _radius - diameter / 2);
+            }
+            InnerCustomTextView.IsArcText = true;
+            InnerCustomTextView.UpdateArcText(diameter);
+            RotateAngle = 0;
+            SetDependencyProperty();
+            UpdateTemplate(false);
+        }
+
+        /// <summary>
+        /// 矩形の文字に戻す
+        /// </summary>
+        public void UpdateRectangleTemplateMessage()
+        {
+            RegisterUndoChange();
+            InnerCustomTextView.IsArcText = false;
+            double diameter = _radius - _centerRadius;
+            if (diameter > 0 && Width > diameter)
+            {
+                Point center = GetCenterPoint();
+                Width = diameter;
+                Height = diameter / 3;
+                Canvas.SetLeft(this, center.X - Width / 2);
+                Canvas.SetTop(this, center.Y - Height / 2);
+            }
+            SetDependencyProperty();
+            UpdateTemplate(false);
+        }
+        #endregion
+
+        #region テンプレート
+        /// <summary>
+        /// 文字の書式を表示から、位置と大きさをこのアイテムから取ってメッセージに反映する
+        /// </summary>
+        private void UpdateTemplateMessage()
+        {
+            var style = InnerCustomTextView.TemplateMessage;
+            _templateMessage.content = style.content;
+            _templateMessage.layout = style.layout;
+            _templateMessage.fontInfo = style.fontInfo != null ? new TemplateFontInfo(style.fontInfo) : null;
+            _templateMessage.arcInfo = style.arcInfo;
+            _templateMessage.horizontalAlignment = style.horizontalAlignment;
+            _templateMessage.verticalAlignment = style.verticalAlignment;
+
+            Point center = GetCenterPointInCenterCordinate();
+            _templateMessage.CenterX = (float)center.X;
+            _templateMessage.CenterY = (float)center.Y;
+            _templateMessage.Width = (int)Width;
+            _templateMessage.Height = (int)Height;
+            _templateMessage.scale = 1f;
+            _templateMessage.angle = (float)RotateAngle;
+            _templateMessage.sizeIsDefault = false;
+            _templateMessage.centerIsDefault = false;
+        }
+
+        protected override void UpdateTemplate(bool isUndo = true)
+        {
+            if (isUndo)
+            {
+                RegisterUndoChange();
+            }
+            UpdateTemplateMessage();
+            UpdateTemplateItem(_templateMessage);
+        }
+
+        protected override void UpdateTemplateDataCenter()
+        {
+            Point center = GetCenterPointInCenterCordinate();
+            _templateMessage.CenterX = (float)center.X;
+            _templateMessage.CenterY = (float)center.Y;
+        }
+
+        protected override void UpdateTemplateDataAngle()
+        {
+            UpdateTemplate(true);
+        }
+
+        protected override void UpdateTemplateDataScale(ScaleCheckTypes type)
+        {
+            UpdateTemplate(true);
+        }
+
+        protected override void UpdateWorkTemplateZIndex()
+        {
+            _templateMessage.zindex = TemplateItem.zindex;
+        }
+
+        public override void DeleteTemplate(CacheDataOption option = CacheDataOption.Remove)
+        {
+            var current = TemplateItem as TemplateMessage ?? _templateMessage;
+            var zIndexList = ItemSelectManager.GetInstance().GetItemZindexInSameWorkSpace(current.workSpaceNumber);
+            RegisterUndo(ParentEditViewControl?.UndoRemoveDelegateCommand, new TemplateMessage(current), zIndexList);
+            TemplateDataManager.DeleteMessage(current);
+        }
+
+        public override TemplateItemBase GetCopyTemplateItem()
+        {
+            var message = new TemplateMessage(_templateMessage);
+            message.CenterX = (float)ConvertToCenterCordinateX(defaultCenter().X);
+            message.CenterY = (float)ConvertToCenterCordinateY(defaultCenter().Y);
+            return message;
+        }
+
+        public override bool CanCutStatus()
+        {
+            return IsRemovable;
+        }
+
+        /// <summary>
+        /// 変更前の状態を元に戻すに登録する
+        /// </summary>
+        public void RegisterUndoChange(TemplateMessage before)
+        {
+            if (before == null)
+            {
+                return;
+            }
+            RegisterUndo(ParentEditViewControl?.UndoChangeDelegateCommand, new TemplateMessage(before));
+        }
+
+        public override void RegisterUndoChange()
+        {
+            RegisterUndoChange(TemplateItem as TemplateMessage);
+        }
+
+        public override void SetVisualPropertyWithoutUndo(TemplateItemBase templateItem)
+        {
+            var message = templateItem as TemplateMessage;
+            if (message == null)
+            {
+                return;
+            }
+            int zindex = _templateMessage.zindex;
+            _templateMessage = new TemplateMessage(message);
+            _templateMessage.zindex = zindex;
+            InnerCustomTextView.TemplateMessage = _templateMessage;
+
+            double scale = _templateMessage.scale > 0 ? _templateMessage.scale : 1;
+            SetPositionByCenter(this, _templateMessage.CenterX, _templateMessage.CenterY, _templateMessage.Width * scale, _templateMessage.Height * scale);
+            RotateAngle = _templateMessage.angle;
+            if (ZOrderIndex != message.zindex)
+            {
+                TemplateDataManager.MoveZOrder(TemplateItem, message.zindex);
+                _templateMessage.zindex = TemplateItem.zindex;
+            }
+            SetDependencyProperty();
+            UpdateTemplateItem(_templateMessage);
+        }
+
+        public override void MoveToLower()
+        {
+            if (!CanZIndexDown)
+            {
+                return;
+            }
+            var before = new TemplateMessage(TemplateItem as TemplateMessage);
+            TemplateDataManager.MoveToLower(TemplateItem);
+            if (before.zindex != TemplateItem.zindex)
+            {
+                RegisterUndoChange(before);
+            }
+        }
+
+        public override void MoveToUpper()
+        {
+            if (!CanZIndexUp)
+            {
+                return;
+            }
+            var before = new TemplateMessage(TemplateItem as TemplateMessage);
+            TemplateDataManager.MoveToUpper(TemplateItem);
+            if (before.zindex != TemplateItem.zindex)
+            {
+                RegisterUndoChange(before);
+            }
+        }
+        #endregion
+    }
+}
