@@ -15,7 +15,7 @@ namespace EPPlus.UI
     /// <summary>
     /// EditView.xaml の相互作用ロジック
     /// </summary>
-    public partial class EditViewControl : UserControl
+    public partial class EditViewControl
     {
         #region DateTime
 

@@ -18,7 +18,7 @@ namespace EPPlus.UI
     /// <summary>
     /// EditViewControl.xaml の相互作用ロジック
     /// </summary>
-    public partial class EditViewControl : UserControl
+    public partial class EditViewControl
     {
 
         #region Methods

@@ -9,7 +9,7 @@ namespace EPPlus.UI
     /// <summary>
     /// SC-012テンプレート編集画面(A4-横)のユーザコントロール
     /// </summary>
-    public partial class EditViewControl : UserControl
+    public partial class EditViewControl
     {
         /// <summary>
         /// Wires each undo/redo action to its handler. The same handler serves both undo and redo;

@@ -22,7 +22,7 @@ namespace EPPlus.UI
     /// <summary>
     /// EditView控件
     /// </summary>
-    public partial class EditViewControl : UserControl
+    public partial class EditViewControl
     {
         #region 依存関係プロパティ
         /// <summary>

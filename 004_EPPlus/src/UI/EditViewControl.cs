@@ -17,7 +17,7 @@ namespace EPPlus.UI
     /// <summary>
     /// アイテムのトランスフォームコントロールを操作するコントロール
     /// </summary>
-    public partial class EditViewControl : UserControl
+    public partial class EditViewControl
     {
         /// <summary>
         /// 保存されていたメッセージが
