@@ -601,6 +601,8 @@ namespace EPPlus.UI
 		{
 			_logUtil.I("S");
 			_canvasRectInfo.PropertyChanged += CanvasRectInfo_PropertyChanged;
+			// 表示中の編集画面のキャンバスを選択管理に渡す
+			ItemSelectManager.GetInstance().InitItemSelectManager(EditCanvasList);
 			AppConfig.GetInstance().DateTimePropertyChanged += DateTime_PropertyChanged;
 			AppConfig.GetInstance().DateTimeForIndexPropertyChanged += DateTimeForIndex_PropertyChanged;
 			// Syncing with the saved setting on load runs the property-changed handler, so date
