@@ -42,12 +42,14 @@ namespace EPPlus.UI
         /// </summary>
         public TemplateMessage TemplateMessage { get { return _templateMessage; } }
 
-        public CustomTextView InnerCustomTextView { get; private set; }
+        private CustomTextView _customTextView;
 
-        public bool IsArcText { get { return InnerCustomTextView.IsArcText; } }
-        public bool IsInvert { get { return InnerCustomTextView.IsInvert; } }
-        public double StartAngle { get { return InnerCustomTextView.StartAngle; } }
-        public double EndAngle { get { return InnerCustomTextView.EndAngle; } }
+        public ICustomTextView InnerCustomTextView { get { return _customTextView; } }
+
+        public bool IsArcText { get { return _customTextView.IsArcText; } }
+        public bool IsInvert { get { return _customTextView.IsInvert; } }
+        public double StartAngle { get { return _customTextView.StartAngle; } }
+        public double EndAngle { get { return _customTextView.EndAngle; } }
 
         /// <summary>
         /// アーク状の文字の帯の太さ(アイテムの座標)
@@ -56,15 +58,15 @@ namespace EPPlus.UI
         {
             get
             {
-                double viewWidth = InnerCustomTextView.OutputCanvas.ActualWidth;
+                double viewWidth = _customTextView.OutputCanvas.ActualWidth;
                 double rate = viewWidth > 0 ? Width / viewWidth : 1;
-                return InnerCustomTextView.GetArcThickness(InnerCustomTextView.TextSize) * rate;
+                return _customTextView.GetArcThickness(_customTextView.TextSize) * rate;
             }
         }
 
         public override bool IsEmpty
         {
-            get { return InnerCustomTextView == null; }
+            get { return _customTextView == null; }
         }
 
         /// <summary>
@@ -136,16 +138,16 @@ namespace EPPlus.UI
 
             try
             {
-                InnerCustomTextView = new CustomTextView();
-                InnerCustomTextView.Stretch = Stretch.Fill;
-                InnerCustomTextView.TemplateMessage = _templateMessage;
+                _customTextView = new CustomTextView();
+                _customTextView.Stretch = Stretch.Fill;
+                _customTextView.TemplateMessage = _templateMessage;
             }
             catch
             {
-                InnerCustomTextView = null;
+                _customTextView = null;
                 return;
             }
-            ImageDockPanel.Children.Add(InnerCustomTextView);
+            ImageDockPanel.Children.Add(_customTextView);
             InitializeEditView();
 
             // 新しい空の文字はすぐに入力できるようにする
@@ -207,7 +209,7 @@ namespace EPPlus.UI
 
         private void BeginEditText()
         {
-            if (_editTextBox != null || InnerCustomTextView == null)
+            if (_editTextBox != null || _customTextView == null)
             {
                 return;
             }
@@ -248,7 +250,7 @@ namespace EPPlus.UI
                 return;
             }
             RegisterUndoChange();
-            InnerCustomTextView.Text = text;
+            _customTextView.Text = text;
             UpdateTemplate(false);
             SettingPropertyChanged?.Invoke(this, new EventArgs());
         }
@@ -272,8 +274,8 @@ namespace EPPlus.UI
                 Canvas.SetLeft(this, _radius - diameter / 2);
                 Canvas.SetTop(this, _radius - diameter / 2);
             }
-            InnerCustomTextView.IsArcText = true;
-            InnerCustomTextView.UpdateArcText(diameter);
+            _customTextView.IsArcText = true;
+            _customTextView.UpdateArcText(diameter);
             RotateAngle = 0;
             SetDependencyProperty();
             UpdateTemplate(false);
@@ -285,7 +287,7 @@ namespace EPPlus.UI
         public void UpdateRectangleTemplateMessage()
         {
             RegisterUndoChange();
-            InnerCustomTextView.IsArcText = false;
+            _customTextView.IsArcText = false;
             double diameter = _radius - _centerRadius;
             if (diameter > 0 && Width > diameter)
             {
@@ -306,7 +308,7 @@ namespace EPPlus.UI
         /// </summary>
         private void UpdateTemplateMessage()
         {
-            var style = InnerCustomTextView.TemplateMessage;
+            var style = _customTextView.TemplateMessage;
             _templateMessage.content = style.content;
             _templateMessage.layout = style.layout;
             _templateMessage.fontInfo = style.fontInfo != null ? new TemplateFontInfo(style.fontInfo) : null;
@@ -405,7 +407,7 @@ namespace EPPlus.UI
             int zindex = _templateMessage.zindex;
             _templateMessage = new TemplateMessage(message);
             _templateMessage.zindex = zindex;
-            InnerCustomTextView.TemplateMessage = _templateMessage;
+            _customTextView.TemplateMessage = _templateMessage;
 
             double scale = _templateMessage.scale > 0 ? _templateMessage.scale : 1;
             SetPositionByCenter(this, _templateMessage.CenterX, _templateMessage.CenterY, _templateMessage.Width * scale, _templateMessage.Height * scale);
