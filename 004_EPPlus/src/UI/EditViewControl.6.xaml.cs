@@ -22,7 +22,7 @@ namespace EPPlus.UI
     /// <summary>
     /// EditView控件
     /// </summary>
-    public partial class EditViewControl : UserControl
+    public partial class EditViewControl
     {
         #region 依存関係プロパティ
         /// <summary>
@@ -109,6 +109,7 @@ namespace EPPlus.UI
             ShapeEllipse,
             ShapeLine,
             MultiSelect,
+            None,
         }
 
         /// <summary>
@@ -288,13 +289,13 @@ namespace EPPlus.UI
             /// <param name="itemId">対象ID</param>
             /// <param name="tmpl">対象テンプレート</param>
             /// <param name="isRedo">是否是Redo</param>
-            /// <param name="itemsZindex">对象的Zindex信息</param>
-            public UndoRedoCommonDelegateCommandArgs(string itemId, TemplateItemBase tmpl, bool isRedo = false, List<ItemZindex> itemsZindex = null)
+            /// <param name="zIndexlst">对象的Zindex信息</param>
+            public UndoRedoCommonDelegateCommandArgs(string itemId, TemplateItemBase tmpl = null, bool isRedo = false, List<ItemZindex> zIndexlst = null)
             {
                 this.ItemId = itemId;
                 this.TemplateItem = tmpl;
                 this.IsRedo = isRedo;
-                this.itemsZindex = itemsZindex;
+                this.itemsZindex = zIndexlst;
             }
         }
 
@@ -625,12 +626,12 @@ namespace EPPlus.UI
                     if (args.IsRedo)
                     {
                         ProjectManager.GetInstance().UndoManager.UndoRegistration(this.UndoBackgroundChangeCommand,
-                                new UndoRedoBackgroundChangeCommandArgs(new BackgroundPattern(tmpl.backgroundData.backgroundPattern.originalImagePath), false));
+                                new UndoRedoBackgroundChangeCommandArgs(new BackgroundPattern(tmpl.backgroundData.backgroundPattern.originalImagePath, GetBackgroundPatternCategoryId(tmpl.backgroundData.backgroundPattern.originalImagePath)), false));
                     }
                     else
                     {
                         ProjectManager.GetInstance().RedoManager.RedoRegistration(this.RedoBackgroundChangeCommand,
-                                new UndoRedoBackgroundChangeCommandArgs(new BackgroundPattern(tmpl.backgroundData.backgroundPattern.originalImagePath), true));
+                                new UndoRedoBackgroundChangeCommandArgs(new BackgroundPattern(tmpl.backgroundData.backgroundPattern.originalImagePath, GetBackgroundPatternCategoryId(tmpl.backgroundData.backgroundPattern.originalImagePath)), true));
                     }
 
                     tmpl.backgroundData.backgroundPattern.patternName = null;
@@ -711,7 +712,7 @@ namespace EPPlus.UI
             }
 
             // 画面を更新する
-            this.UpdateBackgroundPattern(OutputCanvas, this._templateDataManager);
+            UpdateBackgroundPattern(OutputCanvas, this._templateDataManager);
 
             // BackgroundChangeイベント発生
             if (this.BackgroundChange != null)
@@ -788,12 +789,12 @@ namespace EPPlus.UI
             if (args.IsRedo == true)
             {
                 ProjectManager.GetInstance().UndoManager.SetLastCommand(
-                    this.UndoSelectChangeCommand, new UndoRedoSelectChangeCommandArgs(new List<string>(itemIds), isRedo: false), paths: null);
+                    this.UndoSelectChangeCommand, new UndoRedoSelectChangeCommandArgs(new List<string>(itemIds), isRedo: false), workFilePath: null);
             }
             else
             {
                 ProjectManager.GetInstance().RedoManager.SetLastCommand(
-                    this.RedoSelectChangeCommand, new UndoRedoSelectChangeCommandArgs(new List<string>(itemIds), isRedo: true), paths: null);
+                    this.RedoSelectChangeCommand, new UndoRedoSelectChangeCommandArgs(new List<string>(itemIds), isRedo: true), workFilePath: null);
             }
 
             // Ids whose item no longer exists are skipped silently. Every listed item is

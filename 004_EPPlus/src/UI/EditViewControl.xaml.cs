@@ -10,16 +10,12 @@ using EPPlus.Dialog;
 using EPPlus.Data;
 using System.Windows.Documents;
 using static EPPlus.Data.TemplateDataManager;
-using EPPlus.Data.TemplateFile;
-using EPPlus.Data.TemplateFile.v2;
-using static EPPlus.Data.UndoRedoDataManager;
+using static EPPlus.Data.TemplateFile;
 using System.Windows.Shapes;
 using System.Windows.Controls;
 using Canvas = System.Windows.Controls.Canvas;
 using Control = System.Windows.Controls.Control;
 using Size = System.Windows.Size;
-using EPPlus.Data.TemplateFile.BackWardCompatibilityDataClass.v200;
-using EPPlus.Data.TemplateData.Old;
 
 namespace EPPlus.UI
 {
@@ -605,6 +601,8 @@ namespace EPPlus.UI
 		{
 			_logUtil.I("S");
 			_canvasRectInfo.PropertyChanged += CanvasRectInfo_PropertyChanged;
+			// 表示中の編集画面のキャンバスを選択管理に渡す
+			ItemSelectManager.GetInstance().InitItemSelectManager(EditCanvasList);
 			AppConfig.GetInstance().DateTimePropertyChanged += DateTime_PropertyChanged;
 			AppConfig.GetInstance().DateTimeForIndexPropertyChanged += DateTimeForIndex_PropertyChanged;
 			// Syncing with the saved setting on load runs the property-changed handler, so date
@@ -677,7 +675,7 @@ namespace EPPlus.UI
 				return;
 			}
 
-			PhotoEditView view = AddEditViewItem<TemplatePhoto>(OutputCanvas) as PhotoEditView;
+			PhotoEditView view = AddEditViewItem<TemplatePhoto>(OutputCanvas, null) as PhotoEditView;
 			// Nothing is registered in the template data when the view is null or empty, so the
 			// data never holds an empty photo.
 			if (view != null && !view.IsEmpty)
@@ -706,7 +704,7 @@ namespace EPPlus.UI
 				return;
 			}
 
-			ClipartEditView view = AddEditViewItem<TemplateClipart>(OutputCanvas) as ClipartEditView;
+			ClipartEditView view = AddEditViewItem<TemplateClipart>(OutputCanvas, null) as ClipartEditView;
 			if (view != null && !view.IsEmpty)
 			{
 				_templateDataManager.AddClipart(view.TemplateItem as TemplateClipart);

@@ -1,8 +1,5 @@
 using EPPlus.Data;
-using EPPlus.PopupControl;
-using EPPlus.Properties;
 using EPPlus.Util;
-using EPPlus.View;
 using System;
 using System.Linq;
 using System.Windows;
@@ -209,7 +206,7 @@ namespace EPPlus.UI
             // points or an unknown shape type; the caller then gets null.
             if (item.IsEmpty)
             {
-                MessageBoxUtil.ShowAlert(Resources.IDS_A14);
+                MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
             }
             return (!item.IsEmpty) ? item : null;
         }
@@ -218,7 +215,7 @@ namespace EPPlus.UI
             var item = new ShapeEditView(templateDataManager, parentCanvas, itemLocationPoints, workSpaceNumber, shapeType);
             if (item.IsEmpty)
             {
-                MessageBoxUtil.ShowAlert(Resources.IDS_A14);
+                MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
             }
             return (!item.IsEmpty) ? item : null;
         }
@@ -240,7 +237,7 @@ namespace EPPlus.UI
                 var item = new ShapeEditView(templateDataManager, tmplShape, parentCanvas, templateType);
                 if (item.IsEmpty)
                 {
-                    MessageBoxUtil.ShowAlert(Resources.IDS_A14);
+                    MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
                 }
                 return (!item.IsEmpty) ? item : null;
             }
