@@ -1,9 +1,5 @@
 using System;
-using System.ComponentModel;
-using System.Diagnostics;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Markup;
 using EPPlus.Util;
 
 namespace EPPlus.Dialog;
@@ -11,15 +7,9 @@ namespace EPPlus.Dialog;
 /// <summary>
 /// ApplicationDLConfirmationDialog.xaml の相互作用ロジック
 /// </summary>
-public class ApplicationDLConfirmationDialog : Window, IComponentConnector
+public partial class ApplicationDLConfirmationDialog : Window
 {
     public static readonly DependencyProperty Message1Property = DependencyProperty.Register("Message1", typeof(string), typeof(ApplicationDLConfirmationDialog), new UIPropertyMetadata((PropertyChangedCallback)null));
-
-    internal Button OkButton;
-
-    internal Button CancelButton;
-
-    private bool _contentLoaded;
 
     public string Message1
     {
@@ -60,44 +50,5 @@ public class ApplicationDLConfirmationDialog : Window, IComponentConnector
     {
         base.DialogResult = false;
         Close();
-    }
-
-    /// <summary>
-    /// InitializeComponent
-    /// </summary>
-    [DebuggerNonUserCode]
-    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
-    {
-        if (!_contentLoaded)
-        {
-            _contentLoaded = true;
-            Uri resourceLocator = new Uri("/EPPlus;component/dialog/applicationdlconfirmationdialog.xaml", UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocator);
-        }
-    }
-
-    /// <summary>
-    /// Connect
-    /// </summary>
-    [DebuggerNonUserCode]
-    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    void IComponentConnector.Connect(int connectionId, object target)
-    {
-        switch (connectionId)
-        {
-            case 1:
-                OkButton = (Button)target;
-                OkButton.Click += OkButton_Click;
-                break;
-            case 2:
-                CancelButton = (Button)target;
-                CancelButton.Click += CancelButton_Click;
-                break;
-            default:
-                _contentLoaded = true;
-                break;
-        }
     }
 }

@@ -220,43 +220,4 @@ namespace EPPlus.Dialog
 			this.HorizontalOffset -= 0.1; ;
 		}
 	}
-
-	/// <summary>
-	/// Divides by 2.0 so odd diameters keep the half, e.g. 15 gives 7.5. The value is parsed from
-	/// its string form, so a non-integer string such as "120.5" throws.
-	/// </summary>
-	[ValueConversion(typeof(int), typeof(double))]
-	internal class DiameterToRadiusConverter : IValueConverter
-	{
-		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			return int.Parse(value.ToString(), CultureInfo.InvariantCulture) / 2.0;
-		}
-
-		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			// One-way conversion; binding back is not supported.
-			throw new NotSupportedException();
-		}
-	}
-
-	internal class DiscOffsetToPreviewOffsetConverter : IValueConverter
-	{
-		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			// The value must be a boxed double, or the cast throws.
-			double dbValue = (double)value;
-			double dbConstRate = 0.0;
-			// If the parameter is missing or not a number, the rate stays 0 and the preview offset
-			// is 0. Example: value 1.5 with parameter "2" gives 3.0.
-			double.TryParse((string)parameter, System.Globalization.NumberStyles.Number, CultureInfo.InvariantCulture, out dbConstRate);
-
-			return dbValue * dbConstRate;
-		}
-
-		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			throw new NotSupportedException();
-		}
-	}
 }

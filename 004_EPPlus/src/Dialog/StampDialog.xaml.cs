@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using CodePlex.VirtualizingWrapPanel;
 using EPPlus;
 using EPPlus.Data;
 using EPPlus.Util;
@@ -253,64 +252,5 @@ namespace EPPlus.Dialog {
       Close();
     }
     #endregion
-  }
-  class ScaledItemTemplateSelector : DataTemplateSelector {
-    public DataTemplate[] Templates { get; set; }
-    public override DataTemplate SelectTemplate(object item, DependencyObject container) {
-      var listbox = VisualUtil.FindVisualParent<ListBox>(container);
-      if (listbox != null) {
-        var index = ScaledListBoxBehavior.GetScaleIndex(listbox);
-        // Clamps the index to the template array. With 3 templates, 5 becomes 2 and -1 becomes 0.
-        index = index < 0 ? 0 : (index >= Templates.Length) ? Templates.Length - 1 : index;
-        return Templates[index];
-      }
-      return null;
-    }
-  }
-
-  class ScaledListBoxBehavior {
-    public static readonly DependencyProperty ScaleIndexProperty = DependencyProperty.RegisterAttached(
-      "ScaleIndex", typeof(int), typeof(ScaledListBoxBehavior), new PropertyMetadata(1, OnScaleIndexChanged));
-
-    [AttachedPropertyBrowsableForType(typeof(ListBox))]
-    public static int GetScaleIndex(ListBox element) =>
-        (int)element.GetValue(ScaleIndexProperty);
-
-    [AttachedPropertyBrowsableForType(typeof(ListBox))]
-    public static void SetScaleIndex(ListBox element, int value) =>
-        element.SetValue(ScaleIndexProperty, value);
-
-    static void OnScaleIndexChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e) {
-      var listbox = obj as ListBox;
-      if (listbox != null) {
-        var vwp = VisualUtil.FindVisualChild<VirtualizingWrapPanel>(listbox);
-        var sv = VisualUtil.FindVisualChild<ScrollViewer>(listbox);
-        //スクロールバーの位置取得
-        var scrollPosRatio = 0d;
-        if (vwp != null && sv != null) {
-          var offset = sv.VerticalOffset;
-          // Stores the scroll position as a fraction of the extent, so it survives a change in
-          // item size. For example, offset 300 in an extent of 1200 gives 0.25; if the extent
-          // becomes 2400, the view returns to 600.
-          scrollPosRatio = offset / vwp.ExtentHeight;
-        }
-        //スクロールバーの更新
-        CollectionViewSource.GetDefaultView(listbox.ItemsSource).Refresh();
-
-        //スクロールバー位置修正
-        if (vwp != null && sv != null) {
-          // Runs later on the dispatcher, after a short wait, so ExtentHeight is read after the
-          // refresh rather than before it.
-          listbox.Dispatcher.BeginInvoke(new Action(async () => {
-            await TaskUtil.Delay(10);
-            var newScrollTop = vwp.ExtentHeight * scrollPosRatio;
-            // An extent of 0 with offset 0 gives a NaN ratio, and no scroll is attempted then.
-            if (!double.IsNaN(newScrollTop)) {
-              sv?.ScrollToVerticalOffset(newScrollTop);
-            }
-          }));
-        }
-      }
-    }
   }
 }

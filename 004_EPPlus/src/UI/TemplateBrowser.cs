@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using EPPlus.Util;
-using EPPlus.View;
 using System.Windows.Threading;
 
 namespace EPPlus.UI

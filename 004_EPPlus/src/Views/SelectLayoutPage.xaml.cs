@@ -1053,7 +1053,7 @@ namespace EPPlus.Views
             {
                 // Only media size changes rebuild the paper size list. Other setting types are
                 // ignored.
-                case PrintManager.ListValueType.MediaSize:
+                case PrintManager.ListValueType.MediaCategory:
                     UpdatePaperSizeList();
                     break;
             }
@@ -1162,11 +1162,11 @@ namespace EPPlus.Views
 
             if (_currentCategoryIndex < 0)
             {
-                PaperSizeComboBox.ItemsSource = PrintManager.GetEnabledMediaCategories(mediaIds);
+                PaperSizeComboBox.ItemsSource = PrintManager.GetEnabledMediaCategories(mediaIds, PrintManager.CurrentBorderType);
             }
             else
             {
-                PaperSizeComboBox.ItemsSource = PrintManager.GetEnabledMediaCategories(mediaIds);
+                PaperSizeComboBox.ItemsSource = PrintManager.GetEnabledMediaCategories(mediaIds, PrintManager.CurrentBorderType);
             }
 
             _logUtil.I("E");
