@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 
@@ -84,6 +85,34 @@ namespace EPPlus.Data
             {
                 base.Clear();
             }
+        }
+        /// <summary>
+        /// まとめて追加し、変更は Reset として1回だけ通知する
+        /// </summary>
+        public void AddRange( IEnumerable<ImageItem> items )
+        {
+            lock (this)
+            {
+                foreach (var item in items) Items.Add( item );
+                OnBulkChanged();
+            }
+        }
+        /// <summary>
+        /// まとめて削除し、変更は Reset として1回だけ通知する
+        /// </summary>
+        public void RemoveItems( IEnumerable<ImageItem> items )
+        {
+            lock (this)
+            {
+                foreach (var item in items) Items.Remove( item );
+                OnBulkChanged();
+            }
+        }
+        private void OnBulkChanged()
+        {
+            OnPropertyChanged( new PropertyChangedEventArgs( "Count" ) );
+            OnPropertyChanged( new PropertyChangedEventArgs( "Item[]" ) );
+            OnCollectionChanged( new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Reset ) );
         }
         #endregion
 

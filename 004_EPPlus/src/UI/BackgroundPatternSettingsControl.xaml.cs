@@ -238,8 +238,16 @@ namespace EPPlus.UI
             }
         }
 
+        /// <summary>
+        /// 背景パターン選択ダイアログで選んだパターンを設定する
+        /// </summary>
         private void OpenButton_Click(object sender, RoutedEventArgs e)
         {
+            var dialog = new Dialog.BackgroundPatternDialog { Owner = Window.GetWindow(this) };
+            if (dialog.ShowDialog() == true)
+            {
+                SelectedFile = dialog.SelectedFile;
+            }
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

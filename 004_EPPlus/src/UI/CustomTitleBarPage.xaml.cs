@@ -56,6 +56,7 @@ namespace EPPlus.UI
         private void Initialize()
         {
             // Button event
+            HelpButton.Click += HelpButtonClickHandler;
             MinimizeButton.Click += MinimizeButtonClickHandler;
             MaximizeRestoreButton.Click += MaximizeRestoreButtonClickHandler;
             CloseButton.Click += CloseButtonClickHandler;
@@ -205,6 +206,14 @@ namespace EPPlus.UI
                 MaximizeRestoreButtonImage.Source = _titleBarNormal;
                 MaximizeRestoreButton.ToolTip = Properties.Resources.WINDOW_RESTORE_TT;
             }
+        }
+
+        ///<summary>
+        /// Handler of HelpButton
+        ///</summary>
+        private void HelpButtonClickHandler(object sender, EventArgs e)
+        {
+            FileMenuControl.ShowHelp();
         }
 
         ///<summary>
