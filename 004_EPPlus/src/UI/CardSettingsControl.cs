@@ -264,7 +264,7 @@ namespace EPPlus.UI
 		{
 			// With no TemplateDataManager the comparison is false, so the landscape mapping
 			// applies.
-			return ProjectManager.GetInstance().TemplateDataManager?.Data.orientation == PageOrientation.Portrait;
+			return ProjectManager.GetInstance().TemplateDataManager?.Data.orientation == (int)TemplateDataManager.PaperOrientation.Vertical;
 		}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using EPPlus.EPPlusException;
 using EPPlus.Util;
 using System;
 using System.Collections.Generic;

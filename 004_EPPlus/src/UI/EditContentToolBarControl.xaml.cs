@@ -5,9 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using System.Windows.Input;
-using EPPlus.Model.Object;
-using EPPlus.Model.Table;
-using EPPlus.SpecifiedEdit;
 using EPPlus.Util;
 
 namespace EPPlus.UI {
@@ -134,10 +131,6 @@ namespace EPPlus.UI {
 			}
 		}
 
-		/// <summary>
-		/// This handler has no CommandBinding and RemoveButton has no Command, so it is only
-		/// reached if it is wired elsewhere.
-		/// </summary>
 		private void RemoveButton_Click(object sender, ExecutedRoutedEventArgs e) {
 			if(this.EditTypeSelected != null) {
 				this.EditTypeSelected(EditType.Remove, e);

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 
 using EPPlus.Data;
 using EPPlus.Util;
-using EPPlus.Views.EditContentPage;
 using EPPlus.Views;
 
 

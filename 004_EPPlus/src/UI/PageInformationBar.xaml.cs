@@ -1,6 +1,5 @@
 using EPPlus.Data;
 using EPPlus.Properties;
-using EPPlus.UI.Mail;
 using EPPlus.Util;
 using System;
 using System.Globalization;

@@ -1,9 +1,6 @@
 using EPPlus.Data;
-using EPPlus.Fancy;
 using EPPlus.Properties;
 using EPPlus.Util;
-using EPPlus.View;
-using EPPlus.ViewModels;
 using QRCoder;
 using System;
 using System.Collections.ObjectModel;

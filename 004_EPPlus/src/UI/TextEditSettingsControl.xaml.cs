@@ -1,6 +1,6 @@
 using EPPlus.Data;
 using EPPlus.Util;
-using EPPlus.Views.EditContentPage;
+using EPPlus.Views;
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;

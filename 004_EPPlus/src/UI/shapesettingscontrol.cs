@@ -1,5 +1,5 @@
 using EPPlus.Data;
-using EPPlus.Views.EditContentPage;
+using EPPlus.Views;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

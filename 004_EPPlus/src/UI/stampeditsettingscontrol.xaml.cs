@@ -1,4 +1,4 @@
-using EPPlus.Views.EditContentPage;
+using EPPlus.Views;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
