@@ -135,7 +135,7 @@ namespace EPPlus.Util
 
         // 配置可能な写真枚数の最大値。
         public static readonly int MaxSelectedImageNum = 100;
-        public static readonly int MaxEditPageNum = 100;
+        public const int MaxEditPageNum = 100;
 
         public string ToolActionParam { get; set; } = "";
         public string ToolModeParam { get; set; } = "";

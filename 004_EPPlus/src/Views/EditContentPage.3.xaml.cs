@@ -38,7 +38,7 @@ namespace EPPlus.Views
         /// <summary>
         /// 1プロジェクトの最大ページ数
         /// </summary>
-        public static readonly int MAX_EDITCONTENTPAGE = AppConfig.MaxEditPageNum;
+        public const int MAX_EDITCONTENTPAGE = AppConfig.MaxEditPageNum;
 
         /// <summary>
         /// デザインを選んでページを追加している最中か（多重起動防止）
