@@ -260,8 +260,9 @@ namespace EPPlus.Views
 
             PageCount = projectManager.Count;
             TemplatePageControl.Initialize();
-            // 1ページ目に戻すことで CurrentPage が変わり、そのページが読み込まれる
             PageControl.Initialize();
+            // ページ番号が変わると、そのページが読み込まれる
+            CurrentPage = 1;
 
             _logUtil.I("E");
         }
