@@ -1,6 +1,5 @@
 using EPPlus.Properties;
 using EPPlus.Util;
-using EPPlus.View;
 using epc;
 using System;
 using System.Collections.ObjectModel;

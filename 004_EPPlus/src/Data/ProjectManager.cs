@@ -2217,7 +2217,7 @@ namespace EPPlus.Data
             var sourceImageSize = sourceEditView.TemplateImage.angle % 180 == 0 ? sourceEditView.TemplateImage.Width : sourceEditView.TemplateImage.Height;
 
             double ratio = (double)targetImageSize / (double)sourceImageSize;
-            double sourceEffectiveScale = sourceEditView.TemplatePhoto.Scale / sourceEditView.ItemDefaultScale;
+            double sourceEffectiveScale = sourceEditView.TemplatePhoto.scale / sourceEditView.ItemDefaultScale;
             double defaultScale = targetEditView.ItemDefaultScale * sourceEffectiveScale;
             targetEditView.SetScaleEditViewItem((float)defaultScale);
 

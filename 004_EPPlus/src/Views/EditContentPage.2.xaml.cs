@@ -630,7 +630,7 @@ namespace EPPlus.Views
 						rootCanvas.UpdateLayout();
 
 						// ページコンテンツを作成
-						var pageContent = pm.CreatePrintPageContent(rootCanvas, isVerticalPrintLayout: isVerticalPrintLayout);
+						var pageContent = pm.CreatePrintPageContent(rootCanvas, isVerticalLayout: isVerticalPrintLayout);
 						// The page is added only after the back canvas is placed in the lower half
 						// of the root, so both sides print on one sheet.
 						printDoc.Pages.Add(pageContent);
@@ -652,7 +652,7 @@ namespace EPPlus.Views
 						var rootCanvas = await this.CreatePrintRootCanvas(pageCanvas, pm, tdmBack);
 
 						// ページコンテンツを作成
-						var pageContent = pm.CreatePrintPageContent(rootCanvas, isVerticalPrintLayout: isVerticalPrintLayout);
+						var pageContent = pm.CreatePrintPageContent(rootCanvas, isVerticalLayout: isVerticalPrintLayout);
 						printDoc.Pages.Add(pageContent);
 
 						if (tdmBack.ContainsApfAppliedItem())
@@ -728,14 +728,14 @@ namespace EPPlus.Views
 							var isSideBySide = isMultiPage && !tdmBack.Data.IsVerticalLayout;
 
 							// ページコンテンツを作成
-							var pageContent = pm.CreatePrintPageContent(rootCanvas, isVerticalPrintLayout: isVerticalPrintLayout, isSideBySide);
+							var pageContent = pm.CreatePrintPageContent(rootCanvas, isVerticalLayout: isVerticalPrintLayout, isSideBySide);
 							printDoc.Pages.Add(pageContent);
 
 							// 両面印刷設定を選択(1ページずつ出力の時だけ)
 							if (isDuplexPrint && !isMultiPage)
 							{
 								var blankCanvas = CreateBlankCanvas(new Size(rootCanvas.Width, rootCanvas.Height));
-								var blankPageContent = pm.CreatePrintPageContent(blankCanvas, isVerticalPrintLayout: isVerticalPrintLayout, isSideBySide);
+								var blankPageContent = pm.CreatePrintPageContent(blankCanvas, isVerticalLayout: isVerticalPrintLayout, isSideBySide);
 								printDoc.Pages.Add(blankPageContent);
 							}
 
