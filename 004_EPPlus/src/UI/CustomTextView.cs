@@ -479,7 +479,7 @@ namespace EPPlus.UI
         /// <summary>
         /// 依存関係プロパティの変更通知
         /// </summary>
-        private static void OnPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        protected static void OnPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
             var textView = obj as CustomTextView;
             if (textView == null)
@@ -566,6 +566,12 @@ namespace EPPlus.UI
                             flagSetOutline = true;
                             flagSetSize = true;
                             break;
+                        case "FontStyle":
+                        case "IsUnderLine":
+                        case "WorkLineSpacing":
+                            textView.InitTextBlockElement(el, textArray[i]);
+                            flagSetSize = true;
+                            break;
                     }
                 }
             }
@@ -612,6 +618,7 @@ namespace EPPlus.UI
                         break;
                     case "FontFamily":
                     case "FontWeight":
+                    case "FontStyle":
                     case "Alignment":
                         textView.UpdateText(textArray);
                         flagSetSize = true;
@@ -736,7 +743,7 @@ namespace EPPlus.UI
         }
 
         // TextBlockを設定する
-        private FrameworkElement InitTextBlockElement(FrameworkElement element, string lineText)
+        protected virtual FrameworkElement InitTextBlockElement(FrameworkElement element, string lineText)
         {
             if (Layout == TextLayout.Horizontal)
             {
@@ -1540,7 +1547,7 @@ namespace EPPlus.UI
             return wh.Width;
         }
 
-        public void SetTemplateMessage(TemplateMessage templateMessage)
+        public virtual void SetTemplateMessage(TemplateMessage templateMessage)
         {
             if (templateMessage == null)
             {
@@ -1631,7 +1638,7 @@ namespace EPPlus.UI
         /// プロパティを元にテンプレートメッセージを返す
         /// </summary>
         /// <returns>テンプレートメッセージ</returns>
-        public TemplateMessage UpdateTemplateMessage()
+        public virtual TemplateMessage UpdateTemplateMessage()
         {
 
             if (_templateMessage == null)

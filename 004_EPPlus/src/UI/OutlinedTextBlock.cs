@@ -32,6 +32,10 @@ namespace EPPlus.UI
             new FrameworkPropertyMetadata(TextAlignment.Left, Affects));
         public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(OutlinedTextBlock),
             new FrameworkPropertyMetadata(TextWrapping.NoWrap, Affects));
+        public static readonly DependencyProperty TextDecorationsProperty = DependencyProperty.Register("TextDecorations", typeof(TextDecorationCollection), typeof(OutlinedTextBlock),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty LineHeightProperty = DependencyProperty.Register("LineHeight", typeof(double), typeof(OutlinedTextBlock),
+            new FrameworkPropertyMetadata(double.NaN, Affects));
 
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
         public FontFamily FontFamily { get { return (FontFamily)GetValue(FontFamilyProperty); } set { SetValue(FontFamilyProperty, value); } }
@@ -43,6 +47,11 @@ namespace EPPlus.UI
         public double StrokeThickness { get { return (double)GetValue(StrokeThicknessProperty); } set { SetValue(StrokeThicknessProperty, value); } }
         public TextAlignment TextAlignment { get { return (TextAlignment)GetValue(TextAlignmentProperty); } set { SetValue(TextAlignmentProperty, value); } }
         public TextWrapping TextWrapping { get { return (TextWrapping)GetValue(TextWrappingProperty); } set { SetValue(TextWrappingProperty, value); } }
+        public TextDecorationCollection TextDecorations { get { return (TextDecorationCollection)GetValue(TextDecorationsProperty); } set { SetValue(TextDecorationsProperty, value); } }
+        /// <summary>
+        /// 行の高さ(NaNはフォントの行間のまま)
+        /// </summary>
+        public double LineHeight { get { return (double)GetValue(LineHeightProperty); } set { SetValue(LineHeightProperty, value); } }
 
         private FormattedText CreateFormattedText(double maxWidth)
         {
@@ -50,6 +59,14 @@ namespace EPPlus.UI
                 new Typeface(FontFamily, FontStyle, FontWeight, FontStretches.Normal), FontSize, Fill ?? Brushes.Black,
                 VisualTreeHelper.GetDpi(this).PixelsPerDip);
             text.TextAlignment = TextAlignment;
+            if (TextDecorations != null)
+            {
+                text.SetTextDecorations(TextDecorations);
+            }
+            if (!double.IsNaN(LineHeight))
+            {
+                text.LineHeight = LineHeight;
+            }
             if (TextWrapping != TextWrapping.NoWrap && !double.IsInfinity(maxWidth) && maxWidth > 0)
             {
                 text.MaxTextWidth = maxWidth;

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -43,6 +45,15 @@ namespace EPPlus.UI
         public TemplateMessage TemplateMessage { get { return _templateMessage; } }
 
         private CustomTextView _customTextView;
+
+        /// <summary>
+        /// 文字設定パネルが変える書式(変わったらテンプレートに反映する)
+        /// </summary>
+        private static readonly string[] SettingPropertyNames =
+        {
+            "FontFamily", "FontSize", "SelectedColor", "FontWeight", "FontStyle", "IsUnderLine", "IsEdge", "Stroke", "IsDropShadow",
+            "Alignment", "Layout", "LineSpacing", "ShadowBlur", "ShadowOffset", "ShadowAngle", "ShadowColor",
+        };
 
         public ICustomTextView InnerCustomTextView { get { return _customTextView; } }
 
@@ -138,9 +149,11 @@ namespace EPPlus.UI
 
             try
             {
-                _customTextView = new CustomTextView();
+                // テキスト枠と宛名の文字は文字設定パネルで編集する
+                _customTextView = (_templateMessage.type == TemplateMessage.Type.wordart) ? new CustomTextView() : new CustomTextFrameView();
                 _customTextView.Stretch = Stretch.Fill;
                 _customTextView.TemplateMessage = _templateMessage;
+                _customTextView.PropertyChanged += CustomTextView_PropertyChanged;
             }
             catch
             {
@@ -255,6 +268,19 @@ namespace EPPlus.UI
             SettingPropertyChanged?.Invoke(this, new EventArgs());
         }
         #endregion
+
+        /// <summary>
+        /// 文字設定パネルでの書式の変更をテンプレートに反映する(縦横の切り替えはパネルが元に戻すに登録済み)
+        /// </summary>
+        private void CustomTextView_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (!SettingPropertyNames.Contains(e.PropertyName))
+            {
+                return;
+            }
+            UpdateTemplate(e.PropertyName != "Layout");
+            SettingPropertyChanged?.Invoke(this, new EventArgs());
+        }
 
         #region アーク状の文字
         /// <summary>
@@ -407,7 +433,9 @@ namespace EPPlus.UI
             int zindex = _templateMessage.zindex;
             _templateMessage = new TemplateMessage(message);
             _templateMessage.zindex = zindex;
+            _customTextView.PropertyChanged -= CustomTextView_PropertyChanged;
             _customTextView.TemplateMessage = _templateMessage;
+            _customTextView.PropertyChanged += CustomTextView_PropertyChanged;
 
             double scale = _templateMessage.scale > 0 ? _templateMessage.scale : 1;
             SetPositionByCenter(this, _templateMessage.CenterX, _templateMessage.CenterY, _templateMessage.Width * scale, _templateMessage.Height * scale);
