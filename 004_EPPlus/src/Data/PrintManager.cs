@@ -416,7 +416,7 @@ namespace EPPlus.Data
             set
             {
                 _cutoffLines = value;
-                NotifyPropertyChanged("_cutoffLines");
+                NotifyPropertyChanged("CutoffLines");
             }
         }
 

@@ -262,7 +262,7 @@ namespace EPPlus.Views
 			_logUtil.I("S");
 
 			// プリンタ種別
-			PrinterTypeComboBox.ItemsSource = PrintManager.PrinterTypes;
+			PrinterTypeComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PrinterTypes") { Source = PrintManager });
 			PrinterTypeComboBox.SelectedValuePath = "Name";
 			PrinterTypeComboBox.SetBinding(Selector.SelectedValueProperty,
 				new Binding
@@ -272,7 +272,7 @@ namespace EPPlus.Views
 				});
 
 			// 用紙分類
-			MediaCategoryComboBox.ItemsSource = PrintManager.MediaCategories;
+			MediaCategoryComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("MediaCategories") { Source = PrintManager });
 			MediaCategoryComboBox.SelectedValuePath = "Value";
 			MediaCategoryComboBox.SetBinding(Selector.SelectedValueProperty,
 				new Binding
@@ -282,7 +282,7 @@ namespace EPPlus.Views
 				});
 
 			// 給紙方法
-			PaperFeederComboBox.ItemsSource = PrintManager.PaperFeeders;
+			PaperFeederComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PaperFeeders") { Source = PrintManager });
 			PaperFeederComboBox.SelectedValuePath = "Value";
 			PaperFeederComboBox.SelectedItem = PrintManager.PaperFeeders.FirstOrDefault(x => x.IsDefault);
 			// With zero or one feeder, the dropdown is made unable to open and its arrow is
@@ -300,7 +300,7 @@ namespace EPPlus.Views
 				});
 
 			// 用紙種類
-			MediaTypeComboBox.ItemsSource = PrintManager.MediaTypes;
+			MediaTypeComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("MediaTypes") { Source = PrintManager });
 			MediaTypeComboBox.SelectedValuePath = "Value";
 			// First throws when no item is the default, so this assumes one default exists
 			// whenever the list is not empty.
@@ -316,7 +316,7 @@ namespace EPPlus.Views
 				});
 
 			// 印刷品質
-			PrintQualityComboBox.ItemsSource = PrintManager.PrintQualities;
+			PrintQualityComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PrintQualities") { Source = PrintManager });
 			PrintQualityComboBox.SelectedValuePath = "Value";
 			PrintQualityComboBox.SetBinding(Selector.SelectedValueProperty,
 				new Binding
@@ -326,7 +326,7 @@ namespace EPPlus.Views
 				});
 
 			// 余白
-			BorderlessComboBox.ItemsSource = PrintManager.Borderlesses;
+			BorderlessComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Borderlesses") { Source = PrintManager });
 			BorderlessComboBox.SelectedValuePath = "Value";
 			BorderlessComboBox.SetBinding(Selector.SelectedValueProperty,
 				new Binding
@@ -336,7 +336,7 @@ namespace EPPlus.Views
 				});
 
 			// 切り取り線
-			CutoffLineComboBox.ItemsSource = PrintManager.CutoffLines;
+			CutoffLineComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("CutoffLines") { Source = PrintManager });
 			CutoffLineComboBox.SelectedValuePath = "Value";
 			CutoffLineComboBox.SetBinding(Selector.SelectedValueProperty,
 				new Binding
@@ -346,7 +346,7 @@ namespace EPPlus.Views
 				});
 
 			// 両面印刷設定
-			TwoSidePrintComboBox.ItemsSource = PrintManager.TwoSidePrints;
+			TwoSidePrintComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("TwoSidePrints") { Source = PrintManager });
 			TwoSidePrintComboBox.SelectedValuePath = "Value";
 			TwoSidePrintComboBox.SetBinding(Selector.SelectedValueProperty,
 				new Binding
@@ -356,7 +356,7 @@ namespace EPPlus.Views
 				});
 
 			// 印刷対象ページ
-			PrintPagesComboBox.ItemsSource = PrintManager.PrintPages;
+			PrintPagesComboBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PrintPages") { Source = PrintManager });
 			PrintPagesComboBox.SelectedValuePath = "Value";
 			PrintPagesComboBox.SetBinding(Selector.SelectedValueProperty,
 				new Binding

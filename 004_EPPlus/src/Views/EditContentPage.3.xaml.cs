@@ -663,6 +663,17 @@ namespace EPPlus.Views
             {
                 printType = tdm.IsDiskLabelFunction() ? PrintType.DiscTest : PrintType.CardTest;
             }
+            else if (AppConfig.GetInstance().IsToolLaunch)
+            {
+                // ツールの起動パラメータ（ac=Drop / ac=Clip&md=Print / ac=Clip&md=Edit）
+                AppConfig config = AppConfig.GetInstance();
+                printType = config.ToolActionParam != "Clip" ? PrintType.ToolPrintDrop
+                          : config.ToolModeParam == "Edit" ? PrintType.ToolClipEdit : PrintType.ToolPrintClip;
+            }
+            else if (AppConfig.GetInstance().IsGalleryActionProcess)
+            {
+                printType = PrintType.GalleryPrint;
+            }
             else if (TemplateFileInfo.GetInstance().TemplateFile?.ContentType == TemplateFile.ContentTypeDefinition.CreatePlus)
             {
                 printType = PrintType.CreatePlus;
