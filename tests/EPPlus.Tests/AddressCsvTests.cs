@@ -41,7 +41,7 @@ namespace EPPlus.Tests
             var row = lines[0].Split(',').Zip(lines[1].Split(','), (header, value) => (header, value)).ToDictionary(p => p.header, p => p.value);
             Assert.Equal(33, row.Count);
             Assert.Equal(("山田", "太郎", "様", "1000001", "東京都千代田区", "1-1"), (row["姓"], row["名"], row["敬称"], row["自宅 7桁〒"], row["住所１"], row["住所２"]));
-            Assert.Equal(("山田商店", "1"), (row["会社名_カラリオ"], row["印刷履歴"]));
+            Assert.Equal(("山田商店", "1"), (row[row.Keys.Single(k => k.StartsWith("会社名_"))], row["印刷履歴"]));
             Assert.Equal(("山田", "花子", "様", "", "一郎", "くん", ""), (row["連姓1"], row["連名1"], row["敬称(連名１)"], row["連姓2"], row["連名2"], row["敬称(連名２)"], row["連名3"]));
         }
     }
