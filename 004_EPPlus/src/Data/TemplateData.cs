@@ -214,8 +214,8 @@ namespace EPPlus.Data
         public static Color DEFAULT_BACKGROUND_COLOR => Colors.White;
 
         public bool IsVerticalLayout => orientation != 1;
-        public bool IsDiskLabel => paperSizeId == "DL";
-        public bool IsDiskJacket => paperSizeId == "JK";
+        public bool IsDiskLabel => paperSizeId == PrintManager.MEDIAID_DISKLABEL;
+        public bool IsDiskJacket => paperSizeId == PrintManager.MEDIAID_JACKET;
         /// <summary>
         /// The one-panel jacket is square; the two-panel one is twice as wide as high.
         /// </summary>
