@@ -873,7 +873,7 @@ namespace EPPlus.Data
 
             // This looks up the key in the application-wide WPF resources, so it needs
             // Application.Current and a resource whose value is a Geometry, or the cast fails.
-            return (Geometry)Application.Current.Resources[keys[type]];
+            return keys[type] == null ? null : (Geometry)Application.Current.Resources[keys[type]];
         }
 
         public TemplatePhotoCrop() { }
