@@ -95,6 +95,13 @@ namespace EPPlus.Views
             }
             _setProgressValue?.Invoke(90);
 
+            // サイレント起動で印刷するファイルがない（ツールの文書印刷）ときは、何も表示せず終了する
+            if (firstPage == null && config.AppLaunchMode == AppConfig.LaunchMode.SilentMode)
+            {
+                Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(Close));
+                _logUtil.I("E");
+                return;
+            }
             Navigate(firstPage ?? new TopPage());
 
             _logUtil.I("E");
