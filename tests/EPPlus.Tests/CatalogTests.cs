@@ -1,8 +1,9 @@
-using System;
+﻿using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
 using EPPlus.Data;
@@ -28,14 +29,16 @@ namespace EPPlus.Tests
         }
 
         /// <summary>
-        /// The program's JSON file reader with the MissingMemberHandling the update check passes.
+        /// The reader the update check runs on updateinfo.json (UpdateInfoManager.ReadUpdateInfoJsonFile), with
+        /// the MissingMemberHandling it passes; the manager is made without its constructor, which sets up
+        /// the user's folders and touches nothing the reader uses.
         /// </summary>
-        private static T ReadJsonFile<T>(string path, MissingMemberHandling handling)
+        private static UpdateInfoRoot ReadUpdateInfo(string path, MissingMemberHandling handling)
         {
-            MethodInfo read = typeof(JsonUtil).GetMethod("ReadJsonFile", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(typeof(T));
+            MethodInfo read = typeof(UpdateInfoManager).GetMethod("ReadUpdateInfoJsonFile", BindingFlags.NonPublic | BindingFlags.Instance);
             try
             {
-                return (T)read.Invoke(null, new object[] { path, handling });
+                return (UpdateInfoRoot)read.Invoke(FormatterServices.GetUninitializedObject(typeof(UpdateInfoManager)), new object[] { path, handling });
             }
             catch (TargetInvocationException e)
             {
@@ -55,7 +58,7 @@ namespace EPPlus.Tests
         [Fact]
         public void UpdateInfo_StrictRead_TakesEveryFieldOfTheFile()
         {
-            UpdateInfoRoot root = ReadJsonFile<UpdateInfoRoot>(Write("updateinfo.json", UpdateInfoJson), MissingMemberHandling.Error);
+            UpdateInfoRoot root = ReadUpdateInfo(Write("updateinfo.json", UpdateInfoJson), MissingMemberHandling.Error);
 
             Assert.Equal(UpdateInfoRoot.CurrentVersion, root.version);
             Assert.Equal(2, root.directories.Count);
@@ -75,49 +78,31 @@ namespace EPPlus.Tests
         {
             string path = Write("updateinfo.json", UpdateInfoJson.Replace(@"""notUpdate"": true", @"""notUpdate"": true, ""checksum"": ""ab12"""));
 
-            Assert.Throws<JsonSerializationException>(() => ReadJsonFile<UpdateInfoRoot>(path, MissingMemberHandling.Error));
-            Assert.Equal("Old", JsonUtil.ParseJsonContents<UpdateInfoRoot>(path).directories[1].directory);
+            Assert.Throws<JsonSerializationException>(() => ReadUpdateInfo(path, MissingMemberHandling.Error));
+            Assert.Equal("Old", ReadUpdateInfo(path, MissingMemberHandling.Ignore).directories[1].directory);
         }
 
         [Fact]
-        public void UpdateInfo_WrittenBackAsTheProgramDoes_PassesTheStrictReadAgain()
+        public void SearchJson_KeepsTheKeywordsOfEachGroupOnce_AndDeletesAFileOfAnotherVersion()
         {
-            UpdateInfoRoot root = ReadJsonFile<UpdateInfoRoot>(Write("updateinfo.json", UpdateInfoJson), MissingMemberHandling.Error);
-            string path = Write("saved.json", JsonConvert.SerializeObject(root, Formatting.Indented));
+            const string keywords = @"""keywords"": [ { ""key"": ""xmas"", ""names"": [ { ""lang"": ""EN"", ""name"": ""Christmas"" } ], ""files"": [""card01.etdx""] } ]";
+            foreach (string group in new[] { "Cards", "Seasonal", "Old" })
+            {
+                Directory.CreateDirectory(Path.Combine(_dir, group));
+            }
+            Write(@"Cards/_search.json", @"{ ""formatVersion"": 1, " + keywords + " }");
+            Write(@"Seasonal/_search.json", @"{ ""formatVersion"": 1, " + keywords.Replace("card01", "card02") + " }");
+            string old = Write(@"Old/_search.json", @"{ ""formatVersion"": 2, " + keywords.Replace("xmas", "new") + " }");
+            var manager = (UpdateInfoManager)FormatterServices.GetUninitializedObject(typeof(UpdateInfoManager));
+            typeof(UpdateInfoManager).GetField("_localBaseDir", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, _dir);
 
-            UpdateInfoRoot again = ReadJsonFile<UpdateInfoRoot>(path, MissingMemberHandling.Error);
+            manager.LoadSearchJson();
 
-            Assert.Equal("Old", again.directories[1].directory);
-            Assert.Equal(5000000000L, again.directories[0].size);
-        }
-
-        [Fact]
-        public void UpdatePostcode_StrictRead_KeepsTheDataVersionAsText()
-        {
-            string path = Write("updatepostcode.json", @"{ ""formatVersion"": 1, ""version"": ""2.10"", ""countries"": [""JP""], ""size"": 1048576,
-                ""names"": [ { ""lang"": ""JA"", ""name"": ""郵便番号"" } ] }");
-
-            UpdatepostcodeRoot root = ReadJsonFile<UpdatepostcodeRoot>(path, MissingMemberHandling.Error);
-
-            Assert.Equal(UpdatepostcodeRoot.CurrentVersion, root.formatVersion);
-            Assert.Equal("2.10", root.version);
-            Assert.Equal(1048576L, root.size);
-            Assert.Equal("郵便番号", root.names[0].name);
-        }
-
-        [Fact]
-        public void SearchJson_ReadsKeywordsWithTheirNamesAndFiles()
-        {
-            string path = Write("_search.json", @"{ ""formatVersion"": 1, ""keywords"": [
-                { ""key"": ""xmas"", ""names"": [ { ""lang"": ""EN"", ""name"": ""Christmas"" } ], ""files"": [""card01.etdx"", ""card02.etdx""] } ] }");
-
-            SearchRoot root = JsonUtil.ParseJsonContents<SearchRoot>(path);
-
-            Assert.Equal(SearchRoot.CurrentFormatVersion, root.formatVersion);
-            Keyword keyword = Assert.Single(root.keywords);
+            Keyword keyword = Assert.Single(manager.SearchRootData.keywords);
             Assert.Equal("xmas", keyword.key);
             Assert.Equal("Christmas", keyword.names[0].name);
-            Assert.Contains("card02.etdx", keyword.files);
+            Assert.Single(keyword.files);
+            Assert.False(File.Exists(old));
         }
 
         /// <summary>

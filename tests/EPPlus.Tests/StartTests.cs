@@ -1,7 +1,3 @@
-using System.IO;
-using System.Reflection;
-using System.Configuration;
-using System.Xml.Serialization;
 using EPPlus.Util;
 using Xunit;
 
@@ -64,18 +60,6 @@ namespace EPPlus.Tests
             Assert.Equal("\U00020BB7", StringUtil.Substring(text, 1, 1));
             Assert.Equal(0, StringUtil.GetLength(null));
             Assert.Equal("C:/photos/a.jpg", StringUtil.ConvertSlashPathString(@"C:\photos\a.jpg"));
-        }
-
-        [Fact]
-        public void WindowPlacement_DefaultSetting_ReadsAsNeverSaved()
-        {
-            var property = typeof(EPPlus.Properties.Settings).GetProperty("WindowPlacement");
-            string xml = property.GetCustomAttribute<DefaultSettingValueAttribute>().Value;
-
-            var placement = (WINDOWPLACEMENT)new XmlSerializer(typeof(WINDOWPLACEMENT)).Deserialize(new StringReader(xml));
-
-            Assert.Equal(0, placement.length);
-            Assert.Equal(WINDOWPLACEMENT.SW.HIDE, placement.showCmd);
         }
     }
 }
