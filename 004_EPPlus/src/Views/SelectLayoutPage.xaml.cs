@@ -196,6 +196,19 @@ namespace EPPlus.Views
         }
 
         /// <summary>
+        /// A template item handles the mouse press itself, so an input binding never sees it;
+        /// MouseDoubleClick is raised all the same. Only a left double-click on a template opens it.
+        /// </summary>
+        private void TemplateBrowser_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton == MouseButton.Left
+                && ItemsControl.ContainerFromElement(TemplateBrowser.TemplateListBox, e.OriginalSource as DependencyObject) is ListBoxItem)
+            {
+                GoEditContentPageCommand.Execute(null, TemplateBrowser);
+            }
+        }
+
+        /// <summary>
         /// This is the same load sequence as GoEditContentPageCommand_Executed, without the paper
         /// size dialog and without navigating. The caller navigates afterwards.
         /// </summary>
