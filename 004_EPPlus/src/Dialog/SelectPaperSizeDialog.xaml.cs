@@ -32,7 +32,7 @@ namespace EPPlus.Dialog
                 return;
             }
             SelectedPaperSizeValue = (int)PaperSizeListBox.SelectedValue;
-            // The layout and the design list read MediaId. GetEnabledMediaCategories cleared it for
+            // The first page is laid out on MediaId. GetEnabledMediaCategories cleared it for
             // ordinary paper, and the caller's MediaCategoryValue sets it only when the value changes.
             PrintManager.GetInstance().MediaId = ((PrintManager.MediaCategory)PaperSizeListBox.SelectedItem).MediaId;
             DialogResult = true;

@@ -12,12 +12,19 @@ namespace EPPlus.Views
     /// </summary>
     public partial class FrameSelectWindow : Window
     {
+        /// <summary>
+        /// The chosen paper's id. PrintManager's MediaId is cleared for ordinary paper whenever its
+        /// lists are rebuilt (a page added or removed), so it is taken from the chosen page size.
+        /// </summary>
+        private readonly string mediaId;
+
         public FrameSelectWindow()
         {
             InitializeComponent();
 
             string function = ProjectManager.GetInstance().SelectedCategoryData.Function;
-            string mediaId = PrintManager.GetInstance().MediaId;
+            PrintManager printManager = PrintManager.GetInstance();
+            mediaId = printManager.MediaCategories?.FirstOrDefault(o => o.Value == printManager.MediaCategoryValue)?.MediaId ?? printManager.MediaId;
             TemplateBrowser.ItemsSource = TemplateCategoryManager.GetInstance().TemplateCategories
                 .Where(category => category.function == function)
                 .SelectMany(category => new TemplateIdCollection(category.id))
@@ -38,7 +45,7 @@ namespace EPPlus.Views
             TemplateId template = TemplateBrowser.SelectedFile;
             var templateFile = new TemplateFile(
                 template.TemplateFile,
-                PrintManager.GetInstance().MediaId,
+                mediaId,
                 TemplateFileInfo.GetInstance().TemplateFile?.OrientationId,
                 Path.Combine(template.TemplateDirPath, template.TemplateFile),
                 template.CategoryId,
