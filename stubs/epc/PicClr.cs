@@ -313,8 +313,9 @@ namespace epc
         }
 
         /// <summary>
-        /// Writes the duplex setting into the queue's user print ticket. Manual duplex prints one
-        /// side at a time, so the driver prints it one-sided. A refusal is kept for GetErrorString.
+        /// Writes the duplex setting into the queue's user print ticket (starting from the queue's
+        /// default one when the user has none). Manual duplex prints one side at a time, so the
+        /// driver prints it one-sided. A refusal is kept for GetErrorString.
         /// </summary>
         public void SetToDriver()
         {
@@ -325,7 +326,7 @@ namespace epc
                 using (var server = new LocalPrintServer())
                 using (var queue = server.GetPrintQueue(_printerName))
                 {
-                    var ticket = queue.UserPrintTicket;
+                    var ticket = queue.UserPrintTicket ?? queue.DefaultPrintTicket;
                     ticket.Duplexing = _duplexId != DUPLEX_AUTO
                         ? Duplexing.OneSided
                         : (_bindingPositionId == BINDING_TOP ? Duplexing.TwoSidedShortEdge : Duplexing.TwoSidedLongEdge);

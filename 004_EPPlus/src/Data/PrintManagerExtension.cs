@@ -178,6 +178,11 @@ namespace EPPlus.Data
             ticket.CopyCount = Pages;
             // Horizontal layouts are laid out with width and height swapped.
             ticket.PageOrientation = isVerticalLayout ? PageOrientation.Portrait : PageOrientation.Landscape;
+            // The paper PreparePrint chose, in 1/96 inch as CreatePrintPageContent lays it out, and
+            // borderless when PreparePrint gave the driver no margins.
+            ticket.PageMediaSize = new PageMediaSize(_printingInfo.xyPaperSize.Width * 96 / _printingInfo.xyResolution.Width,
+                _printingInfo.xyPaperSize.Height * 96 / _printingInfo.xyResolution.Height);
+            ticket.PageBorderless = _pic.GetMargins() == 0 ? PageBorderless.Borderless : PageBorderless.None;
 
             var completion = new TaskCompletionSource<WritingCompletedEventArgs>();
             XpsDocumentWriter writer = PrintQueue.CreateXpsDocumentWriter(queue);
