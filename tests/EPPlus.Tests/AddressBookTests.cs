@@ -138,5 +138,29 @@ namespace EPPlus.Tests
                 Assert.Empty(address.JointNames2);
             }
         }
+
+        [X64Fact]
+        public void ClearPrintLog_StoresTheListedAddressesUnprinted()
+        {
+            List<DatabaseAddress3> addresses;
+            using (var c = AddressStores.Open(AddressContext3.Create))
+            {
+                c.Addresses.Add(new DatabaseAddress3 { Postcode = "1000001", Sendee = AddressStores.Sendee(), PrintLog = PrintLog.Printed, JointNames2 = new List<DatabaseJointName2>() });
+                c.SaveChanges();
+                addresses = c.GetAddresses();
+            }
+
+            // The address book's delete-print-history: the listed copies, cleared in a new context.
+            using (var c = AddressContext3.Create())
+            {
+                c.ClearPrintLog(addresses);
+                c.SaveChanges();
+            }
+
+            using (var c = AddressContext3.Create())
+            {
+                Assert.Equal(PrintLog.None, Assert.Single(c.GetAddresses()).PrintLog);
+            }
+        }
     }
 }

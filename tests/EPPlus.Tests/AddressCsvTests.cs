@@ -44,5 +44,20 @@ namespace EPPlus.Tests
             Assert.Equal(("山田商店", "1"), (row[row.Keys.Single(k => k.StartsWith("会社名_"))], row["印刷履歴"]));
             Assert.Equal(("山田", "花子", "様", "", "一郎", "くん", ""), (row["連姓1"], row["連名1"], row["敬称(連名１)"], row["連姓2"], row["連名2"], row["敬称(連名２)"], row["連名3"]));
         }
+
+        [X64Fact]
+        public void WriteDatabaseFromCsv_ImportsNothingFromAnEmptyBooksExport()
+        {
+            AddressStores.Open(AddressContext3.Create).Dispose();
+            var csvPath = Path.Combine(AddressStores.Root, "empty.csv");
+            EcnFileUtil.WriteCsvFromDatabase(csvPath, Encoding.UTF8);
+
+            Assert.True(EcnFileUtil.WriteDatabaseFromCsv(csvPath));
+
+            using (var c = AddressContext3.Create())
+            {
+                Assert.Empty(c.GetAddresses());
+            }
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace EPPlus.Dialog
 {
     /// <summary>
     /// The address book: choose the addresses to lay out, and add, edit, delete, import and export
-    /// them.
+    /// them, and clear their print history.
     /// </summary>
     public partial class ManageSendeeDialog : Window
     {
@@ -121,6 +121,22 @@ namespace EPPlus.Dialog
             using (var ctx = AddressContext3.Create())
             {
                 ctx.RemoveAddresses(addresses);
+                ctx.SaveChanges();
+            }
+            LoadAddressDatas(SelectedAddressIds());
+        }
+
+        private void DeletePrintHistoryButton_Click(object sender, RoutedEventArgs e)
+        {
+            var addresses = AddressListBox.SelectedItems.Cast<AddressData>().Select(data => data.Address).ToList();
+            if (!addresses.Any() ||
+                MessageBoxUtil.ShowConfirmation(Properties.Resources.IDS_DELETE_PRINT_HISTORY_TEXT, Properties.Resources.IDS_DELETE, Properties.Resources.IDS_CANCEL) != MessageBoxResult.Yes)
+            {
+                return;
+            }
+            using (var ctx = AddressContext3.Create())
+            {
+                ctx.ClearPrintLog(addresses);
                 ctx.SaveChanges();
             }
             LoadAddressDatas(SelectedAddressIds());

@@ -145,8 +145,8 @@ namespace EPPlus.Dialog
         {
             UpdatePropertyChange();
 
-            // The preview updates apply the palette colour only to copies, so this is the only
-            // place it reaches Result.
+            // The preview updates apply the palette colour only to copies; Result's font info
+            // gets it from the bound FontColor and here.
             _senderInfo.Result.fontInfo.Color = ColorPalette.SelectedColor;
 
             DialogResult = true;

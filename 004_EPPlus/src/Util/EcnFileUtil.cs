@@ -293,8 +293,13 @@ namespace EPPlus.Util
             // The first parse assumes UTF-8. If none of the header names match the definition
             // file, the same file is parsed again as Shift-JIS.
             var sendees = ParseSendeeCsv(csvPath, Encoding.UTF8);
-            // First() throws on a file with no data rows, because the dictionaries are produced
-            // only from rows after the header. Only the keys of that first row are checked.
+            // The dictionaries are produced only from rows after the header, so a file with no
+            // data rows (an empty book's export) has nothing to import.
+            if (!sendees.Any())
+            {
+                return true;
+            }
+            // Only the keys of the first row are checked.
             if (!IsValidEncoding(sendees.First().Select(pair => pair.Key)))
             {
                 // EncodeをShift-JISに変更して再取得
