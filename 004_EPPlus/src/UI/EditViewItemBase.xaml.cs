@@ -313,6 +313,18 @@ namespace EPPlus.UI
 
         public int WorkSpaceNumber { get; set; } = 1;
 
+        /// <summary>
+        /// 表示の部品。テンプレートに置くので、押下のSourceはキャンバスでアイテム自身になる
+        /// </summary>
+        internal DockPanel ImageDockPanel => GetTemplatePart(nameof(ImageDockPanel));
+        internal DockPanel IconDockPanel => GetTemplatePart(nameof(IconDockPanel));
+
+        private DockPanel GetTemplatePart(string name)
+        {
+            ApplyTemplate();
+            return (DockPanel)GetTemplateChild(name);
+        }
+
         public virtual bool IsEmpty
         {
             get { return ImageDockPanel.Children.Count == 0; }
