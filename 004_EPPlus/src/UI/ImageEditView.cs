@@ -385,6 +385,11 @@ namespace EPPlus.UI
                     new EditViewControl.UndoRedoReplaceImageDelegateCommandArgs(ItemId, new TemplatePhoto(before), new TemplatePhoto(photo)),
                     new string[] { photo.CachePath });
             }
+            else if (before == null)
+            {
+                // 空の枠に入れたときは追加として登録する(元に戻すと枠が空に戻る)
+                RegisterUndo(parent?.UndoAddDelegateCommand, null);
+            }
 
             if (before != null)
             {
