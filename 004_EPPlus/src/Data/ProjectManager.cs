@@ -564,6 +564,10 @@ namespace EPPlus.Data
 
             var dataRoot = this.TemplateDataManager.DataRoot;
 
+            // 保存時の用紙と用紙種類をプリンタの設定に戻す
+            PrintManager.GetInstance().InitPrinterSettings(this.TemplateDataManager.CurrentPaperSizeID);
+            PrintManager.GetInstance().UpdateDefaultMediaType(dataRoot.mediaTypeIdList);
+
             this.SelectedCategoryData = TemplateCategoryManager.GetInstance().GetBelongRootCategoryWhichTemplateId(dataRoot.id);
 
             if (dataRoot.function.Equals("PB"))
