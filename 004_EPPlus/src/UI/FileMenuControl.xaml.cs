@@ -43,13 +43,13 @@ namespace EPPlus.UI
         }
 
         /// <summary>
-        /// 開いているプロジェクトがある時だけ保存できる
+        /// 開いているプロジェクトがあり、保存が許されている時だけ保存できる
         /// </summary>
         private void FileMenuButton_Checked(object sender, EventArgs e)
         {
-            bool hasPages = ProjectManager.GetInstance().Count > 0;
-            SaveMenuItem.IsEnabled = hasPages;
-            SaveAsMenuItem.IsEnabled = hasPages;
+            bool canSave = ProjectManager.GetInstance().Count > 0 && ProjectManager.GetInstance().CanArchiveFile;
+            SaveMenuItem.IsEnabled = canSave;
+            SaveAsMenuItem.IsEnabled = canSave;
         }
 
         private void SaveMenuItem_Click(object sender, RoutedEventArgs e)
