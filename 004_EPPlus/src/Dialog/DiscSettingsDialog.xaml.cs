@@ -171,11 +171,13 @@ namespace EPPlus.Dialog
 
 		private void OKButton_Click(object sender, RoutedEventArgs e)
 		{
+			// Enter presses this default button without moving focus. Taking the focus lets the
+			// offset box that had it turn empty or unreadable text into its default value first.
+			this.OKButton.Focus();
 			AppConfig.SetDiscOutsideDiameter(this.OutsideDiameter);
 			AppConfig.SetDiscInsideDiameter(this.InsideDiameter);
 			// Offsets are read from the box text, not the properties, so values typed into the box
-			// are saved too. double.Parse throws FormatException when the text is not an
-			// invariant-culture number, e.g. empty or with a comma decimal separator.
+			// are saved too. A box that has lost focus holds an invariant-culture number.
 			AppConfig.SetDiscVerticalOffset(double.Parse(this.VerticalOffsetTextBox.Text, CultureInfo.InvariantCulture));
 			AppConfig.SetDiscHorizontalOffset(double.Parse(this.HorizontalOffsetTextBox.Text, CultureInfo.InvariantCulture));
 			this.DialogResult = true;

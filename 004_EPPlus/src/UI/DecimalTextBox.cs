@@ -75,14 +75,10 @@ namespace EPPlus.UI
         }
 
         /// <summary>
-        /// 読めない入力は DefaultValue に戻し、読める入力は書式を整える
+        /// 空か読めない入力は DefaultValue に戻し、読める入力は書式を整える（NumericTextBox と同じ）
         /// </summary>
         private void DecimalTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (Text.Length == 0)
-            {
-                return;
-            }
             if (!double.TryParse(Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
             {
                 result = DefaultValue;
