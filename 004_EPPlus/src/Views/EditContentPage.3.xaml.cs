@@ -260,6 +260,7 @@ namespace EPPlus.Views
 
             PageCount = projectManager.Count;
             TemplatePageControl.Initialize();
+            PageControl.MaxPage = projectManager.MaxPage;
             PageControl.Initialize();
             // ページ番号が変わると、そのページが読み込まれる
             CurrentPage = 1;

@@ -660,6 +660,7 @@ namespace EPPlus.Views
                 TemplateFileInfo templateFileInfo = TemplateFileInfo.GetInstance();
 
                 projectManager.Initialize(int.MaxValue);
+                PageControl.MaxPage = projectManager.MaxPage;
                 projectManager.LoadSelectedTemplateData(templateFileInfo.TemplateFile.TemplateFilePath, templateFileInfo.TemplateFile.PaperSizeId);
 
                 // The baseline for the change check is taken before the addresses are laid out, so
