@@ -9,7 +9,7 @@ using EPPlus.Util;
 namespace EPPlus.UI
 {
     /// <summary>
-    /// タイトルバーとページのファイルメニュー（保存、名前を付けて保存、設定、ヘルプ）
+    /// タイトルバーとページのファイルメニュー（保存、名前を付けて保存、設定、ヘルプ、お知らせ）
     /// </summary>
     public partial class FileMenuControl : UserControl
     {
@@ -50,6 +50,7 @@ namespace EPPlus.UI
             bool canSave = ProjectManager.GetInstance().Count > 0 && ProjectManager.GetInstance().CanArchiveFile;
             SaveMenuItem.IsEnabled = canSave;
             SaveAsMenuItem.IsEnabled = canSave;
+            InformationMenuItem.IsEnabled = InformationManager.GetInstance().EnableInformationMenu();
         }
 
         private void SaveMenuItem_Click(object sender, RoutedEventArgs e)
@@ -70,6 +71,11 @@ namespace EPPlus.UI
         private void HelpMenuItem_Click(object sender, RoutedEventArgs e)
         {
             ShowHelp();
+        }
+
+        private void InformationMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            InformationManager.GetInstance().DisplayInformation(Window.GetWindow(this));
         }
     }
 }
