@@ -59,8 +59,8 @@ namespace EPPlus.Views
             switch (config.AppLaunchMode)
             {
                 case AppConfig.LaunchMode.SilentMode:
-                    // ツールからの印刷：保存ファイルと印刷設定を読み込み、エディタで印刷して終了する
-                    if (ProjectManager.GetInstance().PreLoadSavedTemplateData(config.EtdxPath))
+                    // ツールからの印刷：保存ファイルと印刷設定を読み込み、エディタで印刷して終了する（文書印刷には保存ファイルがない）
+                    if (!string.IsNullOrEmpty(config.EtdxPath) && ProjectManager.GetInstance().PreLoadSavedTemplateData(config.EtdxPath))
                     {
                         if (!PrintManager.GetInstance().LoadSettingsData(config.SettingsDataPath))
                         {
