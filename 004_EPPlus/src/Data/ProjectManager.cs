@@ -2935,6 +2935,12 @@ namespace EPPlus.Data
         {
             get
             {
+                // ページのないプロジェクト（トップ画面、ツールの文書印刷）には保存するものがない
+                if (this.Count == 0)
+                {
+                    return false;
+                }
+
                 string dataJsonString = GetPagesJsonString();
 
                 if (LoadedPagesJsonForUpdateCheck != dataJsonString)
