@@ -802,14 +802,11 @@ namespace EPPlus
                 config.IsDebugPrint = true;
                 break;
               case UnableArchiveMode:
-                config.IsUnableArchiveMode = true;
+              case ToolParameter:
+                this.PerseToolArg(seg, path);
                 break;
               case PreUninstallMode:
                 config.AppLaunchMode = AppConfig.LaunchMode.PreUninstallMode;
-                break;
-              case ToolParameter:
-                config.IsToolLaunch = true;
-                config.SetToolParamData(path);
                 break;
               default:
                 {
@@ -843,6 +840,41 @@ namespace EPPlus
         }
       }
       return true;
+    }
+
+    /// <summary>
+    /// 2つ目の起動から受け取った引数の /ua と /toolparam: を、前の起動の値を消してから起動時と同じく設定する
+    /// </summary>
+    /// <param name="args">受け取った起動引数</param>
+    public void PerseReceivedArgs(string[] args)
+    {
+      AppConfig config = AppConfig.GetInstance();
+      config.IsUnableArchiveMode = false;
+      config.IsToolLaunch = false;
+      config.ClearGAStacks();
+      foreach (string arg in args)
+      {
+        string path = "";
+        this.PerseToolArg(this.SplitArgString(arg, ref path), path);
+      }
+    }
+
+    /// <summary>
+    /// 起動引数のアーカイブ不可（/ua）とツールのパラメータ（/toolparam:）を設定する
+    /// </summary>
+    private void PerseToolArg(string seg, string path)
+    {
+      AppConfig config = AppConfig.GetInstance();
+      switch (seg?.ToLower(System.Globalization.CultureInfo.InvariantCulture))
+      {
+        case UnableArchiveMode:
+          config.IsUnableArchiveMode = true;
+          break;
+        case ToolParameter:
+          config.IsToolLaunch = true;
+          config.SetToolParamData(path);
+          break;
+      }
     }
 
     /// <summary>

@@ -1646,6 +1646,7 @@ namespace EPPlus.Util
             ToolActionParam = "";
             ToolModeParam = "";
             ToolTypeParam = "";
+            ProjectManager.GetInstance().ProjectEditMode = ProjectManager.EditMode.Normal;
             if (param == null || param.Length == 0)
             {
                 return;
@@ -1676,7 +1677,7 @@ namespace EPPlus.Util
                     ToolTypeParam = GetParamData(ToolParamKey_Type, val);
                 }
             }
-            // Edit mode switches to Tool only when a non-empty parameter was given.
+            // Edit mode is Tool only when a non-empty parameter was given.
             ProjectManager.GetInstance().ProjectEditMode = ProjectManager.EditMode.Tool;
 
             string GetParamData(string key, string setData)

@@ -297,6 +297,9 @@ namespace EPPlus.Views
                 return;
             }
 
+            // 前の起動の /ua と /toolparam: を消し、受け取った引数のものを設定する
+            ((App)Application.Current).PerseReceivedArgs(args);
+
             if (etdxPath != null)
             {
                 if (ProjectManager.GetInstance().PreLoadSavedTemplateData(etdxPath, true))
