@@ -302,9 +302,14 @@ namespace EPPlus.Views
 
             if (etdxPath != null)
             {
+                // 読み込めなければ（プロジェクトは初期化済み）起動時と同じくトップ画面を表示する
                 if (ProjectManager.GetInstance().PreLoadSavedTemplateData(etdxPath, true))
                 {
                     Navigate(new SelectLayoutPage { IsFileOpened = true });
+                }
+                else
+                {
+                    Navigate(new TopPage());
                 }
             }
             else
@@ -313,6 +318,8 @@ namespace EPPlus.Views
                 config.SetUriSchemeSelectData();
                 if (config.UriScheme != null)
                 {
+                    // 開いているプロジェクトを閉じる（レイアウト選択画面が読み込み済みとしてエディタへ戻らないように）
+                    ProjectManager.GetInstance().Initialize(EditContentPage.MAX_EDITCONTENTPAGE);
                     Navigate(GetNavigatedPage(config.UriScheme));
                 }
             }
