@@ -607,6 +607,12 @@ namespace EPPlus.Util
         /// <param name="pvIncrement">PVのインクリメント値</param>
         public void IncrementDailyUsage(int pvIncrement)
         {
+            // 記録中（StartTracking の後）だけ数える。ジオフェンス状態とサイレント起動は記録しない
+            if (_recordTimer == null)
+            {
+                return;
+            }
+
             DateTime now = DateTime.Now;
             string dateKey = now.ToString(DateFormat, CultureInfo.InvariantCulture);
 

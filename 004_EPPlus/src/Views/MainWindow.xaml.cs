@@ -193,10 +193,15 @@ namespace EPPlus.Views
             }
 
             _usageTracker.StartTracking();
+            // 今月以外の月の利用状況を送信する
+            _usageTracker.SendUnsentMonthlyUsage();
         }
 
         private void MainWindow_Navigated(object sender, NavigationEventArgs e)
         {
+            // ページの遷移を利用状況のPVとして数える
+            _usageTracker.IncrementDailyUsage(1);
+
             // サイレント起動ではエディタが開いたら印刷して終了する
             if (AppConfig.GetInstance().AppLaunchMode == AppConfig.LaunchMode.SilentMode && e.Content is EditContentPage editContentPage)
             {
