@@ -7,5 +7,15 @@ namespace EPPlusTool.Controls
     /// </summary>
     public class IconToggleButton : ToggleButton
     {
+        /// <summary>
+        /// A checked tab stays checked when clicked; only checking the other tab unchecks it.
+        /// </summary>
+        protected override void OnToggle()
+        {
+            if (IsChecked != true)
+            {
+                base.OnToggle();
+            }
+        }
     }
 }
