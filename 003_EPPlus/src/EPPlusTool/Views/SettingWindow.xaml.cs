@@ -27,8 +27,9 @@ namespace EPPlusTool.Views
             var manager = SettingDataManager.GetInstance();
             manager.SettingDataPhoto.SettingValueChanged += OnSettingValueChanged;
             manager.SettingDataClip.SettingValueChanged += OnSettingValueChanged;
-            manager.SettingDataPhoto.CheckPrinterSettingsASync();
-            manager.SettingDataClip.CheckPrinterSettingsASync();
+            // The checks share one lock that a second check does not wait for, so the clip check
+            // starts once the photo check has ended.
+            manager.SettingDataPhoto.CheckPrinterSettingsASync().ContinueWith(_ => manager.SettingDataClip.CheckPrinterSettingsASync());
             DataContext = manager;
             logUtil.I("E");
         }
