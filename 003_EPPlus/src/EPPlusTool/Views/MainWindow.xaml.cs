@@ -177,7 +177,7 @@ namespace EPPlusTool.Views
 
             SetClipType(Clip_Full);
             var bmp = _screenCaptureService.CaptureScreen();
-            ClipPrintCore(bmp);
+            ClipPrintCore(bmp, GoogleAnalyticsForTool.CountType.ClipFull);
             logUtil.I("E");
         }
 
@@ -197,7 +197,7 @@ namespace EPPlusTool.Views
                 Mouse.OverrideCursor = Cursors.Hand;
                 var bmp = await _windowCaptureService.CaptureAsync();
                 SetClipType(Clip_Window);
-                ClipPrintCore(bmp);
+                ClipPrintCore(bmp, GoogleAnalyticsForTool.CountType.ClipWindow);
             }
             finally
             {
@@ -230,7 +230,7 @@ namespace EPPlusTool.Views
                     return;
                 }
                 SetClipType(Clip_Block);
-                ClipPrintCore(bmp);
+                ClipPrintCore(bmp, GoogleAnalyticsForTool.CountType.ClipBlock);
             }
             finally
             {
@@ -391,15 +391,18 @@ namespace EPPlusTool.Views
 
         #endregion "Tab changed event handling"
 
-        private void ClipPrintCore(BitmapSource bmp)
+        private void ClipPrintCore(BitmapSource bmp, GoogleAnalyticsForTool.CountType countType)
         {
             PrintManager = EPPlusTool.Data.PrintManager.GetInstance();
             // The singleton is re-initialized before every clip print. Printing runs only if
-            // SaveClipData reports success.
+            // SaveClipData reports success, and then the clip kind is counted as a drop is.
             PrintManager.Initialize();
             if (PrintManager.SaveClipData(bmp))
             {
                 PrintManager.ExecutePrintProcess(PrintManager.SettingDataType.Clip);
+                var ga = GoogleAnalyticsForTool.GetInstance();
+                ga.Add(countType);
+                ga.Regist();
             }
         }
 
