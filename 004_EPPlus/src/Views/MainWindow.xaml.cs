@@ -59,8 +59,8 @@ namespace EPPlus.Views
             switch (config.AppLaunchMode)
             {
                 case AppConfig.LaunchMode.SilentMode:
-                    // ツールからの印刷：保存ファイルと印刷設定を読み込み、エディタで印刷して終了する
-                    if (ProjectManager.GetInstance().PreLoadSavedTemplateData(config.EtdxPath))
+                    // ツールからの印刷：保存ファイルと印刷設定を読み込み、エディタで印刷して終了する（文書印刷には保存ファイルがない）
+                    if (!string.IsNullOrEmpty(config.EtdxPath) && ProjectManager.GetInstance().PreLoadSavedTemplateData(config.EtdxPath))
                     {
                         if (!PrintManager.GetInstance().LoadSettingsData(config.SettingsDataPath))
                         {
@@ -193,10 +193,15 @@ namespace EPPlus.Views
             }
 
             _usageTracker.StartTracking();
+            // 今月以外の月の利用状況を送信する
+            _usageTracker.SendUnsentMonthlyUsage();
         }
 
         private void MainWindow_Navigated(object sender, NavigationEventArgs e)
         {
+            // ページの遷移を利用状況のPVとして数える
+            _usageTracker.IncrementDailyUsage(1);
+
             // サイレント起動ではエディタが開いたら印刷して終了する
             if (AppConfig.GetInstance().AppLaunchMode == AppConfig.LaunchMode.SilentMode && e.Content is EditContentPage editContentPage)
             {
@@ -297,11 +302,19 @@ namespace EPPlus.Views
                 return;
             }
 
+            // 前の起動の /ua と /toolparam: を消し、受け取った引数のものを設定する
+            ((App)Application.Current).PerseReceivedArgs(args);
+
             if (etdxPath != null)
             {
+                // 読み込めなければ（プロジェクトは初期化済み）起動時と同じくトップ画面を表示する
                 if (ProjectManager.GetInstance().PreLoadSavedTemplateData(etdxPath, true))
                 {
                     Navigate(new SelectLayoutPage { IsFileOpened = true });
+                }
+                else
+                {
+                    Navigate(new TopPage());
                 }
             }
             else
@@ -310,6 +323,8 @@ namespace EPPlus.Views
                 config.SetUriSchemeSelectData();
                 if (config.UriScheme != null)
                 {
+                    // 開いているプロジェクトを閉じる（レイアウト選択画面が読み込み済みとしてエディタへ戻らないように）
+                    ProjectManager.GetInstance().Initialize(EditContentPage.MAX_EDITCONTENTPAGE);
                     Navigate(GetNavigatedPage(config.UriScheme));
                 }
             }
