@@ -112,31 +112,29 @@ namespace EPPlus.Dialog
 
         private void DeleteButton_Click(object sender, RoutedEventArgs e)
         {
-            var addresses = AddressListBox.SelectedItems.Cast<AddressData>().Select(data => data.Address).ToList();
-            if (!addresses.Any() ||
-                MessageBoxUtil.ShowConfirmation(Properties.Resources.IDS_DELETE_THE_SELECTED_ADDRESS, Properties.Resources.IDS_DELETE, Properties.Resources.IDS_CANCEL) != MessageBoxResult.Yes)
-            {
-                return;
-            }
-            using (var ctx = AddressContext3.Create())
-            {
-                ctx.RemoveAddresses(addresses);
-                ctx.SaveChanges();
-            }
-            LoadAddressDatas(SelectedAddressIds());
+            ChangeSelectedAddresses(Properties.Resources.IDS_DELETE_THE_SELECTED_ADDRESS, (ctx, addresses) => ctx.RemoveAddresses(addresses));
         }
 
         private void DeletePrintHistoryButton_Click(object sender, RoutedEventArgs e)
         {
+            ChangeSelectedAddresses(Properties.Resources.IDS_DELETE_PRINT_HISTORY_TEXT, (ctx, addresses) => ctx.ClearPrintLog(addresses));
+        }
+
+        /// <summary>
+        /// Asks the question for the selected addresses, then applies the change to them, saves it
+        /// and reloads the list.
+        /// </summary>
+        private void ChangeSelectedAddresses(string question, System.Action<AddressContext3, List<DatabaseAddress3>> change)
+        {
             var addresses = AddressListBox.SelectedItems.Cast<AddressData>().Select(data => data.Address).ToList();
             if (!addresses.Any() ||
-                MessageBoxUtil.ShowConfirmation(Properties.Resources.IDS_DELETE_PRINT_HISTORY_TEXT, Properties.Resources.IDS_DELETE, Properties.Resources.IDS_CANCEL) != MessageBoxResult.Yes)
+                MessageBoxUtil.ShowConfirmation(question, Properties.Resources.IDS_DELETE, Properties.Resources.IDS_CANCEL) != MessageBoxResult.Yes)
             {
                 return;
             }
             using (var ctx = AddressContext3.Create())
             {
-                ctx.ClearPrintLog(addresses);
+                change(ctx, addresses);
                 ctx.SaveChanges();
             }
             LoadAddressDatas(SelectedAddressIds());
