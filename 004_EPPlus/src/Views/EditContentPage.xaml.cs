@@ -539,6 +539,20 @@ namespace EPPlus.Views
         private void InsertPageCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             _logUtil.I("S");
+
+            ProjectManager projectManager = ProjectManager.GetInstance();
+
+            // The current page thumbnail is saved before a page is inserted in front of it.
+            if (projectManager.CanUsePageList())
+            {
+                projectManager.TemplateDataManager.CreateCurrentPageThumbnail();
+            }
+
+            // The new page takes the current page number, so it is loaded with a forced refresh.
+            int newPage = projectManager.InsertPage(this.CurrentPage);
+            projectManager.SaveDataForUpdateCheck(newPage);
+            this.MoveContentPage(newPage, forceRefresh: true);
+
             _logUtil.I("E");
         }
 

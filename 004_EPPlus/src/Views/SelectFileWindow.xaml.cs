@@ -1,3 +1,4 @@
+using EPPlus.Data;
 using System.Windows;
 
 namespace EPPlus.Views
@@ -10,6 +11,17 @@ namespace EPPlus.Views
         public SelectFileWindow()
         {
             InitializeComponent();
+
+            // SelectFilePage's Loaded clears the chosen template, which the open editor still uses,
+            // so it is put back when the window closes.
+            TemplateFileInfo templateFileInfo = TemplateFileInfo.GetInstance();
+            TemplateFile templateFile = templateFileInfo.TemplateFile;
+            TemplateId templateJsonInfo = templateFileInfo.TemplateJsonInfo;
+            Closed += (s, e) =>
+            {
+                templateFileInfo.TemplateFile = templateFile;
+                templateFileInfo.TemplateJsonInfo = templateJsonInfo;
+            };
             SelectFileFrame.Navigate(new SelectFilePage());
         }
 

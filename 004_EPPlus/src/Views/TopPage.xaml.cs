@@ -897,14 +897,6 @@ namespace EPPlus.Views
 
             InitTopPageContents();
 
-            // カテゴリグループがなければメニューを出せないので、用途別メニューをトップにする
-            // （新着情報や更新の確認はそのページが行う）
-            if (_categoryGroupMasterData == null)
-            {
-                NavigationService.Navigate(new PurposeMenuPage());
-                return;
-            }
-
             InformationManager iManager = InformationManager.GetInstance();
             iManager.NewDisplayInformation(GetOwnerWindow());
 
