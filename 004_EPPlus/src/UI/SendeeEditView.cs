@@ -153,6 +153,8 @@ namespace EPPlus.UI
             }
             canvas.Width = _templateSendee.Width;
             canvas.Height = height > 0 ? height : _templateSendee.Height;
+            // 項目の高さは郵便番号の行になるので、Viewboxが縮めないよう全体も同じ高さにする
+            AddressInfoView.sendeeCanvas.Height = canvas.Height;
         }
 
         private static void SetAddressText(Grid grid, TextBlock horizontal, Tategaki.TategakiText vertical, string text, Rect rect, double fontSize, string layout, FontFamily fontFamily, Brush foreground)

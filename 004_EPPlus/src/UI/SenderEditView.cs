@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using EPPlus.Data;
 using EPPlus.Dialog;
 
@@ -55,55 +52,21 @@ namespace EPPlus.UI
         }
 
         /// <summary>
-        /// 差出人の情報を行ごとに表示する
+        /// 差出人を、ダイアログのプレビューと同じくテンプレートの配置とダイアログで保存した位置・大きさで表示する
         /// </summary>
         private void ShowSender()
         {
             SetPositionByCenter(this, _templateSender.CenterX, _templateSender.CenterY, _templateSender.ScaledWidth, _templateSender.ScaledHeight);
 
-            var info = _templateSender.senderInfo;
-            var lines = new List<string>();
-            if (info != null)
-            {
-                if (!string.IsNullOrWhiteSpace(info.addressInfo?.post))
-                {
-                    lines.Add("〒" + info.addressInfo.post);
-                }
-                lines.Add(info.addressInfo?.address1);
-                lines.Add(info.addressInfo?.address2);
-                lines.Add(string.Join(" ", new[] { info.nameInfo?.familyName, info.nameInfo?.firstName }.Where(s => !string.IsNullOrWhiteSpace(s))));
-                if (info.familyInfo != null)
-                {
-                    lines.AddRange(info.familyInfo.Select(f => string.Join(" ", new[] { f.familyName, f.name }.Where(s => !string.IsNullOrWhiteSpace(s)))));
-                }
-                if (info.phone != null)
-                {
-                    lines.AddRange(info.phone);
-                }
-                if (info.email != null)
-                {
-                    lines.AddRange(info.email);
-                }
-            }
-
-            var fontInfo = _templateSender.fontInfo ?? info?.fontInfo;
-            var panel = new StackPanel();
-            foreach (var line in lines.Where(s => !string.IsNullOrWhiteSpace(s)))
-            {
-                var text = new TextBlock { Text = line };
-                if (fontInfo != null)
-                {
-                    if (!string.IsNullOrEmpty(fontInfo.fontName))
-                    {
-                        text.FontFamily = new FontFamily(fontInfo.fontName);
-                    }
-                    text.Foreground = new SolidColorBrush(fontInfo.Color);
-                }
-                panel.Children.Add(text);
-            }
+            var senderViewInfo = new SenderViewInfo(_templateSender);
+            senderViewInfo.ScaleX = GetDPIScaleX(null, PRINT_DPI);
+            senderViewInfo.ScaleY = GetDPIScaleY(null, PRINT_DPI);
+            senderViewInfo.InitializeNameSet();
+            senderViewInfo.InitializeFontSize();
+            senderViewInfo.RestoreSenderEditItemInfo();
 
             ImageDockPanel.Children.Clear();
-            ImageDockPanel.Children.Add(new Viewbox { Child = panel, Stretch = Stretch.Uniform, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top });
+            ImageDockPanel.Children.Add(new SenderAddressInfoView { DataContext = senderViewInfo });
         }
 
         public override void DoubleClickEditView(Window ownerWindow)

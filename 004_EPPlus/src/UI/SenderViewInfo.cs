@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
 using EPPlus.Data;
@@ -91,11 +92,24 @@ namespace EPPlus.UI
             get { return _senderInfo?.senderInfo?.addressInfo?.post; }
         }
 
-        /// <summary> 文字の色 </summary>
+        /// <summary> 郵便番号の文字サイズ </summary>
+        public double PostcodeFontSize
+        {
+            get { return (_senderInfo?.postcodeGroup?.postcodes?.FirstOrDefault()?.fontInfo?.size ?? 0) * ScaleX; }
+        }
+
+        /// <summary> 文字の色(ダイアログが書く差出人のフォント情報を先に読む) </summary>
         public Color FontColor
         {
-            get { return _senderInfo?.addressGroup?.nameSet?.fontInfo?.Color ?? Colors.Black; }
+            get { return _senderInfo?.fontInfo?.color != null ? _senderInfo.fontInfo.Color : _senderInfo?.addressGroup?.nameSet?.fontInfo?.Color ?? Colors.Black; }
         }
+
+        /// <summary> 住所1・住所2を縦書きにするか </summary>
+        public bool IsAddress1Vertical => _senderInfo.addressGroup.address1.layout == "vertical";
+        public bool IsAddress2Vertical => _senderInfo.addressGroup.address2.layout == "vertical";
+
+        /// <summary> 名前(連名を含む)を書く向き </summary>
+        public SenderNameLayoutDirection NameLayout => _senderInfo.addressGroup.nameSet.layout == "vertical" ? SenderNameLayoutDirection.Vertical : SenderNameLayoutDirection.Horizontal;
 
         /// <summary> 連名の姓リスト(自分を除く) </summary>
         public List<string> JointFamilyNameList { get; private set; } = new List<string>();
@@ -124,43 +138,45 @@ namespace EPPlus.UI
             }
         }
 
-        public Rect Address1TextRect { get; set; }
-        public Rect Address2TextRect { get; set; }
-        public Rect PhoneTextRect { get; set; }
-        public Rect EmailTextRect { get; set; }
-        public Rect FamilyNameRect { get; set; }
-        public Rect FirstNameRect { get; set; }
+        private Rect _address1TextRect, _address2TextRect, _phoneTextRect, _emailTextRect, _familyNameRect, _firstNameRect;
+        public Rect Address1TextRect { get => _address1TextRect; set => Set(ref _address1TextRect, value); }
+        public Rect Address2TextRect { get => _address2TextRect; set => Set(ref _address2TextRect, value); }
+        public Rect PhoneTextRect { get => _phoneTextRect; set => Set(ref _phoneTextRect, value); }
+        public Rect EmailTextRect { get => _emailTextRect; set => Set(ref _emailTextRect, value); }
+        public Rect FamilyNameRect { get => _familyNameRect; set => Set(ref _familyNameRect, value); }
+        public Rect FirstNameRect { get => _firstNameRect; set => Set(ref _firstNameRect, value); }
 
-        public Rect JointFamilyName1Rect { get => _jointFamilyNameRects[0]; set => _jointFamilyNameRects[0] = value; }
-        public Rect JointFamilyName2Rect { get => _jointFamilyNameRects[1]; set => _jointFamilyNameRects[1] = value; }
-        public Rect JointFamilyName3Rect { get => _jointFamilyNameRects[2]; set => _jointFamilyNameRects[2] = value; }
-        public Rect JointFamilyName4Rect { get => _jointFamilyNameRects[3]; set => _jointFamilyNameRects[3] = value; }
-        public Rect JointFamilyName5Rect { get => _jointFamilyNameRects[4]; set => _jointFamilyNameRects[4] = value; }
-        public Rect JointFirstName1Rect { get => _jointFirstNameRects[0]; set => _jointFirstNameRects[0] = value; }
-        public Rect JointFirstName2Rect { get => _jointFirstNameRects[1]; set => _jointFirstNameRects[1] = value; }
-        public Rect JointFirstName3Rect { get => _jointFirstNameRects[2]; set => _jointFirstNameRects[2] = value; }
-        public Rect JointFirstName4Rect { get => _jointFirstNameRects[3]; set => _jointFirstNameRects[3] = value; }
-        public Rect JointFirstName5Rect { get => _jointFirstNameRects[4]; set => _jointFirstNameRects[4] = value; }
+        public Rect JointFamilyName1Rect { get => _jointFamilyNameRects[0]; set => Set(ref _jointFamilyNameRects[0], value); }
+        public Rect JointFamilyName2Rect { get => _jointFamilyNameRects[1]; set => Set(ref _jointFamilyNameRects[1], value); }
+        public Rect JointFamilyName3Rect { get => _jointFamilyNameRects[2]; set => Set(ref _jointFamilyNameRects[2], value); }
+        public Rect JointFamilyName4Rect { get => _jointFamilyNameRects[3]; set => Set(ref _jointFamilyNameRects[3], value); }
+        public Rect JointFamilyName5Rect { get => _jointFamilyNameRects[4]; set => Set(ref _jointFamilyNameRects[4], value); }
+        public Rect JointFirstName1Rect { get => _jointFirstNameRects[0]; set => Set(ref _jointFirstNameRects[0], value); }
+        public Rect JointFirstName2Rect { get => _jointFirstNameRects[1]; set => Set(ref _jointFirstNameRects[1], value); }
+        public Rect JointFirstName3Rect { get => _jointFirstNameRects[2]; set => Set(ref _jointFirstNameRects[2], value); }
+        public Rect JointFirstName4Rect { get => _jointFirstNameRects[3]; set => Set(ref _jointFirstNameRects[3], value); }
+        public Rect JointFirstName5Rect { get => _jointFirstNameRects[4]; set => Set(ref _jointFirstNameRects[4], value); }
         #endregion
 
         #region 文字サイズ
-        public double Address1FontSize { get; set; }
-        public double Address2FontSize { get; set; }
-        public double PhoneFontSize { get; set; }
-        public double EmailFontSize { get; set; }
-        public double FamilyNameFontSize { get; set; }
-        public double FirstNameFontSize { get; set; }
+        private double _address1FontSize, _address2FontSize, _phoneFontSize, _emailFontSize, _familyNameFontSize, _firstNameFontSize;
+        public double Address1FontSize { get => _address1FontSize; set => Set(ref _address1FontSize, value); }
+        public double Address2FontSize { get => _address2FontSize; set => Set(ref _address2FontSize, value); }
+        public double PhoneFontSize { get => _phoneFontSize; set => Set(ref _phoneFontSize, value); }
+        public double EmailFontSize { get => _emailFontSize; set => Set(ref _emailFontSize, value); }
+        public double FamilyNameFontSize { get => _familyNameFontSize; set => Set(ref _familyNameFontSize, value); }
+        public double FirstNameFontSize { get => _firstNameFontSize; set => Set(ref _firstNameFontSize, value); }
 
-        public double JointFamilyName1FontSize { get => _jointFamilyNameFontSizes[0]; set => _jointFamilyNameFontSizes[0] = value; }
-        public double JointFamilyName2FontSize { get => _jointFamilyNameFontSizes[1]; set => _jointFamilyNameFontSizes[1] = value; }
-        public double JointFamilyName3FontSize { get => _jointFamilyNameFontSizes[2]; set => _jointFamilyNameFontSizes[2] = value; }
-        public double JointFamilyName4FontSize { get => _jointFamilyNameFontSizes[3]; set => _jointFamilyNameFontSizes[3] = value; }
-        public double JointFamilyName5FontSize { get => _jointFamilyNameFontSizes[4]; set => _jointFamilyNameFontSizes[4] = value; }
-        public double JointFirstName1FontSize { get => _jointFirstNameFontSizes[0]; set => _jointFirstNameFontSizes[0] = value; }
-        public double JointFirstName2FontSize { get => _jointFirstNameFontSizes[1]; set => _jointFirstNameFontSizes[1] = value; }
-        public double JointFirstName3FontSize { get => _jointFirstNameFontSizes[2]; set => _jointFirstNameFontSizes[2] = value; }
-        public double JointFirstName4FontSize { get => _jointFirstNameFontSizes[3]; set => _jointFirstNameFontSizes[3] = value; }
-        public double JointFirstName5FontSize { get => _jointFirstNameFontSizes[4]; set => _jointFirstNameFontSizes[4] = value; }
+        public double JointFamilyName1FontSize { get => _jointFamilyNameFontSizes[0]; set => Set(ref _jointFamilyNameFontSizes[0], value); }
+        public double JointFamilyName2FontSize { get => _jointFamilyNameFontSizes[1]; set => Set(ref _jointFamilyNameFontSizes[1], value); }
+        public double JointFamilyName3FontSize { get => _jointFamilyNameFontSizes[2]; set => Set(ref _jointFamilyNameFontSizes[2], value); }
+        public double JointFamilyName4FontSize { get => _jointFamilyNameFontSizes[3]; set => Set(ref _jointFamilyNameFontSizes[3], value); }
+        public double JointFamilyName5FontSize { get => _jointFamilyNameFontSizes[4]; set => Set(ref _jointFamilyNameFontSizes[4], value); }
+        public double JointFirstName1FontSize { get => _jointFirstNameFontSizes[0]; set => Set(ref _jointFirstNameFontSizes[0], value); }
+        public double JointFirstName2FontSize { get => _jointFirstNameFontSizes[1]; set => Set(ref _jointFirstNameFontSizes[1], value); }
+        public double JointFirstName3FontSize { get => _jointFirstNameFontSizes[2]; set => Set(ref _jointFirstNameFontSizes[2], value); }
+        public double JointFirstName4FontSize { get => _jointFirstNameFontSizes[3]; set => Set(ref _jointFirstNameFontSizes[3], value); }
+        public double JointFirstName5FontSize { get => _jointFirstNameFontSizes[4]; set => Set(ref _jointFirstNameFontSizes[4], value); }
 
         public string FontName
         {
@@ -229,6 +245,8 @@ namespace EPPlus.UI
                     _jointFirstNameRects[i - 1] = firstRect;
                 }
             }
+            // 連名の矩形は配列に直に書くので、すべての変更として知らせる
+            Notify(string.Empty);
         }
 
         /// <summary>
@@ -257,6 +275,8 @@ namespace EPPlus.UI
                 _jointFamilyNameFontSizes[i] = exists ? GetFitFontSize(JointFamilyNameList[i], _jointFamilyNameRects[i], nameSize, layout) : 0;
                 _jointFirstNameFontSizes[i] = exists ? GetFitFontSize(JointFirstNameList[i], _jointFirstNameRects[i], nameSize, layout) : 0;
             }
+            // 連名の文字サイズは配列に直に書くので、すべての変更として知らせる
+            Notify(string.Empty);
         }
 
         /// <summary>
@@ -350,6 +370,15 @@ namespace EPPlus.UI
             {
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             }
+        }
+
+        /// <summary>
+        /// 矩形・文字サイズを書き、表示が描き直せるように知らせる
+        /// </summary>
+        private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            field = value;
+            Notify(propertyName);
         }
 
         public void NotifyPropertyChangedAddressProperty()
