@@ -502,6 +502,10 @@ namespace EPPlus.UI
                 if (e.Property.Name == "IsArcText" || e.Property.Name == "IgnoreArcText" || e.Property.Name == "Layout")
                 {
                     textView.outputCanvas.Children.Clear();
+                    // The canvas takes the size of the text in its new layout, as the blocks below do.
+                    var layoutSize = textView.GetMultiLineTextBlockSize(textArray);
+                    textView.outputCanvas.Width = layoutSize.Width;
+                    textView.outputCanvas.Height = layoutSize.Height;
                     textView.UpdateText(textArray);
                     textView.UpdateControlSize();
                     textView.PropertyChanged?.Invoke(textView, new PropertyChangedEventArgs(e.Property.Name));
@@ -1122,6 +1126,8 @@ namespace EPPlus.UI
         private Size UpdateArcText(string[] textArray, double diameter = 0)
         {
             outputCanvas.Children.Clear();
+            // The text and line sizes are measured again, so the arc follows the current text and font.
+            InitTextBlockSize();
 
             // 描画する文字要素の幅/高さ
             var textSize = TextSize;

@@ -39,7 +39,7 @@ namespace EPPlus.UI
         public DateTime PhotoDateTime { get; set; }
 
         /// <summary>
-        /// 最後に作った文字の大きさ
+        /// 置いている文字の大きさ(作り直した文字を置くまでは前の文字の大きさ)
         /// </summary>
         public Size LastSize { get; private set; }
 
@@ -96,8 +96,7 @@ namespace EPPlus.UI
             ImageDockPanel.Children.Clear();
             ImageDockPanel.Children.Add(new Viewbox { Child = text, Stretch = Stretch.Fill });
 
-            LastSize = text.DesiredSize;
-            return LastSize;
+            return text.DesiredSize;
         }
 
         /// <summary>
@@ -111,6 +110,8 @@ namespace EPPlus.UI
             {
                 CreateTextBlock(info);
             }
+            // ここで置く文字(CreateTextBlockで作った文字)の大きさを、次に置き直すまで持つ
+            LastSize = ((Viewbox)ImageDockPanel.Children[0]).Child.DesiredSize;
             SetPositionByCenter(this, info.CenterX, info.CenterY, info.Width, info.Height);
             MinItemSize = new Size(info.Width / Math.Max(0.01, info.scale) * 0.5, info.Height / Math.Max(0.01, info.scale) * 0.5);
             MaxItemSize = new Size(info.Width / Math.Max(0.01, info.scale) * 4, info.Height / Math.Max(0.01, info.scale) * 4);

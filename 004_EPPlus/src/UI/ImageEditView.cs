@@ -40,7 +40,7 @@ namespace EPPlus.UI
         public float ItemDefaultScale { get; private set; } = 1;
 
         /// <summary>
-        /// 写真の元の大きさ(倍率1)
+        /// 倍率1の写真の大きさ(DPIを考えた大きさ。倍率はこれに対して持つ)
         /// </summary>
         private Size _itemSize;
 
@@ -170,14 +170,14 @@ namespace EPPlus.UI
             {
                 string filePath = Path.Combine(TemplateDataManager.TemplateDataDirPath, photo.CachePath);
                 ushort orientation = ImageUtil.GetImageOrientation(filePath);
-                Size imageSize = ImageUtil.GetImageOrgSize(filePath, orientation);
-                if (imageSize == Size.Empty)
+                // 倍率は印刷や自動レイアウトと同じくDPIを考えた大きさ(DIP)に対して持ち、元の大きさ(ピクセル)はデコードに使う
+                if (!ImageUtil.GetImageSize(filePath, orientation, out Size imageSize, out Size dpiSize))
                 {
                     return null;
                 }
                 photo.OriginalWidth = (int)imageSize.Width;
                 photo.OriginalHeight = (int)imageSize.Height;
-                _itemSize = imageSize;
+                _itemSize = dpiSize;
 
                 // プレビュー・サムネイルは枠の大きさまで、印刷は元の大きさでデコードする
                 Size maxDecodeSize = (IsUIPreview || IsThumbnail) ? new Size(TemplateImage.Width, TemplateImage.Height) : imageSize;

@@ -47,6 +47,11 @@ namespace EPPlus.UI
         private CustomTextView _customTextView;
 
         /// <summary>
+        /// 最後に測った文字の大きさ(変わったら矩形の文字はアイテムをその大きさにする)
+        /// </summary>
+        private Size _textSize;
+
+        /// <summary>
         /// 文字設定パネルが変える書式(変わったらテンプレートに反映する)
         /// </summary>
         private static readonly string[] SettingPropertyNames =
@@ -56,6 +61,14 @@ namespace EPPlus.UI
         };
 
         public ICustomTextView InnerCustomTextView { get { return _customTextView; } }
+
+        /// <summary>
+        /// 文字を測った大きさ(CustomTextViewが文字に合わせたキャンバスの大きさ)
+        /// </summary>
+        private Size MeasuredTextSize
+        {
+            get { return new Size(_customTextView.OutputCanvas.Width, _customTextView.OutputCanvas.Height); }
+        }
 
         public bool IsArcText { get { return _customTextView.IsArcText; } }
         public bool IsInvert { get { return _customTextView.IsInvert; } }
@@ -154,6 +167,7 @@ namespace EPPlus.UI
                 _customTextView.Stretch = Stretch.Fill;
                 _customTextView.TemplateMessage = _templateMessage;
                 _customTextView.PropertyChanged += CustomTextView_PropertyChanged;
+                _textSize = MeasuredTextSize;
             }
             catch
             {
@@ -270,10 +284,21 @@ namespace EPPlus.UI
         #endregion
 
         /// <summary>
-        /// 文字設定パネルでの書式の変更をテンプレートに反映する(縦横の切り替えはパネルが元に戻すに登録済み)
+        /// 文字設定パネルでの書式の変更をテンプレートに反映する(縦横の切り替えはパネルが元に戻すに登録済み)。
+        /// 矩形の文字は、測った大きさが変わったらアイテムをその大きさにする(中心は動かさない)
         /// </summary>
         private void CustomTextView_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            Size textSize = MeasuredTextSize;
+            if (!IsArcText && textSize != _textSize)
+            {
+                Point center = GetCenterPoint();
+                Width = Math.Max(MinItemSize.Width, textSize.Width);
+                Height = Math.Max(MinItemSize.Height, textSize.Height);
+                Canvas.SetLeft(this, center.X - Width / 2);
+                Canvas.SetTop(this, center.Y - Height / 2);
+            }
+            _textSize = textSize;
             if (!SettingPropertyNames.Contains(e.PropertyName))
             {
                 return;
@@ -288,10 +313,13 @@ namespace EPPlus.UI
         /// </summary>
         public void UpdateArcTemplateMessage(bool isUndo)
         {
-            if (isUndo)
+            // 選択の切り替え(アーク状の文字を選んだ)では何も変えない
+            if (!isUndo)
             {
-                RegisterUndoChange();
+                return;
             }
+            RegisterUndoChange();
+            _customTextView.IsArcText = true;
             double diameter = _radius * 2;
             if (diameter > 0)
             {
@@ -299,8 +327,9 @@ namespace EPPlus.UI
                 Height = diameter;
                 Canvas.SetLeft(this, _radius - diameter / 2);
                 Canvas.SetTop(this, _radius - diameter / 2);
+                // 外周をラベルの円にする幅(帯の太さを除く)を持たせ、読み込みや印刷でも同じ円に描く
+                _customTextView.TextWidth = diameter - _customTextView.GetArcThickness(_customTextView.TextSize);
             }
-            _customTextView.IsArcText = true;
             _customTextView.UpdateArcText(diameter);
             RotateAngle = 0;
             SetDependencyProperty();
@@ -308,10 +337,14 @@ namespace EPPlus.UI
         }
 
         /// <summary>
-        /// 矩形の文字に戻す
+        /// 矩形の文字に戻す(アーク状の文字だけ。選択の切り替えで矩形の文字に呼ばれたときは何も変えない)
         /// </summary>
         public void UpdateRectangleTemplateMessage()
         {
+            if (_templateMessage.arcInfo == null)
+            {
+                return;
+            }
             RegisterUndoChange();
             _customTextView.IsArcText = false;
             double diameter = _radius - _centerRadius;
@@ -435,6 +468,9 @@ namespace EPPlus.UI
             _templateMessage.zindex = zindex;
             _customTextView.PropertyChanged -= CustomTextView_PropertyChanged;
             _customTextView.TemplateMessage = _templateMessage;
+            // メッセージにアークの設定がなければ矩形の文字に戻す(TemplateMessageはアークを解かない)
+            _customTextView.IsArcText = _templateMessage.arcInfo != null;
+            _textSize = MeasuredTextSize;
             _customTextView.PropertyChanged += CustomTextView_PropertyChanged;
 
             double scale = _templateMessage.scale > 0 ? _templateMessage.scale : 1;
