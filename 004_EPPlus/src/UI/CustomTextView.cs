@@ -496,27 +496,23 @@ namespace EPPlus.UI
             // Normal
             if (!textView.IsArcText)
             {
+                // The canvas size is taken from a fresh measurement before the blocks are updated,
+                // so it follows the text rather than the old layout.
+                var size = textView.GetMultiLineTextBlockSize(textArray);
+                textView.outputCanvas.Width = size.Width;
+                textView.outputCanvas.Height = size.Height;
+
                 // A change of mode or layout rebuilds the canvas from scratch and returns early.
                 // This path skips the scale reset, background update and template sync that
                 // follow.
                 if (e.Property.Name == "IsArcText" || e.Property.Name == "IgnoreArcText" || e.Property.Name == "Layout")
                 {
                     textView.outputCanvas.Children.Clear();
-                    // The canvas takes the size of the text in its new layout, as the blocks below do.
-                    var layoutSize = textView.GetMultiLineTextBlockSize(textArray);
-                    textView.outputCanvas.Width = layoutSize.Width;
-                    textView.outputCanvas.Height = layoutSize.Height;
                     textView.UpdateText(textArray);
                     textView.UpdateControlSize();
                     textView.PropertyChanged?.Invoke(textView, new PropertyChangedEventArgs(e.Property.Name));
                     return;
                 }
-
-                // The canvas size is taken from a fresh measurement before the blocks are updated,
-                // so it follows the text rather than the old layout.
-                var size = textView.GetMultiLineTextBlockSize(textArray);
-                textView.outputCanvas.Width = size.Width;
-                textView.outputCanvas.Height = size.Height;
 
                 // When Text changes, the number of blocks is first matched to the line count, so
                 // that textArray[i] below exists for every block.

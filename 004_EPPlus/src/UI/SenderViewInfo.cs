@@ -215,7 +215,7 @@ namespace EPPlus.UI
 
             Rect area = NameRect;
             int count = 1 + JointFirstNameList.Count;
-            bool isVertical = _senderInfo.addressGroup.nameSet.layout == "vertical";
+            bool isVertical = NameLayout == SenderNameLayoutDirection.Vertical;
             for (int i = 0; i < count; i++)
             {
                 Rect familyRect;
