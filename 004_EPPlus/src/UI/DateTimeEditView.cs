@@ -136,6 +136,8 @@ namespace EPPlus.UI
             double baseWidth = _dateInfo.Width / Math.Max(0.01, _dateInfo.scale);
             _dateInfo.scale = (float)(Width / baseWidth);
             _dateInfo.size = new int[] { (int)Width, (int)Height };
+            // 置き直すかどうかは新しい倍率の文字の大きさと比べる
+            LastSize = CreateTextBlock();
             UpdateTemplateDataCenter();
         }
     }

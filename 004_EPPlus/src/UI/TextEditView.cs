@@ -285,7 +285,7 @@ namespace EPPlus.UI
 
         /// <summary>
         /// 文字設定パネルでの書式の変更をテンプレートに反映する(縦横の切り替えはパネルが元に戻すに登録済み)。
-        /// 矩形の文字は、測った大きさが変わったらアイテムをその大きさにする(中心は動かさない)
+        /// 矩形の文字は、測った大きさが変わったらアイテムをその大きさを印刷の倍率でキャンバスの単位にした大きさにする(中心は動かさない)
         /// </summary>
         private void CustomTextView_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -293,8 +293,9 @@ namespace EPPlus.UI
             if (!IsArcText && textSize != _textSize)
             {
                 Point center = GetCenterPoint();
-                Width = Math.Max(MinItemSize.Width, textSize.Width);
-                Height = Math.Max(MinItemSize.Height, textSize.Height);
+                double rate = GetDPIScaleX(null, PRINT_DPI);
+                Width = Math.Max(MinItemSize.Width, textSize.Width * rate);
+                Height = Math.Max(MinItemSize.Height, textSize.Height * rate);
                 Canvas.SetLeft(this, center.X - Width / 2);
                 Canvas.SetTop(this, center.Y - Height / 2);
             }
@@ -309,7 +310,7 @@ namespace EPPlus.UI
 
         #region アーク状の文字
         /// <summary>
-        /// アーク状の文字にする(円形ラベルの外周に沿わせる)
+        /// アーク状の文字にする(円形ラベルの外周に沿わせる。元に戻すへの登録は切り替える前に文字設定パネルがする)
         /// </summary>
         public void UpdateArcTemplateMessage(bool isUndo)
         {
@@ -318,7 +319,6 @@ namespace EPPlus.UI
             {
                 return;
             }
-            RegisterUndoChange();
             _customTextView.IsArcText = true;
             double diameter = _radius * 2;
             if (diameter > 0)
@@ -327,7 +327,8 @@ namespace EPPlus.UI
                 Height = diameter;
                 Canvas.SetLeft(this, _radius - diameter / 2);
                 Canvas.SetTop(this, _radius - diameter / 2);
-                // 外周をラベルの円にする幅(帯の太さを除く)を持たせ、読み込みや印刷でも同じ円に描く
+                // 外周をラベルの円にする幅(帯の太さを除く、文字の表示の単位)を持たせ、読み込みや印刷でも同じ円に描く
+                diameter /= GetDPIScaleX(null, PRINT_DPI);
                 _customTextView.TextWidth = diameter - _customTextView.GetArcThickness(_customTextView.TextSize);
             }
             _customTextView.UpdateArcText(diameter);
@@ -337,7 +338,7 @@ namespace EPPlus.UI
         }
 
         /// <summary>
-        /// 矩形の文字に戻す(アーク状の文字だけ。選択の切り替えで矩形の文字に呼ばれたときは何も変えない)
+        /// 矩形の文字に戻す(元に戻すへの登録はパネルがする。アーク状の文字だけ。選択の切り替えで矩形の文字に呼ばれたときは何も変えない)
         /// </summary>
         public void UpdateRectangleTemplateMessage()
         {
@@ -345,7 +346,6 @@ namespace EPPlus.UI
             {
                 return;
             }
-            RegisterUndoChange();
             _customTextView.IsArcText = false;
             double diameter = _radius - _centerRadius;
             if (diameter > 0 && Width > diameter)
