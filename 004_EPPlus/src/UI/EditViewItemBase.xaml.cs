@@ -723,6 +723,25 @@ namespace EPPlus.UI
             return !area.IsEmpty && area.Width >= margin && area.Height >= margin;
         }
 
+        /// <summary>
+        /// 面に決まった場所の項目(宛先・差出人)にする: 選んで編集はできるが、動かす・消す・回す・大きさを変えることはできない
+        /// </summary>
+        protected void SetFixedArea()
+        {
+            IsSelectable = true;
+            IsRemovable = false;
+            CanMove = false;
+            CanChangeMovableState = false;
+            CanDetileSetting = false;
+            CanAlign = false;
+            CanRotate = false;
+            CanMultiSelect = false;
+            CanMoveWorkSpace = false;
+            CanMoveCenter = false;
+            RotateThumbVisibility = Visibility.Collapsed;
+            ResizeThumbVisibility = Visibility.Collapsed;
+        }
+
         protected Window GetOwnerWindow()
         {
             return Window.GetWindow(this) ?? Application.Current?.MainWindow;

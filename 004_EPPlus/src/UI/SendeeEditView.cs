@@ -57,18 +57,7 @@ namespace EPPlus.UI
 
             ShowAddressInfo();
 
-            IsSelectable = true;
-            IsRemovable = false;
-            CanMove = false;
-            CanChangeMovableState = false;
-            CanDetileSetting = false;
-            CanAlign = false;
-            CanRotate = false;
-            CanMultiSelect = false;
-            CanMoveWorkSpace = false;
-            CanMoveCenter = false;
-            RotateThumbVisibility = Visibility.Collapsed;
-            ResizeThumbVisibility = Visibility.Collapsed;
+            SetFixedArea();
         }
 
         /// <summary>
