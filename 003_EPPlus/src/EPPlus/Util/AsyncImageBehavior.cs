@@ -149,6 +149,8 @@ namespace EPPlus.Util
 
                     // 実際に読み込む
                     BitmapImage result = await ImageUtil.GetBitmapImageAsync(e.NewValue as Uri, isExtendedLoad, thumbnailDatodePixelWidth);
+                    if ((string)GetAsyncTag(image) != guid)
+                        return;
                     // A failed load leaves any earlier source in place, so the error flag below is
                     // set only when the image has no source at all.
                     if (result != null)
