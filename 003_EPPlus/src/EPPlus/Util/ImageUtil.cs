@@ -657,9 +657,9 @@ namespace EPPlus.Util
             // aligned; for example, a width of 3 gives 12 bytes.
             int byteSize = ((img.PixelWidth * format.BitsPerPixel + 31) & ~31) >> 3;
             byte[] pixels = new byte[img.PixelHeight * byteSize];
-            // CopyPixels gives the image's own pixel format, so the loop assumes 4 bytes per pixel
-            // in BGRA order.
-            img.CopyPixels(pixels, byteSize, 0);
+            // The pixels are copied after conversion to Pbgra32, so the loop can assume 4 bytes
+            // per pixel in BGRA order.
+            new FormatConvertedBitmap(img, format, null, 0).CopyPixels(pixels, byteSize, 0);
             for (int i = 0; i < byteSize * img.PixelHeight; i += 4)
             {
                 // The alpha byte is ignored when matching, so a mask colour matches at any
