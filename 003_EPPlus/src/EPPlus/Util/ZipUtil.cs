@@ -50,8 +50,8 @@ namespace EPPlus.Util
             }
             catch (Exception)
             {
-                /* zipファイル不正時はDetailsの処理で使われる分析の機能上はZipSlipにならないと判断 */
-                return false;
+                /* zipファイル不正時やパス解決に失敗した場合は安全と判断できないためZipSlipとして扱う */
+                return true;
             }
 
             return false;
