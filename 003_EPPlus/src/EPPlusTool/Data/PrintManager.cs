@@ -189,9 +189,9 @@ namespace EPPlusTool.Data
 
 					// A null queue name makes IsAvailablePrinter false. The method returns "" when
 					// no queue qualifies.
-					if (IsAvailablePrinter(printerQueue?.Name))
+					if (IsAvailablePrinter(printerQueue?.FullName))
 					{
-						prName = printerQueue.Name;
+						prName = printerQueue.FullName;
 						break;
 					}
 				}
