@@ -148,15 +148,15 @@ namespace EPPlusTool.Data
             Settings.Default.Clip_PaperSize_Name = MediaCategoryName;
             Settings.Default.Clip_Feedsource_Value = PaperFeederValue;
             // FirstOrDefault can return null here if the current value is not in the list, and
-            // .Name would then throw; LoadSettings normally keeps the value inside the list.
+            // an empty name is then stored; LoadSettings normally keeps the value inside the list.
             var targetPF = PaperFeeders.FirstOrDefault(x => x.Value == PaperFeederValue);
-            Settings.Default.Clip_Feedsource_Name = targetPF.Name;
+            Settings.Default.Clip_Feedsource_Name = targetPF != null ? targetPF.Name : string.Empty;
             Settings.Default.Clip_MediaType_Value = MediaTypeValue;
             var targetMT = MediaTypes.FirstOrDefault(x => x.Value == MediaTypeValue);
-            Settings.Default.Clip_MediaType_Name = targetMT.Name;
+            Settings.Default.Clip_MediaType_Name = targetMT != null ? targetMT.Name : string.Empty;
             Settings.Default.Clip_Quality_Value = PrintQualityValue;
             var targetPQ = PrintQualities.FirstOrDefault(x => x.Value == PrintQualityValue);
-            Settings.Default.Clip_Quality_Name = targetPQ.Name;
+            Settings.Default.Clip_Quality_Name = targetPQ != null ? targetPQ.Name : string.Empty;
         }
     }
 }
