@@ -68,9 +68,9 @@ namespace EPPlusTool.Data
             // 印刷品質
             var pqValue = Settings.Default.Photo_Quality_Value;
             var targetPQ = PrintQualities.FirstOrDefault(o => o.Value == pqValue);
-            // Quality falls back to the last entry rather than the first; Last() throws on an
-            // empty list, where the other fallbacks give 0.
-            PrintQualityValue = targetPQ != null ? targetPQ.Value : (PrintQualities.Last() != null ? PrintQualities.Last().Value : 0);
+            // Quality falls back to the last entry rather than the first, or 0 when the list is
+            // empty, like the other fallbacks.
+            PrintQualityValue = targetPQ != null ? targetPQ.Value : (PrintQualities.LastOrDefault() != null ? PrintQualities.LastOrDefault().Value : 0);
         }
 
         /// <summary>
@@ -86,16 +86,16 @@ namespace EPPlusTool.Data
             Settings.Default.Photo_PaperSize_Value = MediaCategoryValue;
             Settings.Default.Photo_PaperSize_Name = MediaCategoryName;
             Settings.Default.Photo_Feedsource_Value = PaperFeederValue;
-            // Each name is looked up from the current value; a value missing from its list makes
-            // the lookup null and .Name throws.
+            // Each name is looked up from the current value; a value missing from its list stores
+            // an empty name.
             var targetPF = PaperFeeders.FirstOrDefault(x => x.Value == PaperFeederValue);
-            Settings.Default.Photo_Feedsource_Name = targetPF.Name;
+            Settings.Default.Photo_Feedsource_Name = targetPF != null ? targetPF.Name : string.Empty;
             Settings.Default.Photo_MediaType_Value = MediaTypeValue;
             var targetMT = MediaTypes.FirstOrDefault(x => x.Value == MediaTypeValue);
-            Settings.Default.Photo_MediaType_Name = targetMT.Name;
+            Settings.Default.Photo_MediaType_Name = targetMT != null ? targetMT.Name : string.Empty;
             Settings.Default.Photo_Quality_Value = PrintQualityValue;
             var targetPQ = PrintQualities.FirstOrDefault(x => x.Value == PrintQualityValue);
-            Settings.Default.Photo_Quality_Name = targetPQ.Name;
+            Settings.Default.Photo_Quality_Name = targetPQ != null ? targetPQ.Name : string.Empty;
         }
     }
 }
