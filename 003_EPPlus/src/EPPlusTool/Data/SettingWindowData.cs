@@ -853,13 +853,13 @@ namespace EPPlusTool.Data
         /// </summary>
         public double ClipRectWidth
         {
-            get { return this._baseRect.Right - this._baseRect.Left; }
+            get { return this._clipRect.Right - this._clipRect.Left; }
         }
         /// 行列計算用 
         /// </summary>
         public double ClipRectHeight
         {
-            get { return this._baseRect.Bottom - this._baseRect.Top; }
+            get { return this._clipRect.Bottom - this._clipRect.Top; }
         }
 
         private double _paperWidth;
@@ -968,7 +968,7 @@ namespace EPPlusTool.Data
                             }
                             if (null == paperFeedersInfo.Name)
                             {
-                                paperFeedersInfo.Name = pic.GetSourceName(currentMargins);
+                                paperFeedersInfo.Name = pic.GetSourceName(srcId);
                             }
                             // A source counts as default when the default id matches either its
                             // bordered or its borderless id.
@@ -1623,9 +1623,9 @@ namespace EPPlusTool.Data
                 _logUtil.I("ids2 = " + string.Join(",", idsBorder));
                 isBorderSupport = idsBorder.Contains(mediaCategoryValue);
                 _logUtil.I("isBorderSupport = " + isBorderSupport);
-
-                this._pic.SetSourceId(currentId);
             }
+
+            this._pic.SetSourceId(currentId);
 
             // Both supported gives 0. Borderless only gives 2. Bordered only gives 1, and so does
             // neither.
