@@ -65,7 +65,7 @@ namespace EPPlusTool.Data
                 }
                 if (size.Length < 2)
                 {
-                    float w = size[0];
+                    float w = size.Length > 0 ? size[0] : 0;
                     size = new float[] { w, 0 };
                 }
                 size[1] = value;
