@@ -96,7 +96,7 @@ namespace EPPlus.Data
                 }
                 if (center.Length < 2)
                 {
-                    float cx = center[0];
+                    float cx = center.Length > 0 ? center[0] : 0f;
                     center = new float[] { cx, 0f };
                 }
                 center[1] = value;
@@ -159,7 +159,7 @@ namespace EPPlus.Data
                 }
                 if (size.Length < 2)
                 {
-                    int w = size[0];
+                    int w = size.Length > 0 ? size[0] : 0;
                     size = new int[] { w, 0 };
                 }
                 size[1] = value;
