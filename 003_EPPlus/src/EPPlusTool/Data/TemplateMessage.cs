@@ -273,6 +273,9 @@ namespace EPPlusTool.Data
             // Cloned the same way as fontInfo, through its copy constructor.
             dst.arcInfo = (s.arcInfo != null) ? new TemplateArcInfo(s.arcInfo) : null;
 
+            // Cloned the same way, so the copy does not share the shadow object.
+            dst.shadow = (s.shadow != null) ? new TemplateShadow(s.shadow) : null;
+
             // Identity and stacking order are kept on the copy.
             dst.zindex = s.zindex;
             dst.itemId = s.itemId;
