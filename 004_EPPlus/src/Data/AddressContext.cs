@@ -94,7 +94,9 @@ namespace EPPlus.Data
                     DatabaseAddressId = databaseAddress.DatabaseAddressId,
                     JointNames = jointNames,
                     Postcode = databaseAddress.Postcode,
-                    Sendee = databaseAddress.Sendee,
+                    Sendee = databaseAddress.Sendee == null
+                        ? null
+                        : (DatabaseSendee)Entry(databaseAddress.Sendee).CurrentValues.ToObject(),
                 });
             }
             return result;
