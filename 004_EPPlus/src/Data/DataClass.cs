@@ -434,8 +434,12 @@ namespace EPPlus.Data
                                             }
                                         }
                                     }
-                                    else
+                                    else if (category.objects != null)
                                     {
+                                        if (samedCategory.objects == null)
+                                        {
+                                            samedCategory.objects = new List<TemplateContentInfo>();
+                                        }
                                         foreach (TemplateContentInfo bgPattern in category.objects)
                                         {
                                             // Objects are merged by file name; an earlier source
