@@ -1110,12 +1110,12 @@ namespace EPPlus.Data
 
         public double ClipRectWidth
         {
-            get { return _baseRect.Right - _baseRect.Left; }
+            get { return _clipRect.Right - _clipRect.Left; }
         }
 
         public double ClipRectHeight
         {
-            get { return _baseRect.Bottom - _baseRect.Top; }
+            get { return _clipRect.Bottom - _clipRect.Top; }
         }
 
         public double PaperWidth
@@ -1690,7 +1690,7 @@ namespace EPPlus.Data
                             }
                             if (paperFeederInfo.Name == null)
                             {
-                                paperFeederInfo.Name = pic.GetSourceName(margin);
+                                paperFeederInfo.Name = pic.GetSourceName(paperId);
                             }
                             // Either id matching defaultId marks the feeder as default.
                             paperFeederInfo.IsDefault = ((defaultId == paperFeederInfo.Value) || (defaultId == paperFeederInfo.BorderlessValue));
@@ -2812,8 +2812,8 @@ namespace EPPlus.Data
                 _logUtil.I("ids2 = " + string.Join(",", IDs2));
                 isBorderSupport = IDs2.Contains(mediaCategoryValue) ? true : false;
                 _logUtil.I("isBorderSupport = " + isBorderSupport);
-                _pic.SetSourceId(paperFeederValue);
             }
+            _pic.SetSourceId(paperFeederValue);
             
             var borderlessSupport = 0;
             if (!isBorderlessSupport || !isBorderSupport)
@@ -3193,7 +3193,7 @@ namespace EPPlus.Data
             PrinterStatusType mismatchedCheckStatus;
             try
             {
-                Monitor.TryEnter(_syncobj, ref isLockTaken);
+                Monitor.Enter(_syncobj, ref isLockTaken);
                 _logUtil.I("CheckPrinterSettingsSync.S");
                     
                 // Every listed feeder starts with an empty name. Only feeders already in this list
@@ -3217,7 +3217,7 @@ namespace EPPlus.Data
             }
             finally
             {
-                // The lock is released only when TryEnter took it.
+                // The lock is released only when Enter took it.
                 if (isLockTaken)
                 {
                     Monitor.Exit(_syncobj);
