@@ -1673,7 +1673,11 @@ namespace EPPlus.Data
 
             // 作業ディレクトリ->temp->save
             var tempSaveDir = Path.Combine(new string[] { CacheManager.GetInstance().GetSaveCachePath() });
-            CreateSaveData(tempSaveDir, encoding);
+            if (!CreateSaveData(tempSaveDir, encoding))
+            {
+                _logUtil.E("!CreateSaveData");
+                throw new SaveTemplateFileException("create save data failed.");
+            }
 
             string tempZipPath = Path.Combine(Path.GetTempPath(), TemplateDataManager.TEMP_FILE_PREFIX + Guid.NewGuid().ToString() + TemplateDataManager.TEMP_FILE_SUFFIX);
             try
@@ -2052,7 +2056,7 @@ namespace EPPlus.Data
             var currentPage = CurrentPage;
             CurrentPage = 1;
             int frameCount = this.GetFrameCount();
-            int imageItemsCount = isMultiPage ? imageItems.Count :
+            int imageItemsCount = imageItems == null ? 0 : isMultiPage ? imageItems.Count :
                          imageItems.Count <= frameCount ? imageItems.Count : frameCount;
 
             if (frameCount > 0 && imageItemsCount > 0)
@@ -2150,7 +2154,7 @@ namespace EPPlus.Data
             }
 
             int frameCount = this.GetFrameCount();
-            int imageItemsCount = fileNames.Count();
+            int imageItemsCount = fileNames == null ? 0 : fileNames.Count();
             if (imageItemsCount > frameCount)
             {
                 imageItemsCount = frameCount;
@@ -2523,6 +2527,11 @@ namespace EPPlus.Data
 
                 if (address != addresses.Last())
                 {
+                    if (Count >= _maxPage)
+                    {
+                        _logUtil.W("max page reached");
+                        break;
+                    }
                     AddPage();
                 }
             }
