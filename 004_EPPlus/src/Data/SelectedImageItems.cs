@@ -396,8 +396,11 @@ namespace EPPlus.Data
                     IEnumerable<ImageItem> selectedItems;
                     try
                     {
-                        selectedItems = this
-                            .Where( x => e.FullPath == Path.GetDirectoryName( x.ThumbnailPath ) );
+                        lock (this)
+                        {
+                            selectedItems = this
+                                .Where( x => e.FullPath == Path.GetDirectoryName( x.ThumbnailPath ) ).ToList();
+                        }
                     }
                     catch
                     {
@@ -422,7 +425,8 @@ namespace EPPlus.Data
         /// </summary>
         private void ImageFileWatcher_RequestBulk( object sender, System.Windows.RoutedEventArgs e )
         {
-            RequestBulk( sender, e );
+            var handler = RequestBulk;
+            if (handler != null) handler( sender, e );
         }
         #endregion
     }
