@@ -103,6 +103,7 @@ namespace EPPlus.Data
             dst.jointHonorifics = src.jointHonorifics;
             dst.jointFamilyNames = src.jointFamilyNames;
             dst.savedTemplateMessagesJson = src.savedTemplateMessagesJson;
+            dst.addressId = src.addressId;
 
             // Base fields are copied after this class's members.
             base.CopyTo(dst);
