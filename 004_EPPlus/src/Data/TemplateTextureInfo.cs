@@ -65,7 +65,7 @@ namespace EPPlus.Data
         [JsonConverter(typeof(StringEnumConverter))]
         [System.ComponentModel.DefaultValue(ModeEnum.standard)]
         public ModeEnum mode { get; set; } = ModeEnum.standard;
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Include)]
         public int level { get; set; }
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public int brightness { get; set; }
