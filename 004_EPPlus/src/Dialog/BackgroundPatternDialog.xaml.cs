@@ -198,6 +198,11 @@ namespace EPPlus.Dialog
             }
 
             // 選択したカテゴリがオリジナルか判定
+            if (BackgroundCategoryView.SelectedIndex < 0)
+            {
+                IsOriginalPatternSelected = false;
+                return;
+            }
             var parentCategory = _categoriesListCollection.ElementAt(BackgroundCategoryView.SelectedIndex);
             // Tracks whether the selected category holds the user's own patterns.
             IsOriginalPatternSelected = parentCategory.Type == BackgroundPatternCategoryData.PatternType.Original;
