@@ -471,7 +471,10 @@ namespace EPPlus.Dialog
                     accessoryCanvas.Visibility = Visibility.Visible;
                     accessoryCanvas.Width = displayAccessoryCanvas.Width;
                     accessoryCanvas.Height = displayAccessoryCanvas.Height;
-                    accessoryCanvas.Children.Add(displayAccessoryCanvas);
+                    if (!accessoryCanvas.Children.Contains(displayAccessoryCanvas))
+                    {
+                        accessoryCanvas.Children.Add(displayAccessoryCanvas);
+                    }
                 }
             }
             //  再度、表示しないチェックボックス
