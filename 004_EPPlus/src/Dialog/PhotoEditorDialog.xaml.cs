@@ -190,8 +190,8 @@ namespace EPPlus.Dialog
                 while (reqSize.Width <= 0 && reqSize.Height <= 0)
                 {
                     System.Threading.Thread.Sleep(10);
-                    reqSize.Width = ParentGrid.ActualWidth;
-                    reqSize.Height = ParentGrid.ActualHeight;
+                    reqSize.Width = Dispatcher.Invoke(() => ParentGrid.ActualWidth);
+                    reqSize.Height = Dispatcher.Invoke(() => ParentGrid.ActualHeight);
                 }
             });
 
@@ -205,6 +205,12 @@ namespace EPPlus.Dialog
                 // conversion back in OkButton_Click.
                 _bitmapImage = CreateBitmapImage(_imageFilePath, _templateApfInfo, reqSize, out orgSize, out decodeScale);
             });
+            if (_bitmapImage == null)
+            {
+                DialogResult = false;
+                Close();
+                return;
+            }
             _imageWidth = _bitmapImage.PixelWidth;
             _imageHeight = _bitmapImage.PixelHeight;
             _imageOrgSize = orgSize;
