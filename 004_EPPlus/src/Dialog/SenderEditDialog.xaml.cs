@@ -81,9 +81,9 @@ namespace EPPlus.Dialog
             _senderPreviewEditView = new SenderPreviewEditView(templateSender, GetWindow(this));
             SenderPreviewRootGrid.Children.Add(_senderPreviewEditView);
 
-            // The flag is set while the dialog is loaded and cleared on Unloaded.
+            // The flag is set while the dialog is loaded and cleared on Closed.
             Loaded += SenderEditDialog_Loaded;
-            Unloaded += SenderEditDialog_Closed;
+            Closed += SenderEditDialog_Closed;
 
             _initialized = true;
         }
