@@ -81,6 +81,7 @@ namespace EPPlus.Dialog
 
 			// 編集用のクローンの編集
 			_newSender = new TemplateSender(templateSender);
+			_templateSender = _newSender;
 
 			// テンプレート送り主情報
 			if( _newSender.senderInfo == null)
