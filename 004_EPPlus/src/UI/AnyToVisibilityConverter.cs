@@ -17,9 +17,9 @@ namespace EPPlus.UI
 			// test for it.
 			var valueString = (value == null) ? "null" : value.ToString();
 			var param = parameter as string;
-			// The negation is read from the whole parameter, so "!a|b" negates only the first
+			// The negation is read from each option, so "!a|b" negates only the first
 			// option's text; "b" is tested plainly.
-			Func<string, string, Visibility> ParamEquals = (v, p) => { if (param[0] == '!') return v != p.Substring(1) ? Visibility.Visible : Visibility.Collapsed; else return v != p ? Visibility.Collapsed : Visibility.Visible; };
+			Func<string, string, Visibility> ParamEquals = (v, p) => { if (p.StartsWith("!", StringComparison.Ordinal)) return v != p.Substring(1) ? Visibility.Visible : Visibility.Collapsed; else return v != p ? Visibility.Collapsed : Visibility.Visible; };
 
 			var returnWhenParamEqualsFails = Visibility.Collapsed; // We usually hide.
 			if (param != null)
