@@ -50,10 +50,13 @@ namespace EPPlus.UI
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var str = parameter as String;
+            if (!(value is bool && (bool)value))
+            {
+                return Binding.DoNothing;
+            }
             if (str != null)
             {
-                // The checked state is not read; every call returns the member named by the
-                // parameter.
+                // Only a checked button returns the member named by the parameter.
                 return Enum.Parse(targetType, str);
             }
             return DependencyProperty.UnsetValue;
