@@ -620,13 +620,13 @@ namespace EPPlus.UI
             var visualRect = item.GetVisualRect();
             // The lower bound lets the item leave the edit area until only ValidAreaInnerMargin of
             // it stays inside. Example: visual width 100 px and margin 10 px give -90 px before
-            // conversion and rounding to 0.1 mm. The upper bound is the edit-area size plus the
-            // visual size minus the margin.
+            // conversion and rounding to 0.1 mm. The upper bound is the edit-area size minus the
+            // margin.
             var minSizeMMWidth = Math.Round(ScreenUtil.PX2MM(visualRect.Width * -1 + item.ValidAreaInnerMargin), 1);
             var minSizeMMHeight = Math.Round(ScreenUtil.PX2MM(visualRect.Height * -1 + item.ValidAreaInnerMargin), 1);
 
-            var maxSizeMMWidth = Math.Round(ScreenUtil.PX2MM(itemEditAreaSize.Width + visualRect.Width - item.ValidAreaInnerMargin), 1);
-            var maxSizeMMHeight = Math.Round(ScreenUtil.PX2MM(itemEditAreaSize.Height + visualRect.Height - item.ValidAreaInnerMargin), 1);
+            var maxSizeMMWidth = Math.Round(ScreenUtil.PX2MM(itemEditAreaSize.Width - item.ValidAreaInnerMargin), 1);
+            var maxSizeMMHeight = Math.Round(ScreenUtil.PX2MM(itemEditAreaSize.Height - item.ValidAreaInnerMargin), 1);
             if (targetTextBox.Name.Equals("XTextBox"))
             {
                 if (checkValue < minSizeMMWidth)
