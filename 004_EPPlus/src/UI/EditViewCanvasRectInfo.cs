@@ -63,6 +63,11 @@ namespace EPPlus.UI
                 NotifyPropertyChanged("IsDiskLabel");
                 NotifyPropertyChanged("ClipRootCanvas");
                 NotifyPropertyChanged("ClipDiskCenterCanvas");
+                NotifyPropertyChanged("ClipEdge");
+                NotifyPropertyChanged("Width");
+                NotifyPropertyChanged("Height");
+                NotifyPropertyChanged("ScaleCenterX");
+                NotifyPropertyChanged("ScaleCenterY");
             }
         }
 
