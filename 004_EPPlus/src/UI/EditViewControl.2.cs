@@ -186,22 +186,30 @@ namespace EPPlus.UI
                 return;
             }
 
+            foreach (EditViewItemBase selectedItem in selectedItemsList)
+            {
+                if (selectedItem.CanMove == false || selectedItem.IsDuringAction)
+                {
+                    return;
+                }
+            }
+
             // 元に戻す・やり直しの対象にしない
             ProjectManager.GetInstance().UndoManager.IsReserving = true;
             ProjectManager.GetInstance().UndoManager.ReservationsProhibitedFlag = true;
 
             foreach (EditViewItemBase selectedItem in selectedItemsList)
             {
-                // Returning here leaves IsReserving and ReservationsProhibitedFlag set to true,
-                // and items earlier in the list have already moved.
+                // Every item was checked before any move; breaking here still releases
+                // IsReserving and ReservationsProhibitedFlag below.
                 if (selectedItem.CanMove == false)
                 {
-                    return;
+                    break;
                 }
 
                 if (selectedItem.IsDuringAction)
                 {
-                    return;
+                    break;
                 }
 
                 // The step is recomputed per item from ScreenUtil.MM2PX, so every item moves the
