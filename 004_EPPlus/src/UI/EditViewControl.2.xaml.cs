@@ -1136,6 +1136,10 @@ namespace EPPlus.UI
             var dateTimeEditView = this.AddEditViewItem<TemplateImageDateTime>(
                     canvas, dateTime)
                 as DateTimeEditView;
+            if (dateTimeEditView == null)
+            {
+                return;
+            }
 
             // Two-way binding keeps this control's ShowDateTimeView and the view's visibility in
             // step in both directions.
