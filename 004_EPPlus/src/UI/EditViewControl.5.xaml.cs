@@ -396,7 +396,7 @@ namespace EPPlus.UI
                 TextEditView editView = AddEditViewItem<TemplateMessage>(OutputCanvas, message, TextEditView.TemplateType.Load) as TextEditView;
                 if (editView != null)
                 {
-                    TemplateShape templateMessage = new TemplateShape(editView.TemplateItem as TemplateShape);
+                    TemplateMessage templateMessage = new TemplateMessage(editView.TemplateItem as TemplateMessage);
                     if (templateMessage != null)
                     {
                         if (args.IsRedo)
