@@ -29,9 +29,9 @@ namespace EPPlus.UI
         /// <returns></returns>
         private bool CanRestoreSavedMessages(ref List<TemplateMessage> savedMessages, ref List<TemplateMessage> autoLayoutMessages)
         {
-            // Only an empty saved list with a non-empty auto-layout list is rejected here; any
-            // other count mismatch passes, and Zip then compares only the shorter length.
-            if(savedMessages.Count != autoLayoutMessages.Count && savedMessages.Count == 0)
+            // Any count mismatch is rejected here, so Zip below always compares lists of the
+            // same length.
+            if(savedMessages.Count != autoLayoutMessages.Count)
             {
                 return false;
             }
