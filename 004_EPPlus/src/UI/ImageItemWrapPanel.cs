@@ -108,8 +108,8 @@ namespace EPPlus.UI
                 LastItemSize = itemSize;
 
                 // Columns that fit, e.g. width 500 and item width 120 give 4; a width below one
-                // item gives 0 and the modulo below then divides by zero.
-                var columns = (int)(thisRect.Width / itemSize.Width);
+                // item still gives one column.
+                var columns = Math.Max(1, (int)(thisRect.Width / itemSize.Width));
                 var itemRect = new Rect(0, 0, itemSize.Width, itemSize.Height);
                 for (var i = 0; i < itemCount; i++)
                 {
@@ -130,9 +130,8 @@ namespace EPPlus.UI
                         throw new NotSupportedException();
                     }
 
-                    // Items at row zero are treated as not visible and have their thumbnail
-                    // cleared too.
-                    if (itemRect.IntersectsWith(viewPortRect) && itemRect.Y != 0)
+                    // Items that intersect the viewport load their thumbnail.
+                    if (itemRect.IntersectsWith(viewPortRect))
                     {
                         if (image.Source == null)
                         {
@@ -163,7 +162,7 @@ namespace EPPlus.UI
         {
             decimal itemHeight = (decimal)LastItemSize.Height;
             decimal itemWidth = (decimal)LastItemSize.Width;
-            decimal itemColumns = Math.Floor((decimal)LastViewPortRect.Width / itemWidth);
+            decimal itemColumns = itemWidth == 0 ? 1m : Math.Max(1m, Math.Floor((decimal)LastViewPortRect.Width / itemWidth));
             double result = (double)((itemColumns <= itemCount) ? Math.Ceiling(itemCount / itemColumns) * itemHeight : itemHeight);
             return result;
         }
