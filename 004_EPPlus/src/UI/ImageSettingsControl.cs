@@ -419,10 +419,9 @@ namespace EPPlus.UI
 
             // 加工情報
             // ※透過とぼかしは値がないときがあるかも
-            Transparency = WorkTransparency = item.TemplatePhoto.effectInfo != null ? item.TemplatePhoto.effectInfo.Transparency : 0;
-            // This reads item.TemplatePhoto without a null check, so it assumes any item reaching
-            // here without colour correction still has a TemplatePhoto.
-            Blur = WorkBlur = item.TemplatePhoto.effectInfo != null ? item.TemplatePhoto.effectInfo.blur : 0;
+            Transparency = WorkTransparency = item.TemplatePhoto?.effectInfo != null ? item.TemplatePhoto.effectInfo.Transparency : 0;
+            // An item without a TemplatePhoto falls back to zero for both values.
+            Blur = WorkBlur = item.TemplatePhoto?.effectInfo != null ? item.TemplatePhoto.effectInfo.blur : 0;
 
             CanCropping = item.CanCropping;
             CanPhotoReplace = item.CanPhotoReplace;
