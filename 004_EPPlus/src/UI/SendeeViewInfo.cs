@@ -673,7 +673,7 @@ namespace EPPlus.UI
                 double honorificTop = lnameTop + lnameHeight;
                 // honorific(敬称)が始まるTop座標決定
                 // 横方向の座標を、差出人の数によって変更する
-                margin = ((areaWidth - width) / 2) * firstNames.Count;
+                margin = (areaWidth - width) / 2;
                 // 横方向の座標を、差出人の数によって変更する
 
                 if (this.JointFirstNameList != null)
@@ -864,7 +864,7 @@ namespace EPPlus.UI
                 // honorific(敬称)が始まるLeft座標決定
 
                 // 縦方向の座標を、差出人の数によって変更する
-                top = ((areaHeight - height) / 2) * firstNames.Count;
+                top = (areaHeight - height) / 2;
                 // 縦方向の座標を、差出人の数によって変更する
                 if (this.JointFirstNameList != null)
                 {
