@@ -1084,14 +1084,14 @@ namespace EPPlus.UI
 
             if (designerItem == null) { return; }
             var visualRect = GetVisualRectForAdorner();
-            // rect is a value copy taken before the base resize, so beginSize and currentSize are
-            // equal here.
+            // rect is a value copy taken before the base resize, so currentSize is read from the
+            // item again after it.
             Rect rect = new Rect(Canvas.GetLeft(designerItem), Canvas.GetTop(designerItem), designerItem.Width, designerItem.Height);
             Size beginSize = rect.Size;
 
             base.ResizeThumb_DragDelta(sender, e);
 
-            Size currentSize = rect.Size;
+            Size currentSize = new Size(designerItem.Width, designerItem.Height);
 
             CorrectControlForResize(currentSize, beginSize);
 
