@@ -41,9 +41,9 @@ namespace EPPlus.UI
         public static readonly DependencyProperty ZoomScaleIndexProperty =
             DependencyProperty.Register("ZoomScaleIndex", typeof(int), typeof(TemplateBrowser),
             new UIPropertyMetadata(0));
-        public double ZoomScaleIndex
+        public int ZoomScaleIndex
         {
-            get { return (double)GetValue(ZoomScaleIndexProperty); }
+            get { return (int)GetValue(ZoomScaleIndexProperty); }
             set { SetValue(ZoomScaleIndexProperty, value); }
         }
 
