@@ -141,10 +141,9 @@ namespace EPPlus.UI
                         e.Handled = true;
                     }
                 }
-                else if (MaxLength > 0)
+                if (!e.Handled && MaxLength > 0)
                 {
-                    // This check only runs when ValidChars is empty. Spaces typed in a box with
-                    // ValidChars are limited only by the ValidChars test.
+                    // This check runs for every space that the ValidChars test lets through.
                     if (EPPlus.Util.StringUtil.GetLength(this.Text) >= MaxLength)
                     {
                         if (IsAlertEnabled)
@@ -199,7 +198,7 @@ namespace EPPlus.UI
                 {
                     if (composition != null)
                     {
-                        var compLen = EPPlus.Util.StringUtil.GetLength(value);
+                        var compLen = value.Length;
 
                         // 最大文字列長の制御用If文で処理が実行できなくなるため、許容外の文字を取り除いた文字列で再初期化する。
                         pattern = "[^" + ValidChars + "]";
@@ -238,9 +237,8 @@ namespace EPPlus.UI
                         }
                         catch (Exception)
                         {
-                            // If trimming by offset fails, the text is cut to MaxLength characters
-                            // instead.
-                            Text = Text.Remove(MaxLength);
+                            // If trimming by offset fails, the text is cut to MaxLength instead.
+                            Text = Text.Remove(EPPlus.Util.StringUtil.Substring(Text, 0, MaxLength).Length);
                         }
                         if (IsAlertEnabled)
                         {
