@@ -611,8 +611,9 @@ namespace EPPlus.UI
 		{
 			UnsetTargetEditViewItem();
 			this._targetTextEditViewItem = item;
+			// CanArc has no branch in the callback, so this only refreshes group visibility and reloads the panel.
 			if (this._targetTextEditViewItem != null)
-				this.SetDependencyProperty();
+				OnPropertyChanged(this, new DependencyPropertyChangedEventArgs(CanArcProperty, null, null));
 		}
 
 		private void UnsetTargetEditViewItem()
@@ -632,6 +633,8 @@ namespace EPPlus.UI
 				return;
 
 			var cv = this._targetTextEditViewItem.InnerCustomTextView as CustomTextFrameView;
+			if (cv == null)
+				return;
 			this.SelectedFontFamilyName = cv.FontFamily;
 			this.SelectedFontSize = cv.FontSize;
 			this.SelectedColor = cv.SelectedColor;
