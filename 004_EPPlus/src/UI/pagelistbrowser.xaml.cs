@@ -109,9 +109,9 @@ namespace EPPlus.UI
 		/// <summary>
 		/// Gets or sets the ZoomScaleIndex
 		/// </summary>
-		public double ZoomScaleIndex
+		public int ZoomScaleIndex
 		{
-			get { return (double)GetValue(ZoomScaleIndexProperty); }
+			get { return (int)GetValue(ZoomScaleIndexProperty); }
 			set { SetValue(ZoomScaleIndexProperty, value); }
 		}
 
