@@ -709,7 +709,7 @@ namespace EPPlus.Util
                 if ((DateTimePropertyChanged != null) && (oldDateTimeFormat != newDateTimeFormat))
                 {
                     DateTimePropertyChanged(this, new DateTimePropertyChangedEventArgs());
-                    DateTimeForIndexPropertyChanged(this, new DateTimeForIndexPropertyChangedEventArgs());
+                    DateTimeForIndexPropertyChanged?.Invoke(this, new DateTimeForIndexPropertyChangedEventArgs());
                 }
             }
         }
@@ -731,7 +731,7 @@ namespace EPPlus.Util
                 if ((DateTimePropertyChanged != null) && (oldTimeDisplays != newTimeDisplays))
                 {
                     DateTimePropertyChanged(this, new DateTimePropertyChangedEventArgs());
-                    DateTimeForIndexPropertyChanged(this, new DateTimeForIndexPropertyChangedEventArgs());
+                    DateTimeForIndexPropertyChanged?.Invoke(this, new DateTimeForIndexPropertyChangedEventArgs());
                 }
             }
         }
