@@ -582,11 +582,11 @@ namespace EPPlus.Util
             var result = "";
             foreach (var headerName in stripedHeaderNames)
             {
-                // Header names are stripped of whitespace before the lookup, so this matches only
-                // CSV keys that contain no whitespace.
-                if (dictionary.ContainsKey(headerName))
+                // Header names and CSV keys are both compared with whitespace removed.
+                var csvKey = dictionary.Keys.FirstOrDefault(key => spaceRegex.Replace(key, string.Empty) == headerName);
+                if (csvKey != null)
                 {
-                    result += spaceRegex.Replace(dictionary[headerName], string.Empty);
+                    result += spaceRegex.Replace(dictionary[csvKey], string.Empty);
                 }
             }
             return Cut(result, maxLength);
