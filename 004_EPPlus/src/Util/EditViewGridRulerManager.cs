@@ -190,8 +190,8 @@ namespace EPPlus.Util
             if (isRotateAjustX)
             {
                 // Example: a 100x40 box at (0,0) becomes a 40x100 box at (30,-30).
-                double leftX = itemRctForSnap.Left + Math.Abs(itemRctForSnap.Width - itemRctForSnap.Height) / 2;
-                double topY = itemRctForSnap.Top - Math.Abs(itemRctForSnap.Height - itemRctForSnap.Width) / 2;
+                double leftX = itemRctForSnap.Left + (itemRctForSnap.Width - itemRctForSnap.Height) / 2;
+                double topY = itemRctForSnap.Top + (itemRctForSnap.Height - itemRctForSnap.Width) / 2;
                 itemRctForSnap = new Rect(leftX, topY, itemRctForSnap.Height, itemRctForSnap.Width);
             }
 
@@ -305,8 +305,8 @@ namespace EPPlus.Util
                 // Undoes the earlier rotation adjustment. The shift signs are reversed and the
                 // sides swapped back, so the result is the unrotated item's left-top.
                 Rect snapApliedLeftTopPointRct = new Rect(snapApliedLeftTopPoint.X, snapApliedLeftTopPoint.Y, itemRctForSnap.Width, itemRctForSnap.Height);//操作用枠情報補正
-                double adjustLeftX = snapApliedLeftTopPointRct.Left - Math.Abs(snapApliedLeftTopPointRct.Width - snapApliedLeftTopPointRct.Height) / 2;
-                double adjustTopY = snapApliedLeftTopPointRct.Top + Math.Abs(snapApliedLeftTopPointRct.Height - snapApliedLeftTopPointRct.Width) / 2;
+                double adjustLeftX = snapApliedLeftTopPointRct.Left - (snapApliedLeftTopPointRct.Height - snapApliedLeftTopPointRct.Width) / 2;
+                double adjustTopY = snapApliedLeftTopPointRct.Top + (snapApliedLeftTopPointRct.Height - snapApliedLeftTopPointRct.Width) / 2;
 
                 snapApliedLeftTopPointRct = new Rect(adjustLeftX, adjustTopY, snapApliedLeftTopPointRct.Height, snapApliedLeftTopPointRct.Width);
 
