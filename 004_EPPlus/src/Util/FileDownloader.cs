@@ -99,7 +99,7 @@ namespace EPPlus.Util
             }
             catch
             {
-                //Do nothing
+                throw;
             }
         }
 
