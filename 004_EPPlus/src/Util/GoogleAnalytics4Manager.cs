@@ -274,7 +274,7 @@ namespace EPPlus.Util
         bool SendDataToAnalytics(string sendData)
         {
             // Returns false on any failure so the caller keeps the record for a later try.
-            // Exceptions from the request itself are not caught here.
+            // Exceptions from the request itself are caught and also count as a failure.
             if (NetworkUtil.NetworkIsConnect() == false)
             {
                 return false;
@@ -290,6 +290,8 @@ namespace EPPlus.Util
             {
                 return false;
             }
+            try
+            {
             // 送信処理
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
             {
@@ -306,6 +308,11 @@ namespace EPPlus.Util
             response.Close();
             request.Abort();
             return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>
