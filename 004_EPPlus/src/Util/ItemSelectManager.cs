@@ -201,9 +201,9 @@ namespace EPPlus.Util
                 return false;
             }
 
-            // Only the item's own workspace is checked, so the first selected item always shares
-            // its workspace and the later workspace test cannot fail.
-            List<EditViewItemBase> selectedItems = GetSelectedItems(item.WorkSpaceNumber);
+            // Selections on every canvas are examined, so an item on another workspace is caught
+            // by the workspace test below.
+            List<EditViewItemBase> selectedItems = GetSelectedItems();
             // 初期化処理されていない場合
             if (selectedItems == null)
             {
