@@ -108,7 +108,12 @@ namespace EPPlus.Util
             //Host判定
             if (_uri.Segments.Count() > 1)
             {
-                switch (int.Parse(_uri.Host))
+                int hostId;
+                if (!int.TryParse(_uri.Host, out hostId))
+                {
+                    return ProjectID.Other;
+                }
+                switch (hostId)
                 {
                     case (int)ProjectID.Gallery:
                         return ProjectID.Gallery;
