@@ -17,6 +17,11 @@ namespace EPPlus.Views
                 return Visibility.Collapsed;
             }
 
+            if (!(values[0] is bool) || !(values[1] is int))
+            {
+                return Visibility.Collapsed;
+            }
+
             bool enabled = (bool)values[0];
             int num = (int)values[1];
 
