@@ -515,7 +515,7 @@ namespace EPPlus.Views
 						// selection list matches nothing, because the comparison is with true.
 						var addresses = ctx.GetAddresses().Where(address => ManageSendeeDialog.StoredSelectedAddressIds?.Contains(address.DatabaseAddress3Id) == true);
 						bool isOnlyCurrentPage = this.PrintManager.PrintPageValue == 1;
-						if(isOnlyCurrentPage)
+						if(progressDialogRet == true && isOnlyCurrentPage)
 						{
 							// This assumes the selected id list lines up one to one with the
 							// pages. ElementAt throws when CurrentPage is larger than the list,
@@ -524,15 +524,15 @@ namespace EPPlus.Views
                             var obj = addresses.Where(address => address.DatabaseAddress3Id == selectedAddressId).FirstOrDefault();
 							obj.PrintLog = PrintLog.Printed;
 						}
-						else
+						else if (progressDialogRet == true)
 						{
 							foreach (var address in addresses)
 							{
 								address.PrintLog = PrintLog.Printed;
 							}
 						}
-						// The addresses are marked as printed whether the print succeeded or was
-						// canceled. Only clearing the selection below depends on IsCanceled.
+						// The addresses are marked as printed only when the print succeeded.
+						// Clearing the selection below depends on IsCanceled.
 						ctx.UpdateAddresses(addresses);
 						ctx.SaveChanges();
                         var manageSendeeDialog = new ManageSendeeDialog();
@@ -850,7 +850,7 @@ namespace EPPlus.Views
 			for (int index = printStartIndex; index <= printEndIndex; index += imposition)
 			{
 				var eachList = new List<TemplateDataManager>();
-				for (int imp = 0; imp < imposition; imp++)
+				for (int imp = 0; imp < imposition && index + imp <= printEndIndex; imp++)
 				{
 					var tdm = proj.GetTemplateDataManager(index + imp);
 					if (tdm != null)
