@@ -27,8 +27,8 @@ namespace EPPlus.Views
                 // switches off would overwrite the mode chosen by the one switching on.
                 return Binding.DoNothing;
             }
-            // Unlike Convert, a null parameter is not defaulted here.
-            return (UI.ImageBrowserViewModeEnum)parameter;
+            // Like Convert, a null parameter falls back to Symbol.
+            return (parameter != null) ? (UI.ImageBrowserViewModeEnum)parameter : UI.ImageBrowserViewModeEnum.Symbol;
         }
     }
 }
