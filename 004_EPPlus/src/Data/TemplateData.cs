@@ -708,7 +708,7 @@ namespace EPPlus.Data
                 if (center == null) center = new float[2];
                 // A one-element center keeps its old X and gets Y set to value, e.g. {5} with Y =
                 // 3 becomes {5, 3}.
-                if (center.Length < 2) center = new float[2] {center[0], 0};
+                if (center.Length < 2) center = new float[2] {center.Length > 0 ? center[0] : 0, 0};
                 center[1] = value;
             }
         }

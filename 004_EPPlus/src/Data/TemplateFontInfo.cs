@@ -124,7 +124,7 @@ namespace EPPlus.Data
         /// TemplateMessage.CenterX and CenterY.
         /// </summary>
         public float Width { get { if (size == null || size.Length < 2) return 0.0f; return size[0]; } set { if (size == null) size = new float[2]; if (size.Length < 2) size = new float[2]; size[0] = value; } }
-        public float Height { get { if (size == null || size.Length < 2) return 0.0f; return size[1]; } set { if (size == null) size = new float[2]; if (size.Length < 2) size = new float[] { size[0], 0.0f }; size[1] = value; } }
+        public float Height { get { if (size == null || size.Length < 2) return 0.0f; return size[1]; } set { if (size == null) size = new float[2]; if (size.Length < 2) size = new float[] { size.Length > 0 ? size[0] : 0.0f, 0.0f }; size[1] = value; } }
 
         public TemplateArcInfo() : base()
         {

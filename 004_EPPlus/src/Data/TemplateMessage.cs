@@ -88,13 +88,13 @@ namespace EPPlus.Data
         /// Unlike CenterX, this keeps center[0] when growing a one-element array. For example, {3}
         /// becomes {3, 0}, then center[1] is set.
         /// </summary>
-        public float CenterY { get { if (center == null || center.Length < 2) return 0.0f; return center[1]; } set { if (center == null) center = new float[2]; if (center.Length < 2) center = new float[] { center[0], 0.0f }; center[1] = value; } }
+        public float CenterY { get { if (center == null || center.Length < 2) return 0.0f; return center[1]; } set { if (center == null) center = new float[2]; if (center.Length < 2) center = new float[] { center.Length > 0 ? center[0] : 0.0f, 0.0f }; center[1] = value; } }
         public int Width { get { if (size == null || size.Length < 2) return 0; return size[0]; } set { if (size == null) size = new int[2]; if (size.Length < 2) size = new int[2]; size[0] = value; } }
         /// <summary>
         /// A one-element size grows to {size[0], 0} before the height is written, so the width
         /// survives.
         /// </summary>
-        public int Height { get { if (size == null || size.Length < 2) return 0; return size[1]; } set { if (size == null) size = new int[2]; if (size.Length < 2) size = new int[] { size[0], 0 }; size[1] = value; } }
+        public int Height { get { if (size == null || size.Length < 2) return 0; return size[1]; } set { if (size == null) size = new int[2]; if (size.Length < 2) size = new int[] { size.Length > 0 ? size[0] : 0, 0 }; size[1] = value; } }
         /// <summary>
         /// The initializer sets 1, which is not the CLR default of 0 that Ignore compares against.
         /// So 1 is always written, while a stored 0 is skipped on save and loads back as 1.

@@ -49,7 +49,7 @@ namespace EPPlus.Data
         public TemplateAddressGroup addressGroup { get; set; }
 
         public float CenterX { get { if (center == null || center.Length < 2) return 0.0f; return center[0]; } set { if (center == null) center = new float[2]; if (center.Length < 2) center = new float[2]; center[0] = value; } }
-        public float CenterY { get { if (center == null || center.Length < 2) return 0.0f; return center[1]; } set { if (center == null) center = new float[2]; if (center.Length < 2) center = new float[] { center[0], 0.0f }; center[1] = value; } }
+        public float CenterY { get { if (center == null || center.Length < 2) return 0.0f; return center[1]; } set { if (center == null) center = new float[2]; if (center.Length < 2) center = new float[] { center.Length > 0 ? center[0] : 0.0f, 0.0f }; center[1] = value; } }
         /// <summary>
         /// Width and Height are read-only and return 0 when size is null or short.
         /// </summary>

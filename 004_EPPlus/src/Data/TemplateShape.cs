@@ -164,7 +164,7 @@ namespace EPPlus.Data
                 }
                 if (center.Length < 2)
                 {
-                    center = new float[2] { center[0], 0 };
+                    center = new float[2] { center.Length > 0 ? center[0] : 0, 0 };
                 }
                 center[1] = value;
             }
@@ -212,7 +212,7 @@ namespace EPPlus.Data
                 }
                 if (cornerRadius.Length < 2)
                 {
-                    cornerRadius = new float[2] { cornerRadius[0], 0 };
+                    cornerRadius = new float[2] { cornerRadius.Length > 0 ? cornerRadius[0] : 0, 0 };
                 }
                 cornerRadius[1] = value;
             }
@@ -260,7 +260,7 @@ namespace EPPlus.Data
                 }
                 if (size.Length < 2)
                 {
-                    size = new int[2] { size[0], 0 };
+                    size = new int[2] { size.Length > 0 ? size[0] : 0, 0 };
                 }
                 size[1] = value;
             }

@@ -103,7 +103,7 @@ namespace EPPlusTool.Data
                 }
                 if (center.Length < 2)
                 {
-                    float cx = center[0];
+                    float cx = center.Length > 0 ? center[0] : 0f;
                     center = new float[] { cx, 0f };
                 }
                 center[1] = value;

@@ -94,7 +94,7 @@ namespace EPPlusTool.Data
                 }
                 if (center.Length < 2)
                 {
-                    float cx = center[0];
+                    float cx = center.Length > 0 ? center[0] : 0f;
                     center = new float[] { cx, 0f };
                 }
                 center[1] = value;
@@ -156,7 +156,7 @@ namespace EPPlusTool.Data
                 }
                 if (radius.Length < 2)
                 {
-                    float rx = radius[0];
+                    float rx = radius.Length > 0 ? radius[0] : 0f;
                     radius = new float[] { rx, 0f };
                 }
                 radius[1] = value;
@@ -218,7 +218,7 @@ namespace EPPlusTool.Data
                 }
                 if (size.Length < 2)
                 {
-                    int w = size[0];
+                    int w = size.Length > 0 ? size[0] : 0;
                     size = new int[] { w, 0 };
                 }
                 size[1] = value;
