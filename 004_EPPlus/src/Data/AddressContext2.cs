@@ -101,7 +101,9 @@ namespace EPPlus.Data
                     DatabaseAddress2Id = databaseAddress.DatabaseAddress2Id,
                     JointNames = jointNames,
                     Postcode = databaseAddress.Postcode,
-                    Sendee = databaseAddress.Sendee,
+                    Sendee = databaseAddress.Sendee == null
+                        ? null
+                        : (DatabaseSendee)Entry(databaseAddress.Sendee).CurrentValues.ToObject(),
                     PrintLog = databaseAddress.PrintLog
                 });
             }

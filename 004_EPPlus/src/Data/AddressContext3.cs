@@ -119,7 +119,9 @@ namespace EPPlus.Data
                         FamilyName = jointName2.FamilyName,
                     }).ToList(),
                     Postcode = databaseAddress.Postcode,
-                    Sendee = databaseAddress.Sendee,
+                    Sendee = databaseAddress.Sendee == null
+                        ? null
+                        : (DatabaseSendee)Entry(databaseAddress.Sendee).CurrentValues.ToObject(),
                     PrintLog = databaseAddress.PrintLog,
                     SavedVerticalTemplateMessagesJson = databaseAddress.SavedVerticalTemplateMessagesJson,
                     SavedHorizontalTemplateMessagesJson = databaseAddress.SavedHorizontalTemplateMessagesJson,
