@@ -53,9 +53,9 @@ namespace EPPlus.Util
             }
             catch (Exception)
             {
-                // An archive that cannot be read is reported as clean, so later extraction has to
-                // deal with it.
-                return false;
+                // An archive that cannot be read can't be shown to be safe, so it is reported as
+                // an escape too.
+                return true;
             }
 
             // チェックに異常があった場合にアラートが上がる。アラートが上がっても継続させるためにはfalseを返す必要がある。そのため正常に通過した場合と条件は変わらない。
