@@ -49,6 +49,7 @@ namespace EPPlus.Tests
             Assert.Null(scheme.GetPaperSizeId());
             Assert.Equal(PhotoPlusUriScheme.SchemeSource.CreatePlus_ExternalBrowser, scheme.GetSchemeSource());
             Assert.Equal(PhotoPlusUriScheme.Function.top, new PhotoPlusUriScheme("com.example.photoplus://2/print?TID=T001").GetFunction());
+            Assert.Equal(PhotoPlusUriScheme.ProjectID.Other, new PhotoPlusUriScheme("com.example.photoplus://gallery/top").GetProjectID());
         }
 
         [Fact]

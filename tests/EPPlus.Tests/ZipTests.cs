@@ -50,10 +50,13 @@ namespace EPPlus.Tests
                 zip.AddEntry("sub/x.txt", "x");
                 zip.Save(clean);
             }
+            var broken = Path.Combine(_dir, "broken.zip");
+            File.WriteAllText(broken, "not an archive");
             var target = Path.Combine(_dir, "out");
 
             Assert.True(ZipUtil.CheckZipSlip(evil, target));
             Assert.False(ZipUtil.CheckZipSlip(clean, target));
+            Assert.True(ZipUtil.CheckZipSlip(broken, target));
         }
     }
 }
