@@ -109,8 +109,7 @@ namespace EPPlus.UI
 			set
 			{
 				UpDownAdjustmentTextBox.Value = value;
-				double num = UpDownAdjustmentTextBox.Value;
-				SetValue(UpDownAdjustmentProperty, num);
+				SetValue(UpDownAdjustmentProperty, UpDownAdjustmentTextBox.Value);
 			}
 		}
 
@@ -159,8 +158,7 @@ namespace EPPlus.UI
 			set
 			{
 				LeftRightAdjustmentTextBox.Value = value;
-				double num = LeftRightAdjustmentTextBox.Value;
-				SetValue(LeftRightAdjustmentProperty, num);
+				SetValue(LeftRightAdjustmentProperty, LeftRightAdjustmentTextBox.Value);
 			}
 		}
 
@@ -252,12 +250,10 @@ namespace EPPlus.UI
 		{
 			// This must mirror the mapping in SetCardBorderlessMarginAdjustment, or a saved value
 			// comes back on the wrong axis.
-			double num = ((!isVerticalLayout()) ? AppConfig.GetCardLongSideAdjustment() : AppConfig.GetCardShortSideAdjustment());
-			double num2 = ((!isVerticalLayout()) ? AppConfig.GetCardShortSideAdjustment() : AppConfig.GetCardLongSideAdjustment());
 			// Going through the setters passes each value through its text box and the change
 			// callback, which may write it back to AppConfig.
-			UpDownAdjustment = num;
-			LeftRightAdjustment = num2;
+			UpDownAdjustment = isVerticalLayout() ? AppConfig.GetCardShortSideAdjustment() : AppConfig.GetCardLongSideAdjustment();
+			LeftRightAdjustment = isVerticalLayout() ? AppConfig.GetCardLongSideAdjustment() : AppConfig.GetCardShortSideAdjustment();
 		}
 
 		private static bool isVerticalLayout()
