@@ -148,7 +148,7 @@ namespace EPPlus.UI
 		public override bool IsContainToMovableArea(Rect orgRect, double rotateAngle)
 		{
 			double validAreaInnerMargin = ValidAreaInnerMargin;
-			Point[] array = new Point[4]
+			Point[] frameCorners = new Point[4]
 			{
 				orgRect.TopLeft,
 				orgRect.TopRight,
@@ -161,7 +161,7 @@ namespace EPPlus.UI
 				Point point = new Point(orgRect.X + orgRect.Width / 2.0, orgRect.Y + orgRect.Height / 2.0);
 				// Matrix.RotateAt takes degrees, the same unit as RotateAngle.
 				m.RotateAt(rotateAngle, point.X, point.Y);
-				array = new Point[4]
+				frameCorners = new Point[4]
 				{
 					m.Transform(orgRect.TopLeft),
 					m.Transform(orgRect.TopRight),
@@ -183,15 +183,14 @@ namespace EPPlus.UI
 				movableRect.Offset(0.0, validAreaInnerMargin);
 				movableRect.Height -= validAreaInnerMargin * 2.0;
 			}
-			Point[] array2 = array;
-			foreach (Point point2 in array2)
+			foreach (Point corner in frameCorners)
 			{
-				if (movableRect.Contains(point2))
+				if (movableRect.Contains(corner))
 				{
 					return true;
 				}
 			}
-			Point[] array3 = new Point[4]
+			Point[] areaCorners = new Point[4]
 			{
 				movableRect.TopLeft,
 				movableRect.TopRight,
@@ -202,7 +201,7 @@ namespace EPPlus.UI
 			{
 				for (int k = 0; k < 4; k++)
 				{
-					if (Math2D.IntersectionPoint(array3[j], array3[(j + 1) % 4], array[k], array[(k + 1) % 4]).HasValue)
+					if (Math2D.IntersectionPoint(areaCorners[j], areaCorners[(j + 1) % 4], frameCorners[k], frameCorners[(k + 1) % 4]).HasValue)
 					{
 						return true;
 					}
@@ -213,7 +212,7 @@ namespace EPPlus.UI
 			{
 				for (int m = 0; m < 2; m++)
 				{
-					if (Math2D.IntersectionPoint(array3[l], array3[(l + 1) % 4], array[m], array[m + 2]).HasValue)
+					if (Math2D.IntersectionPoint(areaCorners[l], areaCorners[(l + 1) % 4], frameCorners[m], frameCorners[m + 2]).HasValue)
 					{
 						return true;
 					}
