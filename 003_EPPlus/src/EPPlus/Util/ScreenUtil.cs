@@ -1,5 +1,6 @@
 namespace EPPlus.Util
 {
+    using EPPlus.Data;
     using System.Reflection;
     using System.Windows;
     using System.Windows.Interop;
@@ -129,7 +130,7 @@ namespace EPPlus.Util
         public static double MM2PX(double millimeter)
         {
             // Conversions without a DPI assume 360 DPI; for example 25.4 mm gives 360 px.
-            return MM2PX(millimeter, 360);
+            return MM2PX(millimeter, PrintManager.PRINT_DPI);
         }
 
         /// <summary>
@@ -140,7 +141,7 @@ namespace EPPlus.Util
         /// <returns>ピクセル</returns>
         public static double MM2PX(double millimeter, double dpi)
         {
-            return (dpi / 25.4) * millimeter;
+            return (dpi / PrintManager.ONEINCH) * millimeter;
         }
 
         /// <summary>
@@ -150,7 +151,7 @@ namespace EPPlus.Util
         /// <returns>ミリメートル</returns>
         public static double PX2MM(double pixel)
         {
-            return PX2MM(pixel, 360);
+            return PX2MM(pixel, PrintManager.PRINT_DPI);
         }
 
         /// <summary>
@@ -161,7 +162,7 @@ namespace EPPlus.Util
         /// <returns>ミリメートル</returns>
         public static double PX2MM(double pixel, double dpi)
         {
-            return pixel / (dpi / 25.4);
+            return pixel / (dpi / PrintManager.ONEINCH);
         }
 
         /// <summary>
@@ -171,7 +172,7 @@ namespace EPPlus.Util
         /// <returns>ピクセル</returns>
         public static double PT2PX(double pt)
         {
-            return PT2PX(pt, 360);
+            return PT2PX(pt, PrintManager.PRINT_DPI);
         }
 
         /// <summary>
@@ -193,7 +194,7 @@ namespace EPPlus.Util
         /// <returns>ポイント</returns>
         public static double PX2PT(double pixel)
         {
-            return PX2PT(pixel, 360);
+            return PX2PT(pixel, PrintManager.PRINT_DPI);
         }
 
         /// <summary>
