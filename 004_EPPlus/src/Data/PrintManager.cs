@@ -3546,7 +3546,7 @@ namespace EPPlus.Data
                 int[] ids = _pic.GetAllPageIds();
                 if (!ids.Contains(currentMediaCategoryValue))
                 {
-                    // 変更前プリンタとサポート用紙が異なる場合はハガキに切り替え(driver issue #405396)
+                    // 変更前プリンタとサポート用紙が異なる場合はハガキに切り替え
                     switch (currentMediaCategoryValue)
                     {
                         case MEDIACATEGORY_HAGAKI:
