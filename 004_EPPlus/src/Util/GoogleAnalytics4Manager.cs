@@ -292,22 +292,22 @@ namespace EPPlus.Util
             }
             try
             {
-            // 送信処理
-            using (var streamWriter = new StreamWriter(request.GetRequestStream()))
-            {
-                streamWriter.Write(sendData);
-                streamWriter.Close();
-            }
-            var response    = request.GetResponse() as HttpWebResponse;
-            // The measurement endpoint replies with 204 or 200. Any other status counts as a
-            // failure, and the record is kept.
-            if (response.StatusCode != HttpStatusCode.NoContent && response.StatusCode != HttpStatusCode.OK)
-            {
-                return false;
-            }
-            response.Close();
-            request.Abort();
-            return true;
+                // 送信処理
+                using (var streamWriter = new StreamWriter(request.GetRequestStream()))
+                {
+                    streamWriter.Write(sendData);
+                    streamWriter.Close();
+                }
+                var response    = request.GetResponse() as HttpWebResponse;
+                // The measurement endpoint replies with 204 or 200. Any other status counts as a
+                // failure, and the record is kept.
+                if (response.StatusCode != HttpStatusCode.NoContent && response.StatusCode != HttpStatusCode.OK)
+                {
+                    return false;
+                }
+                response.Close();
+                request.Abort();
+                return true;
             }
             catch (Exception)
             {
