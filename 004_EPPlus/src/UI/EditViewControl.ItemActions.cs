@@ -186,6 +186,8 @@ namespace EPPlus.UI
                 return;
             }
 
+            // One item that can't move, or is in the middle of an action, stops the nudge before
+            // anything moves or undo recording is suspended.
             foreach (EditViewItemBase selectedItem in selectedItemsList)
             {
                 if (selectedItem.CanMove == false || selectedItem.IsDuringAction)
@@ -200,18 +202,6 @@ namespace EPPlus.UI
 
             foreach (EditViewItemBase selectedItem in selectedItemsList)
             {
-                // Every item was checked before any move; breaking here still releases
-                // IsReserving and ReservationsProhibitedFlag below.
-                if (selectedItem.CanMove == false)
-                {
-                    break;
-                }
-
-                if (selectedItem.IsDuringAction)
-                {
-                    break;
-                }
-
                 // The step is recomputed per item from ScreenUtil.MM2PX, so every item moves the
                 // same pixel distance, e.g. 0.1 mm is about 0.38 px at 96 dpi.
                 Point selectedItemPoint = selectedItem.GetTopLeftPoint();
