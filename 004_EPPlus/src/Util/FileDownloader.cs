@@ -84,22 +84,15 @@ namespace EPPlus.Util
         {
             this._dstPath = dstPath;
 
-            try
-            {
-                // A new handler is added on every call, so reusing one instance fires
-                // DownloadCompleted once more per earlier call.
-                this._webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(WebClient_DownloadFileCompleted);
-                this._webClient.DownloadFileAsync(uri, dstPath);
+            // A new handler is added on every call, so reusing one instance fires
+            // DownloadCompleted once more per earlier call. A download that can't start throws to
+            // the caller.
+            this._webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(WebClient_DownloadFileCompleted);
+            this._webClient.DownloadFileAsync(uri, dstPath);
 
-                while(_webClient.IsBusy)
-                {
-                    Thread.Sleep(100);
-                }
-
-            }
-            catch
+            while(_webClient.IsBusy)
             {
-                throw;
+                Thread.Sleep(100);
             }
         }
 
