@@ -51,5 +51,20 @@ namespace EPPlus.Tests
             Assert.Equal(SaveFormat.PhotoInclude, read.formatInfo.saveFormat);
             Assert.Null(JsonUtil.ParseJsonContents<ProjectInfo>(broken));
         }
+
+        [Fact]
+        public void WriteData_ThatFails_LeavesTheExistingFileAsItWas()
+        {
+            var path = Path.Combine(_dir, "projectInfo.json");
+            Assert.True(JsonUtil.WriteData(new ProjectInfo { appVersion = "2.1.0" }, path));
+            var saved = File.ReadAllText(path);
+            var loop = new System.Collections.Generic.Dictionary<string, object>();
+            loop["self"] = loop;
+
+            Assert.False(JsonUtil.WriteData(loop, path));
+            Assert.False(JsonUtil.WriteData(new ProjectInfo(), path, null));
+
+            Assert.Equal(saved, File.ReadAllText(path));
+        }
     }
 }

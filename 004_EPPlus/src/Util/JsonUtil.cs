@@ -112,15 +112,17 @@ namespace EPPlus.Util
 
             try
             {
+                // The data is converted before the file is opened, so a failed conversion leaves
+                // an existing file as it was.
+                //ファイルに出力するデータ(リストを含んだクラスを文字列に変換)
+                string outputData = JsonConvert.SerializeObject(jsonData, formatting);
+
+                //バイト列に変換(UTF-8)
+                byte[] outputDatabyte = Encoding.UTF8.GetBytes(outputData);
+
                 //書き込みファイルを開く
                 using (FileStream fs = new FileStream(outPutPath, FileMode.Create, FileAccess.Write))
                 {
-                    //ファイルに出力するデータ(リストを含んだクラスを文字列に変換)
-                    string outputData = JsonConvert.SerializeObject(jsonData, formatting);
-
-                    //バイト列に変換(UTF-8)
-                    byte[] outputDatabyte = Encoding.UTF8.GetBytes(outputData);
-
                     //データをバッファに出力
                     fs.Write(outputDatabyte, 0, outputDatabyte.Length);
                 }
@@ -151,15 +153,17 @@ namespace EPPlus.Util
 
             try
             {
+                // The data is converted before the file is opened, so a failed conversion leaves
+                // an existing file as it was.
+                //ファイルに出力するデータ(リストを含んだクラスを文字列に変換)
+                string outputData = JsonConvert.SerializeObject(jsonData, formatting);
+
+                //バイト列に変換
+                byte[] outputDatabyte = encoding.GetBytes(outputData);
+
                 //書き込みファイルを開く
                 using (FileStream fs = new FileStream(outPutPath, FileMode.Create, FileAccess.Write))
                 {
-                    //ファイルに出力するデータ(リストを含んだクラスを文字列に変換)
-                    string outputData = JsonConvert.SerializeObject(jsonData, formatting);
-
-                    //バイト列に変換
-                    byte[] outputDatabyte = encoding.GetBytes(outputData);
-
                     //データをバッファに出力
                     fs.Write(outputDatabyte, 0, outputDatabyte.Length);
                 }
