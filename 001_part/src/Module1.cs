@@ -5438,7 +5438,8 @@ internal partial class Module1
 						}
 						catch (OutOfMemoryException)
 						{
-							IntPtr hglobal3 = new IntPtr(*__pexit_list_size * 4 + 8);
+							// The fallback grows by four entries (16 bytes), as the capacity below records.
+							IntPtr hglobal3 = new IntPtr(*__pexit_list_size * 4 + 16);
 							IntPtr hglobal4 = new IntPtr((void*)ptr);
 							IntPtr intPtr3 = Marshal.ReAllocHGlobal(@hglobal4, hglobal3);
 							IntPtr intPtr4 = intPtr3;
