@@ -14,9 +14,10 @@ namespace EPPlus.UI
 		public CardTwoSideGuide(bool isVertical)
 		{
 			InitializeComponent();
-			// The image binds to GuideImageSource on this control.
-			base.DataContext = this;
 			InitializeControls(isVertical);
+			// The image binds to GuideImageSource on this control. It is set once the image is
+			// filled in, as GuideImageSource raises no change notification.
+			base.DataContext = this;
 		}
 
 		private void InitializeControls(bool isVertical)
