@@ -169,8 +169,11 @@ namespace EPPlus.Dialog
 			get { return (_fontInfo.size > 0f ? _fontInfo.size : 20f) * ScaleX; }
 			set
 			{
-				// The value is truncated to an int before it is stored, so 18.7 is kept as 18.
-				_fontInfo.size = (int)value;
+				// ScaleX is divided out again, so a size read and written back is kept: 18 read at
+				// ScaleX 1.5 is stored as 12. The quotient is rounded to 3 places, which takes away
+				// the floating-point error of the round trip, and then truncated to an int, so 18.7
+				// at ScaleX 1 is kept as 18. While ScaleX is 0 the value is stored unscaled.
+				_fontInfo.size = (int)Math.Round(ScaleX != 0 ? value / ScaleX : value, 3);
 
 				NotifyPropertyChanged("FontSize");
 			}
