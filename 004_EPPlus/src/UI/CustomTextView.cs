@@ -642,6 +642,15 @@ namespace EPPlus.UI
                         flagSetOutline = true;
                         flagSetSize = true;
                         break;
+                    case "IsInvert":
+                    case "IsWordart":
+                        // These change nothing of the plain text, but the canvas cleared above
+                        // is drawn again.
+                        if (textView.IgnoreArcText)
+                        {
+                            textView.UpdateText(textArray);
+                        }
+                        break;
                 }
             }
 
